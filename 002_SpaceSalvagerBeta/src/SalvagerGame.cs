@@ -144,7 +144,7 @@ namespace SpaceSalvagerBeta
 				if (data == null)
 					throw new Exception("Sector data does not exist!");
 
-				if (data.Type == SectorType.Planetary)
+				if (data.Type == SectorData.SectorType.Planetary)
 					space = new Planetary(this, data);
 				else
 					space = new Space(this, data);

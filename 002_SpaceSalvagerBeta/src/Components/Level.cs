@@ -9,11 +9,8 @@ using SpaceSalvagerBeta.Objects.GameObjects;
 using SpaceSalvagerBeta.Objects;
 using SpaceSalvagerBeta.Utilities;
 using SpaceSalvagerBeta.Objects.Ships;
-using SpaceSalvagerBeta.Objects.Blocks;
-using SpaceSalvagerBeta.Objects.Particles;
 using SpaceSalvagerBeta.Objects.Ships.Modules.Weapons;
 using SpaceSalvagerBeta.Managers;
-using SpaceSalvagerBeta.Interfaces.Rendering;
 
 namespace SpaceSalvagerBeta.Components
 {

@@ -58,6 +58,11 @@ namespace SpaceSalvagerBeta.Components
 		/// Handler for when an item is to be added to the game
 		/// </summary>
 		public EventHandler<ObjectsChangedEventArgs> ObjectAdded { get { return mObjectAdded; } set { mObjectAdded = value; } }
+
+		/// <summary>
+		/// Raised once this component has been disposed, as XNA's GameComponent did.
+		/// </summary>
+		public event EventHandler<EventArgs> Disposed;
 		/// <summary>
 		/// Handler for when an item is to be removed from the game
 		/// </summary>
@@ -189,6 +194,8 @@ namespace SpaceSalvagerBeta.Components
 				this.mObjects.Clear();
 				this.mObjectArray = new GameObject[0];
 			}
+			if (disposing && Disposed != null)
+				Disposed(this, EventArgs.Empty);
 		}
 
 		/// <summary>

@@ -2,7 +2,6 @@ using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Graphics;
-using Nuclex;
 using Nuclex.Input;
 using Nuclex.Input.Devices;
 
@@ -453,9 +452,9 @@ namespace SpaceSalvagerBeta.Managers
 
         public static bool IsExclusiveKeyboardBlank()
         {
-            // True only on the frame the last held key is let go: no key down now, but at least
-            // one down on the previous frame.
-            if (mKeyboardState.GetPressedKeys().Length <= 0 && mPrevKeyboardState.GetPressedKeys().Length > 0)
+            // False only on the frame a key is pressed on a keyboard that was blank the frame
+            // before.
+            if (mKeyboardState.GetPressedKeys().Length <= 0 || mPrevKeyboardState.GetPressedKeys().Length > 0)
             {
                 return true;
             }

@@ -202,7 +202,7 @@ namespace SpaceSalvagerBeta.Managers
 			SoundEffect sound = GetSoundEffect (name);
 			sound.Play (mEffectsVolume, 0, 0);
 		}
-		public static void PlayRandomSoundEffect(string[] names)
+		public static void PlayRandomSoundEffect(params string[] names)
 		{
 			string name = names [Configuration.Random.Next (0, names.Length)];
 			SoundEffect sound = GetSoundEffect (name);

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using SpaceSalvagerBeta.Draw;
 using SpaceSalvagerBeta.Objects.GameObjects;
 using SpaceSalvagerBeta.Components;
 using Microsoft.Xna.Framework.Input;
@@ -12,7 +11,6 @@ using SpaceSalvagerBeta.Managers;
 using SpaceSalvagerBeta.Objects.RenderObjects;
 using SpaceSalvagerBeta.Utilities;
 using SpaceSalvagerBeta.Objects.RenderObjects.Effects;
-using SpaceSalvagerBeta.Animations;
 using SpaceSalvagerBeta.Objects.Menus;
 using SpaceSalvagerBeta.Objects.HUDLibrary;
 

@@ -27,7 +27,7 @@ namespace SpaceSalvagerBeta.Objects
 {
     public class LocalPlayer : DrawableGameComponent
     {
-        public enum PlayerState { Loading, InSpace, Docked, Ended, InMenu };
+        public enum PlayerState { Loading, InSpace, Docked, Ended, InMenu, Queuing };
 
         private Texture2D mAvatar;
 

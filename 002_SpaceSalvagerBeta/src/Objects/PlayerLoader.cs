@@ -6,7 +6,7 @@ using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Storage;
 
 using SpaceSalvagerBeta.Components;
-using SpaceSalvagerBeta.Components.Services.SalvagerServices;
+using static SpaceSalvagerBeta.Components.Services.SalvagerServices;
 using SpaceSalvagerBeta.Managers;
 using SpaceSalvagerBeta.Objects.GameObjects;
 using SpaceSalvagerBeta.Utilities;

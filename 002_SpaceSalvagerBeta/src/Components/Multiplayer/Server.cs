@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
-using Lidgren;
 using Lidgren.Network;
 using SpaceSalvagerBeta.Components.Space;
 using SpaceSalvagerBeta.Objects.GameObjects;

@@ -239,8 +239,22 @@ namespace SpaceSalvagerBeta.Components.Services
             }
         }
 
+        /// <summary>
+        /// Saves the back buffer as a PNG in the working directory, beside the log.
+        /// </summary>
         private void SaveCurrentDisplay()
         {
+            GraphicsDevice device = Game.GraphicsDevice;
+            int width = device.PresentationParameters.BackBufferWidth;
+            int height = device.PresentationParameters.BackBufferHeight;
+            Color[] pixels = new Color[width * height];
+            device.GetBackBufferData(pixels);
+            using (Texture2D screenshot = new Texture2D(device, width, height))
+            using (System.IO.FileStream file = System.IO.File.Create("Screenshot_" + DateTime.Now.ToString("yyyyMMdd_HHmmss_fff") + ".png"))
+            {
+                screenshot.SetData(pixels);
+                screenshot.SaveAsPng(file, width, height);
+            }
         }
 
 

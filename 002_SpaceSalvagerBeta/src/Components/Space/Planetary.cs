@@ -7,15 +7,11 @@ using SpaceSalvagerBeta.Objects;
 using SpaceSalvagerBeta.Objects.Data;
 using SpaceSalvagerBeta.Objects.Effects.Environment;
 using SpaceSalvagerBeta.Objects.GameObjects;
-using SpaceSalvagerBeta.Objects.Levels.Interfaces;
 using SpaceSalvagerBeta.Objects.OrbitalObjects;
-using SpaceSalvagerBeta.Objects.Particles;
 using SpaceSalvagerBeta.Objects.RenderObjects;
 using SpaceSalvagerBeta.Objects.RenderObjects.Effects;
 using SpaceSalvagerBeta.Objects.Ships.Controllers.PlayerControllers;
 using SpaceSalvagerBeta.Objects.Ships.Ships;
-using SpaceSalvagerBeta.Objects.Ships.Turrets;
-using SpaceSalvagerBeta.Objects.Weapons.Weapons;
 
 namespace SpaceSalvagerBeta.Components.Space
 {
@@ -36,8 +32,8 @@ namespace SpaceSalvagerBeta.Components.Space
             float diameter = (float)Math.Sqrt(Math.Pow(viewport.Width, 2) + Math.Pow(Configuration.DefaultViewport.Height, 2));
             float scale = diameter / Sector.Radius;
             Celestial celestial = new Celestial(Vector2.Zero, 1 - scale, this);
-            AddToRenderEnvironment(celestial);
-            celestial.RenderComponent = new Sprite(GetPlanetName(Sector), celestial);
+            AddToRenderEnvironment(celestial, true);
+            celestial.RenderComponent = new Sprite(GetPlanetName(Sector), celestial, 1 - scale);
             celestial.RenderComponent.AttachEffect(new RotatorEffect((float)(Math.PI / 150), celestial.RenderComponent));
             celestial.RenderComponent.AttachEffect(new OutlineEffect(celestial.RenderComponent as Sprite));
             celestial.RenderComponent.Fade = 0.5f;
@@ -51,7 +47,7 @@ namespace SpaceSalvagerBeta.Components.Space
             Interactable obj = new Interactable((int)Math.Round(OuterSphere.Radius * 0.5f), Vector2.Zero, 0.1f, 0, this, Color.Green);
             Texture2D texture = TextureManager.GetSprite("station_sheet");
             // The source rectangle is only the top half of the sheet.
-            obj.RenderComponent = new SpriteAnimationBlended(1, texture, obj, texture.Bounds, new Rectangle(0, 0, texture.Width, texture.Height / 2));
+            obj.RenderComponent = new SpriteAnimationBlended(1, texture, obj, texture.Bounds, new Rectangle(0, 0, texture.Width, texture.Height / 2), 0.1f, Vector2.One, Color.White, SpriteEffects.None, 0f);
             AddGameObject(obj);
             obj.ForceCycle((float)Configuration.Random.NextDouble());
             obj.OnDock += delegate(object sender, EventArgs args)

@@ -147,11 +147,11 @@ namespace SpaceSalvagerBeta.Components.Space
                     break;
                 case SectorData.SectorType.Barren:
                     Color b = new Color(Color.Gray.R, Color.Gray.G, Color.Gray.B);
-                    sector = new Color(b.R, Color.Gray.G, Color.Gray.B, 128);
+                    sector = new Color((int)b.R, Color.Gray.G, Color.Gray.B, 128);
                     break;
                 case SectorData.SectorType.Planetary:
                     Color p = new Color(Color.Gray.R, Color.Gray.G, Color.Gray.B);
-                    sector = new Color(p.R, Color.Gray.G, Color.Gray.B, 128);
+                    sector = new Color((int)p.R, Color.Gray.G, Color.Gray.B, 128);
                     break;
 
             }

@@ -285,10 +285,10 @@ namespace SpaceSalvagerBeta.Objects.CollisionObjects
             {
                 // A copy is returned so the caller cannot alter the cached array.
                 Vector2[] cachedVertices = GetPolygonFromStore(key);
-                Vector2[] vertices = new Vector2[cachedVertices.Length];
-                cachedVertices.CopyTo(vertices, 0);
+                Vector2[] cachedCopy = new Vector2[cachedVertices.Length];
+                cachedVertices.CopyTo(cachedCopy, 0);
 
-                return vertices;
+                return cachedCopy;
             }
 
             //If the texture format is a compressed format we need to convert it and trim it to the relevant source

@@ -10,7 +10,6 @@ using SpaceSalvagerBeta.Components;
 using SpaceSalvagerBeta.Objects.GameObjects;
 using SpaceSalvagerBeta.Objects.CollisionObjects;
 using SpaceSalvagerBeta.Objects.RenderObjects;
-using SpaceSalvagerBeta.Objects.MapObjects;
 using SpaceSalvagerBeta.Objects.Effects.LightAndShadows;
 using SpaceSalvagerBeta.Utilities;
 using Lidgren.Network;

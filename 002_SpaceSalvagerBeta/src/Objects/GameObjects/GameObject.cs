@@ -8,7 +8,6 @@ using System.Threading;
 using SpaceSalvagerBeta.Components;
 using SpaceSalvagerBeta.Objects.GameObjects;
 using Lidgren.Network;
-using Lidgren.Network.Xna;
 
 namespace SpaceSalvagerBeta.Objects.GameObjects
 {

@@ -4,6 +4,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 
 using Lidgren.Network;
+using Lidgren.Network.Xna;
 
 using SpaceSalvagerBeta.Utilities;
 using SpaceSalvagerBeta.Managers;

@@ -6,10 +6,7 @@ using Microsoft.Xna.Framework.Input;
 using SpaceSalvagerBeta.Managers;
 using SpaceSalvagerBeta.Objects.Ships.Modules;
 using SpaceSalvagerBeta.Objects.Ships.Modules.Health;
-using SpaceSalvagerBeta.Objects.Ships.Modules.HealthSupport;
 using SpaceSalvagerBeta.Objects.Ships.Ships;
-using SpaceSalvagerBeta.Objects.Ships.Modules.Generators;
-using SpaceSalvagerBeta.Objects.Ships.Modules.Sensors;
 using SpaceSalvagerBeta.Objects.Ships.Modules.Weapons;
 using SpaceSalvagerBeta.Utilities;
 

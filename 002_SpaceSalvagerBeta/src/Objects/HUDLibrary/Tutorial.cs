@@ -3,7 +3,6 @@ using System.Collections.Generic;
 
 using SpaceSalvagerBeta.Managers;
 using SpaceSalvagerBeta.Objects.GameObjects;
-using SpaceSalvagerBeta.Components.Space.Settings;
 using SpaceSalvagerBeta.Objects.Ships.Modules.Weapons;
 
 using Microsoft.Xna.Framework;
@@ -15,7 +14,6 @@ using SpaceSalvagerBeta.Objects.HUDLibrary.MapDisplay;
 using SpaceSalvagerBeta.Objects.Ships.Ships;
 using SpaceSalvagerBeta.Objects.OrbitalObjects;
 using SpaceSalvagerBeta.Objects.Ships.Shots;
-using SpaceSalvagerBeta.Objects.Modes.Instances.Single;
 
 namespace SpaceSalvagerBeta.Objects.HUDLibrary
 {

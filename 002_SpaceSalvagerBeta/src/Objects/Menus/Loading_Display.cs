@@ -1,7 +1,6 @@
 using Microsoft.Xna.Framework;
 using SpaceSalvagerBeta.Components;
 using SpaceSalvagerBeta.Managers;
-using SpaceSalvagerBeta.Objects.Menus.Menu_Controls;
 using SpaceSalvagerBeta.Objects.Menus.Menu_Items;
 using SpaceSalvagerBeta.Utilities;
 

@@ -52,10 +52,10 @@ namespace SpaceSalvagerBeta.Objects.Missions
                 int placedZone = -1;
                 foreach (SectorData sd in DataManager.Sectors)
                 {
-                    // placedZone is how many PlayerStart sectors precede or equal the destination
+                    // placedZone is how many Planetary sectors precede or equal the destination
                     // in DataManager order. For example, position 2 of 4 with 6 presets gives
                     // round(0.5 * 6) = 3.
-                    if (sd.Type == SectorType.PlayerStart) numZones++;
+                    if (sd.Type == SectorType.Planetary) numZones++;
                     if (sd == mDestination) placedZone = numZones;
                 }
                 mDifficulty = (int)Math.Round((float)placedZone / numZones * DataManager.PresetShips.Length);

@@ -7,7 +7,7 @@ namespace SpaceSalvagerBeta.Objects.Missions
 public class Transport_Mission : Mission
 {
     public Transport_Mission(SectorData start)
-        : base(start, SectorData.SectorType.Asteroid)
+        : base(start, new[] { SectorData.SectorType.Planetary })
     {
     }
 

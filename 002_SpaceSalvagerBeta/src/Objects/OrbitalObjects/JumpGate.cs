@@ -100,12 +100,12 @@ namespace SpaceSalvagerBeta.Objects.OrbitalObjects
 
                     #endregion
 
-                    /***Find the shortest route to a high security sector.***/
+                    /***Find the shortest route to a sector with a station.***/
                     
                     int shortestRoute = int.MaxValue;
                     foreach (var n in DataManager.Sectors)
                     {
-                        if (n.Type == SectorData.SecurityType.High)
+                        if (n.Type == SectorData.SectorType.Planetary)
                         {
                             int dist = DataManager.FindRoute(ComponentOwner.Sector, n).Length;
 

@@ -32,7 +32,7 @@ namespace SpaceSalvagerBeta.Objects.RenderObjects
 
         public Rectangular(Rectangle rectangle, Texture2D sprite, Nullable<Rectangle> source, DrawableObject owner,
                            float depth, Color colour, SpriteEffects effects)
-            : base(owner, depth, Vector2.One, colour, effects)
+            : base(owner, depth, Vector2.One, colour, effects, 0f)
         {
             this.mOriginalRectangle = new Point(rectangle.Width, rectangle.Height);
             this.mRectangle = rectangle;
@@ -51,7 +51,7 @@ namespace SpaceSalvagerBeta.Objects.RenderObjects
         }
 
         public Rectangular(Rectangle rectangle, string filepath, DrawableObject owner, float depth, 
-            Color colour, SpriteEffects effects) : base(owner, depth, Vector2.One, colour, effects)
+            Color colour, SpriteEffects effects) : base(owner, depth, Vector2.One, colour, effects, 0f)
         {
             // Both out arguments target mSource, so it keeps whichever value GetSpriteData assigns
             // last.

@@ -42,6 +42,13 @@ namespace SpaceSalvagerBeta.Objects.RenderObjects
             Right = 0x04,
             Top = 0x08,
             Bottom = 0x10, 
+            Middle = Centre,
+            HorizontalCenter = Centre,
+            TopRight = Top | Right,
+            CentreTop = Centre | Top,
+            BottomCentre = Bottom | Centre,
+            BottomCenter = BottomCentre,
+            BaseLeft = Left | Top,
         };
         public Text(SpriteFont font, string text, DrawableObject owner, float depth, Vector2 scale, Color colour, SpriteEffects effects, float rotation)
             : base(owner, depth, scale, colour, effects, rotation)

@@ -16,7 +16,6 @@ using SpaceSalvagerBeta.Objects.Data;
 using SpaceSalvagerBeta.Objects.RenderObjects;
 using SpaceSalvagerBeta.Objects.RenderObjects.Effects;
 
-using SpaceSalvagerBeta.Objects.ScrapObjects;
 
 using SpaceSalvagerBeta.Objects.CollisionObjects;
 

@@ -13,7 +13,6 @@ using SpaceSalvagerBeta.Objects.Ships.Modules.Weapons;
 using SpaceSalvagerBeta.Objects.RenderObjects;
 using SpaceSalvagerBeta.Managers;
 using Lidgren.Network;
-using Lidgren.Network.Xna;
 
 namespace SpaceSalvagerBeta.Objects.ResourceObjects
 {

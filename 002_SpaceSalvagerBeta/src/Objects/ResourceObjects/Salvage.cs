@@ -89,7 +89,7 @@ namespace SpaceSalvagerBeta.Objects.ResourceObjects
 				foreach (Weapon weap in weapons)
 					loot.Add(weap.TemplateData);
 
-				ItemContainer cargo = mTarget.GetCargo();
+				ItemData[] cargo = mTarget.GetCargo();
 
 				// One item is chosen uniformly from the ship's engine, armour, shield and weapons;
 				// no loot when it has none.

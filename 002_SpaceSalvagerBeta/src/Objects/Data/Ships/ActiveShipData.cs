@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Microsoft.Xna.Framework;
-using SpaceSalvagerBeta.Objects.Components;
 using SpaceSalvagerBeta.Objects.Data.Ships.Modules;
 using SpaceSalvagerBeta.Objects.Data.Ships.Modules.Health;
 using SpaceSalvagerBeta.Objects.Data.Ships.Modules.Weapons;

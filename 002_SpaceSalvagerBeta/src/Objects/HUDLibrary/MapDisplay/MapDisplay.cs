@@ -6,7 +6,7 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using SpaceSalvagerBeta.Components;
 using SpaceSalvagerBeta.Components.Space;
-using SpaceSalvagerBeta.Components.SalvagerComponent;
+using static SpaceSalvagerBeta.Components.SalvagerComponent;
 using SpaceSalvagerBeta.Managers;
 using SpaceSalvagerBeta.Objects.Data;
 using SpaceSalvagerBeta.Objects.GameObjects;
@@ -15,7 +15,6 @@ using SpaceSalvagerBeta.Objects.Missions;
 using SpaceSalvagerBeta.Objects.OrbitalObjects;
 using SpaceSalvagerBeta.Objects.ResourceObjects;
 using SpaceSalvagerBeta.Objects.Ships.Ships;
-using SpaceSalvagerBeta.UserInterface;
 using SpaceSalvagerBeta.Utilities;
 
 namespace SpaceSalvagerBeta.Objects.HUDLibrary.MapDisplay

@@ -50,7 +50,7 @@ namespace SpaceSalvagerBeta.Objects.HUDLibrary.MapDisplay
 				Vector2 dir = Vector2.Normalize(mTarget.Position-mPlayerShip.Position);
 				// A quarter turn is added to the angle from Tools.Vector2ToRadians to set the
 				// sprite's rotation.
-				Rotation = Tools.Vector2ToRadians (dir) + MathHelper.PiOverTwo;
+				Rotation = Tools.Vector2ToRadians (dir) + MathHelper.PiOver2;
 				Offset = dir * mMultiplier;
 			}
 		}

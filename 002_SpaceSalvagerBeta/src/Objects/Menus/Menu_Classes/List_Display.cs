@@ -3,12 +3,9 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework;
 using SpaceSalvagerBeta.Components;
 using SpaceSalvagerBeta.Managers;
-using SpaceSalvagerBeta.Objects.RenderObjects.Text;
+using static SpaceSalvagerBeta.Objects.RenderObjects.Text;
 using SpaceSalvagerBeta.Utilities;
-using SpaceSalvagerBeta.Components.Input;
-using Nuclex.Input;
 using Microsoft.Xna.Framework.Input;
-using SpaceSalvagerBeta.Objects.RenderObjects.Shapes;
 using SpaceSalvagerBeta.Objects.Data;
 
 namespace SpaceSalvagerBeta.Objects.Menus.Menu_Classes

@@ -3,7 +3,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using SpaceSalvagerBeta.Managers;
 using SpaceSalvagerBeta.Objects.GameObjects;
-using SpaceSalvagerBeta.Objects.Menus.Menu_Objects;
 using SpaceSalvagerBeta.Utilities;
 
 using System;

@@ -5,7 +5,7 @@ using Microsoft.Xna.Framework.Input;
 using SpaceSalvagerBeta.Managers;
 using SpaceSalvagerBeta.Objects.GameObjects;
 using SpaceSalvagerBeta.Objects.Menus.Menu_Items;
-using SpaceSalvagerBeta.Objects.RenderObjects.Text;
+using static SpaceSalvagerBeta.Objects.RenderObjects.Text;
 
 namespace SpaceSalvagerBeta.Objects.Menus.Menu_Classes
 {
@@ -16,7 +16,7 @@ public class YesNoMenu : ButtonMenu
 {
     private EventHandler[] mEvents;
 
-    public YesNoMenu( Rectangle bounds, RootMenu root, String title, EventHandler[] events )
+    public YesNoMenu( Rectangle bounds, RootMenu root, String title, params EventHandler[] events )
         : base( bounds, root )
     {
         // The handlers are copied, so later changes to the caller's array do not reach this menu.

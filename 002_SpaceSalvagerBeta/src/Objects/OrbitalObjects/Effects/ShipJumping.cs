@@ -144,9 +144,7 @@ namespace SpaceSalvagerBeta.Objects.OrbitalObjects.Effects
 			// Display the tractor beam.
 			if (mCurrentLife < alpha_fade_start)
 			{
-				// The factor passed in is negative or zero while the beam is drawn, since
-				// mCurrentLife is below alpha_fade_start here.
-				Color colour = mEffect.RenderComponent.Colour.PremultiplyAlpha((mCurrentLife - alpha_fade_start) / (mMaxLife - alpha_fade_start));
+				Color colour = Tools.PremultiplyAlpha(mEffect.RenderComponent.Colour, (alpha_fade_start - mCurrentLife) / (mMaxLife - alpha_fade_start));
 
 				// Display the tractor beam.
 				DrawManager.DrawLine(renderer, mTractorTexture, colour, (int)Math.Round(mShip.CollisionComponent.CircularRadius * 2f), mEffect.Position, mSender.Position, mTractorSource);

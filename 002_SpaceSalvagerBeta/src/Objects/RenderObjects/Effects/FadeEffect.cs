@@ -27,19 +27,21 @@ namespace SpaceSalvagerBeta.Objects.RenderObjects.Effects
             // A rate of zero leaves Fade unchanged.
             if (mFadeIncrement != 0)
             {
-                Owner.Fade += mFadeIncrement * delta;
+                // The sum is bounced before it is set, because the Fade setter clamps to [0, 1].
+                float fade = Owner.Fade + mFadeIncrement * delta;
                 // An overshoot is reflected back inside the range and the direction flips. For
                 // example, 0.9 plus 0.5 × 0.4 = 1.1 becomes 2 − 1.1 = 0.9, and −0.1 becomes 0.1.
-                if (Owner.Fade < 0.0f)
+                if (fade < 0.0f)
                 {
-                    Owner.Fade = -Owner.Fade;
+                    fade = -fade;
                     mFadeIncrement = -mFadeIncrement;
                 }
-                else if (Owner.Fade > 1.0f)
+                else if (fade > 1.0f)
                 {
-                    Owner.Fade = -(Owner.Fade - 2.0f);
+                    fade = -(fade - 2.0f);
                     mFadeIncrement = -mFadeIncrement;
                 }
+                Owner.Fade = fade;
             }
         }
 

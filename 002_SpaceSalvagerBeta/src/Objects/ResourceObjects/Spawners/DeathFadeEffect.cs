@@ -1,5 +1,4 @@
 using SpaceSalvagerBeta.Objects.GameObjects;
-using SpaceSalvagerBeta.Objects.GameObjects.Spawners;
 using SpaceSalvagerBeta.Objects.ResourceObjects;
 using SpaceSalvagerBeta.Components;
 using SpaceSalvagerBeta.Utilities;

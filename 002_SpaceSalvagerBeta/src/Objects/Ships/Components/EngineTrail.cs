@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework;
 using SpaceSalvagerBeta.Managers;
-using SpaceSalvagerBeta.Objects.Particles;
-using SpaceSalvagerBeta.Objects.Particles.Emitters;
 using SpaceSalvagerBeta.Objects.Ships.Ships;
 using SpaceSalvagerBeta.Objects.RenderObjects;
 using SpaceSalvagerBeta.Utilities;
@@ -35,7 +33,7 @@ namespace SpaceSalvagerBeta.Objects.Ships.Components
         /// Initialises a new instance of the <see cref="EngineTrail"/> class
         /// </summary>
         /// <param name="owner">The <see cref="SpaceShip"/> for this <see cref="EngineTrail"/></param>
-        public EngineTrail(SpaceShip owner) : base("fuzzy_circle", owner, owner.RenderComponent.Depth - 0.001f, new Vector2(8.0f), Color.SteelBlue)
+        public EngineTrail(SpaceShip owner) : base("fuzzy_circle", owner, owner.RenderComponent.Depth - 0.001f, new Vector2(8.0f), Color.SteelBlue, SpriteEffects.None, 0f)
         {
         }
 

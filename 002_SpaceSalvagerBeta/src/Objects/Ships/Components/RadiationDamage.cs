@@ -6,7 +6,6 @@ using Microsoft.Xna.Framework;
 using SpaceSalvagerBeta.Objects.GameObjects;
 using SpaceSalvagerBeta.Objects.Ships.Modules.Weapons;
 using SpaceSalvagerBeta.Objects.Ships.Ships;
-using SpaceSalvagerBeta.Objects.Runners;
 
 namespace SpaceSalvagerBeta.Objects.Ships.Components
 {

@@ -8,8 +8,6 @@ using Microsoft.Xna.Framework.Audio;
 
 using Lidgren.Network;
 
-using SpaceSalvagerBeta.Components.Levels;
-using SpaceSalvagerBeta.Controllers.Network;
 
 using SpaceSalvagerBeta.Managers;
 using SpaceSalvagerBeta.Utilities;

@@ -115,7 +115,7 @@ public class EngineData : ItemData
             return mEngineOutput;
         // Example: an output of 100, AttributePercentage 0.05, Engines 2 and specialisation level
         // 1 gives 100 + 100 × (0.1 + 0.03) = 113.
-        return this.mEngineOutput + this.mEngineOutput * ( this.AttributePercentage * player.GetAttribute( "Engines" ) + 0.03f * this.SpecialisationLevel );
+        return this.mEngineOutput + this.mEngineOutput * ( AttributePercentage * player.GetAttribute( "Engines" ) + 0.03f * this.SpecialisationLevel );
     }
 }
 }

@@ -9,7 +9,7 @@ using SpaceSalvagerBeta.Managers;
 using SpaceSalvagerBeta.Objects.GameObjects;
 using SpaceSalvagerBeta.Objects.Menus.Menu_Classes;
 using SpaceSalvagerBeta.Objects.Menus.Menu_Items;
-using SpaceSalvagerBeta.Objects.RenderObjects.Text;
+using static SpaceSalvagerBeta.Objects.RenderObjects.Text;
 using SpaceSalvagerBeta.Objects.Ships.Modules.Weapons;
 using SpaceSalvagerBeta.Utilities;
 using ButtonState = Microsoft.Xna.Framework.Input.ButtonState;

@@ -15,7 +15,6 @@ using SpaceSalvagerBeta.Objects.CollisionObjects;
 using SpaceSalvagerBeta.Objects.RenderObjects;
 using SpaceSalvagerBeta.Objects.RenderObjects.Effects;
 
-using FontStash;
 
 namespace SpaceSalvagerBeta.Objects.Menus.PlayerMenu.Specifics
 {
@@ -374,7 +373,7 @@ namespace SpaceSalvagerBeta.Objects.Menus.PlayerMenu.Specifics
                 for (int index = 1; index < route.Length; index++)
                 {
                     Vector2 norm = route[index] - route[index - 1];
-                    float rot = norm.Vector2ToRadians();
+                    float rot = Tools.Vector2ToRadians(norm);
                     // Moves the start point by the fraction 'amount' of the leg's length toward
                     // the next point. Two equal route points make a zero vector here, and
                     // normalising it yields NaN.

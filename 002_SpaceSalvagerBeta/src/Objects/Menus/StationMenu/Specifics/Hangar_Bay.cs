@@ -161,7 +161,7 @@ namespace SpaceSalvagerBeta.Objects.Menus.StationMenu.Specifics
             }
             else
             {
-                AddEvent(Buttons.B, Keys.Escape, null, Destroy);
+                AddEvent(Buttons.B, Keys.Escape, null, () => Destroy());
             }
 
             var controls = new List<string>();

@@ -11,7 +11,7 @@ using SpaceSalvagerBeta.Objects.Data.Ships.Modules.Health;
 using SpaceSalvagerBeta.Objects.Data.Ships.Modules.Weapons;
 using SpaceSalvagerBeta.Objects.GameObjects;
 using SpaceSalvagerBeta.Objects.RenderObjects;
-using SpaceSalvagerBeta.Objects.RenderObjects.Text;
+using static SpaceSalvagerBeta.Objects.RenderObjects.Text;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 

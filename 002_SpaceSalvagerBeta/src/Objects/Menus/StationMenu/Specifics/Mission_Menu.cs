@@ -7,7 +7,7 @@ using Microsoft.Xna.Framework;
 using SpaceSalvagerBeta.Managers;
 using SpaceSalvagerBeta.Objects.Missions;
 using Microsoft.Xna.Framework.Input;
-using SpaceSalvagerBeta.Objects.RenderObjects.Text;
+using static SpaceSalvagerBeta.Objects.RenderObjects.Text;
 
 namespace SpaceSalvagerBeta.Objects.Menus.StationMenu.Specifics
 {

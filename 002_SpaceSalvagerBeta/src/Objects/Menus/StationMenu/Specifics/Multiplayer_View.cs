@@ -4,7 +4,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using SpaceSalvagerBeta.Managers;
 using SpaceSalvagerBeta.Objects.Menus.Menu_Classes;
-using SpaceSalvagerBeta.Objects.Menus.Menu_Classes.SubMenu;
 using SpaceSalvagerBeta.Objects.Menus.Menu_Items;
 namespace SpaceSalvagerBeta.Objects.Menus.StationMenu.Specifics
 {

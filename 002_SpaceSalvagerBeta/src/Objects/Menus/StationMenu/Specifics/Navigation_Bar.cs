@@ -11,7 +11,7 @@ using SpaceSalvagerBeta.Objects.Data.Ships.Modules.Health;
 using SpaceSalvagerBeta.Objects.GameObjects;
 using SpaceSalvagerBeta.Objects.Menus.Menu_Classes;
 using SpaceSalvagerBeta.Objects.Menus.Menu_Items;
-using SpaceSalvagerBeta.Objects.RenderObjects.Text;
+using static SpaceSalvagerBeta.Objects.RenderObjects.Text;
 using SpaceSalvagerBeta.Managers;
 
 namespace SpaceSalvagerBeta.Objects.Menus.StationMenu.Specifics
@@ -109,13 +109,13 @@ namespace SpaceSalvagerBeta.Objects.Menus.StationMenu.Specifics
                 case "Hub":         SwitchMenus(new Hub(subboundary, ComponentOwner)); break;
                 case "Hangar Bay":
                     {
-                        PlayerShipCollection ships = ComponentOwner.Player.Player.GetShips();
+                        ActiveShipData[] ships = ComponentOwner.Player.Player.GetShips();
                         // The ship picker is only shown when there is a choice to make. With
                         // exactly one ship, that ship goes straight to the hangar.
                         if (ships.Length > 1)
                         {
                             Item_Display ship_selection = new Item_Display(ships, subboundary, ComponentOwner);
-                            ship_selection.AddEvent(Buttons.B, Keys.Escape, null, ship_selection.Destroy);
+                            ship_selection.AddEvent(Buttons.B, Keys.Escape, null, () => ship_selection.Destroy());
                             ship_selection.AddEvent(Buttons.A, Keys.Enter, GamePadManager.MouseButton.Left, delegate {
                                 // The picker is removed before switching so it does not stay
                                 // active underneath the hangar.

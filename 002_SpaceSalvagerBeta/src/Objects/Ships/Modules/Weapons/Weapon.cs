@@ -39,7 +39,7 @@ namespace SpaceSalvagerBeta.Objects.Ships.Modules.Weapons
         {
             // ROF is worked out with the player's data only when a player controller owns the
             // ship. Otherwise it gets null.
-            Player player = null;
+            PlayerData player = null;
 
             if (Owner.GetController() is PlayerController)
                 player = ((PlayerController)Owner.GetController()).Player.Player;

@@ -1,6 +1,5 @@
 using System;
 
-using SpaceSalvagerBeta.Misc;
 using SpaceSalvagerBeta.Objects.GameObjects;
 using SpaceSalvagerBeta.Objects.Ships.Modules.Health;
 

@@ -1,7 +1,6 @@
 using System;
 using SpaceSalvagerBeta.Objects;
 using SpaceSalvagerBeta.Objects.Ships.Modules.Weapons;
-using SpaceSalvagerBeta.Objects.Data.Modules.Weapons;
 using SpaceSalvagerBeta.Objects.Ships.Modules;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Content;
@@ -125,7 +124,7 @@ namespace SpaceSalvagerBeta.Objects.Data.Ships.Modules.Weapons
 
             // For example, damage 10, AttributePercentage 0.02, Weapons 5 and SpecialisationLevel
             // 2 give 10 + 10 * (0.1 + 0.06) = 11.6.
-            return mDamage + (mDamage * ((this.AttributePercentage * player.GetAttribute("Weapons") + (0.03f * this.SpecialisationLevel))));
+            return mDamage + (mDamage * ((AttributePercentage * player.GetAttribute("Weapons") + (0.03f * this.SpecialisationLevel))));
         }
 
         public abstract float GetROF(PlayerData player);
