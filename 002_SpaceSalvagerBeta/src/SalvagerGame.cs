@@ -155,12 +155,11 @@ namespace SpaceSalvagerBeta
 				space.Enabled = false;
 				space.Visible = false;
 				Components.Add(space);
-			}
 
-			// The server is notified on every call, including for a sector that already existed.
-			Server serv = MultiplayerServer;
-			if (serv != null)
-				serv.NotifySectorAdded(space);
+				Server serv = MultiplayerServer;
+				if (serv != null)
+					serv.NotifySectorAdded(space);
+			}
 
 			return space;
 		}

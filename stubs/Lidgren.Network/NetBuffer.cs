@@ -62,10 +62,7 @@ namespace Lidgren.Network
 	{
 		internal NetOutgoingMessage() : base(new byte[0], 0) { }
 
-		/// <summary>
-		/// Writes the local time in seconds as a float. Nothing reads it back, so both precisions
-		/// write the same.
-		/// </summary>
+		/// <summary>Writes the local time in seconds as a float, at either precision.</summary>
 		public void WriteTime(bool highPrecision)
 		{
 			Write(Environment.TickCount64 / 1000f);

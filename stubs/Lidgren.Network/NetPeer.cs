@@ -44,9 +44,7 @@ namespace Lidgren.Network
 			mConnections = new Dictionary<IPEndPoint, NetConnection>();
 		}
 
-		/// <summary>
-		/// Binds the configured port on all IPv4 addresses and starts the receive thread.
-		/// </summary>
+		/// <summary>Binds the configured port on all IPv4 addresses and starts receiving.</summary>
 		public void Start()
 		{
 			mSocket = new UdpClient(new IPEndPoint(IPAddress.Any, mConfiguration.Port));
@@ -57,10 +55,7 @@ namespace Lidgren.Network
 			receiver.Start();
 		}
 
-		/// <summary>
-		/// Tells every approved connection it is Disconnected (the reason is not sent) and closes
-		/// the socket.
-		/// </summary>
+		/// <summary>Tells approved connections they are Disconnected; the reason is not sent.</summary>
 		public void Shutdown(string reason)
 		{
 			foreach (NetConnection connection in GetConnected())
@@ -244,8 +239,8 @@ namespace Lidgren.Network
 		}
 
 		/// <summary>
-		/// Accepts a connection request: counts the connection and tells the remote end it is
-		/// Connected. This end gets no StatusChanged message.
+		/// Counts the connection and tells the remote end it is Connected; this end gets no
+		/// StatusChanged message.
 		/// </summary>
 		public void Approve()
 		{

@@ -4,9 +4,7 @@ using System;
 
 namespace Lidgren.Network
 {
-	/// <summary>
-	/// Settings of a NetPeer. Message types may be enabled after the peer has started.
-	/// </summary>
+	/// <summary>Settings of a NetPeer; message types may be enabled after it starts.</summary>
 	public class NetPeerConfiguration
 	{
 		private string mAppIdentifier;
@@ -16,6 +14,7 @@ namespace Lidgren.Network
 		private bool[] mEnabledTypes;
 
 		public string AppIdentifier { get { return mAppIdentifier; } }
+
 		/// <summary>The UDP port to bind; 0 (the default) takes any free port.</summary>
 		public int Port { get { return mPort; } set { mPort = value; } }
 
@@ -62,9 +61,7 @@ namespace Lidgren.Network
 		DiscoveryResponse
 	}
 
-	/// <summary>
-	/// Kept for the callers: every message goes as one UDP datagram, with no retransmission.
-	/// </summary>
+	/// <summary>Kept for the callers: every message is one UDP datagram, never resent.</summary>
 	public enum NetDeliveryMethod
 	{
 		ReliableUnordered,
@@ -77,9 +74,7 @@ namespace Lidgren.Network
 		Running
 	}
 
-	/// <summary>
-	/// State of a NetConnection: None until approved, then Connected, then Disconnected.
-	/// </summary>
+	/// <summary>A NetConnection is None until approved, then Connected, then Disconnected.</summary>
 	public enum NetConnectionStatus : byte
 	{
 		None,

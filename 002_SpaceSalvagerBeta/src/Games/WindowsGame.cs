@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
@@ -21,8 +22,27 @@ namespace SpaceSalvagerBeta.Games
 
 		private static readonly object mLogLock = new object();
 
+		/// <summary>
+		/// MonoGame shuts SDL down when a game is disposed, and the next game in the same process
+		/// (the crash screen that Program.Main opens) then crashes inside the OpenGL driver. SDL's
+		/// shutdown is skipped instead; the process ends after the last game anyway.
+		/// </summary>
+		static WindowsGame()
+		{
+			FieldInfo quit = typeof(Game).Assembly.GetType("Sdl").GetField("Quit", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
+			quit.SetValue(null, Delegate.CreateDelegate(quit.FieldType, typeof(WindowsGame).GetMethod(nameof(KeepSdlRunning), BindingFlags.Static | BindingFlags.NonPublic)));
+		}
+
+		private static void KeepSdlRunning()
+		{
+			// Stands in for SDL_Quit: SDL stays initialised for the next game.
+		}
+
 		public WindowsGame()
 		{
+			// The game lays itself out on Configuration's 1280x720 default viewport.
+			GraphicsDeviceManager.PreferredBackBufferWidth = 1280;
+			GraphicsDeviceManager.PreferredBackBufferHeight = 720;
 		}
 
 		protected override void Draw(GameTime gameTime)

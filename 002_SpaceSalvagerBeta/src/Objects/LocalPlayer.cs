@@ -176,7 +176,6 @@ namespace SpaceSalvagerBeta.Objects
             // Rank grows by one for every 360 seconds spent in space. For example, 6 minutes adds
             // 1.0 and one 60 fps frame adds about 0.000046.
             GetPlayerShip().Template.SpecialisationRank += delta / 360.0f;
-            mPlayer.TimePlayed += TimeSpan.FromMilliseconds( (int)System.Math.Round( delta * 1000f ) );
         }
 
         private void UpdateLoading( float delta )
@@ -238,9 +237,9 @@ namespace SpaceSalvagerBeta.Objects
                 ComponentOwner.RemoveCamera( this );
                 if ( mPlayer.GetShips().Length > 0 )
                 {
-                    // The restart ship is the first owned ship, placed in the current owner space.
-                    // Dock then files it back into the owned list.
-                    mActiveShip = new SpaceShip( mPlayer.GetShips()[0], "NHSA", ComponentOwner);
+                    // The restart ship is the first owned ship, taken out of the owned list like
+                    // any launch. Dock then files it back into the owned list.
+                    ChangeShips( mPlayer.GetShips()[0] );
 
                     foreach ( GameComponent component in Game.Components )
                         if ( component is Planetary )
@@ -251,6 +250,7 @@ namespace SpaceSalvagerBeta.Objects
                                 // The state is set to InSpace before Dock, so Dock takes its
                                 // InSpace path, moves to Docked and notifies the network client.
                                 mState = PlayerState.InSpace;
+                                ComponentOwner = planet;
                                 Dock( planet );
                                 return;
                             }
@@ -421,7 +421,7 @@ namespace SpaceSalvagerBeta.Objects
                     mPlayer.AddItem( item );
                 }
                 RemoveHUD();
-                mActiveShip.GetController().Destroy();
+                mActiveShip.GetController()?.Destroy();
                 mActiveShip.SetController( null );
                 mPlayer.AddShip( mActiveShip.Template );
                 mActiveShip = null;
@@ -733,15 +733,9 @@ namespace SpaceSalvagerBeta.Objects
             mission.TakeMission( this );
             // Missions are stored on the player in any state. Ship attachment is only considered
             // while flying.
-            if ( mState == PlayerState.InSpace && mActiveShip != null )
+            if ( mState == PlayerState.InSpace && mActiveShip != null && !mActiveShip.ContainsComponent( mission ) )
             {
-                foreach ( Mission existingMission in mActiveShip.ForEachComponent<Mission>() )
-                {
-                    if ( existingMission == mission )
-                    {
-                        mActiveShip.AttachComponent( mission );
-                    }
-                }
+                mActiveShip.AttachComponent( mission );
             }
         }
         public void RemoveMission( Mission mission )
@@ -771,9 +765,9 @@ namespace SpaceSalvagerBeta.Objects
         /// <param name="amount"></param>
         public void ChangeCredits( int amount )
         {
-            // The amount is subtracted, so a positive value spends credits. Passing 50 lowers the
+            // The amount is added, so a negative value spends credits. Passing -50 lowers the
             // balance by 50.
-            mPlayer.Credits -= amount;
+            mPlayer.Credits += amount;
             if ( IsMasterPlayer() )
             {
                 SoundManager.PlaySoundEffect( "credits_change" );

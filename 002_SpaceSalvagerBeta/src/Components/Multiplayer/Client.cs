@@ -70,6 +70,11 @@ namespace SpaceSalvagerBeta.Components.Multiplayer
 			}
 		}
 
+		/// <summary>
+		/// True between ConnectToServer and the server's approval.
+		/// </summary>
+		public bool Connecting { get { return mState == State.Connecting; } }
+
 		#endregion
 		#region Constructors
 
@@ -79,6 +84,7 @@ namespace SpaceSalvagerBeta.Components.Multiplayer
 
 			AddMessageTranslator(TranslateData, NetIncomingMessageType.Data);
 			AddMessageTranslator(TranslateDiscoveryResponse, NetIncomingMessageType.DiscoveryResponse);
+			AddMessageTranslator(TranslateStatusChanged, NetIncomingMessageType.StatusChanged);
 
 			NetPeerConfiguration config = new NetPeerConfiguration(Configuration.GameTitle);
 			SetPeer(new NetClient(config));
@@ -164,9 +170,8 @@ namespace SpaceSalvagerBeta.Components.Multiplayer
 					msg.Write("TEST_PLAYER");
 					msg.Write(Player.Player.Station);
 
-					// Connect only starts the handshake. mState becomes Connecting, and nothing
-					// shown here moves it to Connected, which TranslateData needs before it
-					// handles anything.
+					// Connect only starts the handshake. mState becomes Connecting until
+					// TranslateStatusChanged sees the server's approval.
 					NetClient.Connect(info.IPEndPoint, msg);
 					mState = State.Connecting;
 					return true;
@@ -184,30 +189,33 @@ namespace SpaceSalvagerBeta.Components.Multiplayer
 			// Send update
 			NetOutgoingMessage msg = NetClient.CreateMessage();
 			msg.Write("PLAYER_CHANGED");
-			// The field order is tag, dock state, sector name, then the ship creation stream. The
+			// The field order is tag, sector name, dock state, then the ship creation stream. The
 			// server reads them in this order.
-			msg.Write(player.State == LocalPlayer.PlayerState.Docked ? "DOCKED" : "IN_SPACE");
 			msg.Write(player.ComponentOwner.Sector.Name);
-			player.GetPlayerShip().GetCreationNetworkStream(msg);
+			msg.Write(player.State == LocalPlayer.PlayerState.Docked ? "DOCKED" : "IN_SPACE");
+			if (player.GetPlayerShip() != null)
+				player.GetPlayerShip().GetCreationNetworkStream(msg);
 			NetClient.SendMessage(msg, NetDeliveryMethod.ReliableOrdered);
 
 			// Add shot updates if not docked
 			if (player.State != LocalPlayer.PlayerState.Docked)
 			{
-				// A new handler is added on every call while in space and none is removed.
-				// Repeated calls send each owned shot once per handler.
-				player.ComponentOwner.ObjectAdded += (object sender, ObjectsChangedEventArgs args) =>
-					{
-						Shot shot = args.Object as Shot;
-						LaserShot lshot = args.Object as LaserShot;
-						// && binds tighter than ||, so each owner check pairs with its own type
-						// test.
-						if (shot != null && shot.ShipOwner == player.GetPlayerShip() ||
-							lshot != null && lshot.Owner == player.GetPlayerShip())
-						{
-							BroadcastAddObject(shot != null ? (GameObject)shot : lshot, (sender as Space.Space).Sector.Name);
-						}
-					};
+				// Removed first, so a sector entered again keeps a single handler.
+				player.ComponentOwner.ObjectAdded -= SendOwnShot;
+				player.ComponentOwner.ObjectAdded += SendOwnShot;
+			}
+		}
+
+		private void SendOwnShot(object sender, ObjectsChangedEventArgs args)
+		{
+			Shot shot = args.Object as Shot;
+			LaserShot lshot = args.Object as LaserShot;
+			// && binds tighter than ||, so each owner check pairs with its own type
+			// test.
+			if (shot != null && shot.ShipOwner == Player.GetPlayerShip() ||
+				lshot != null && lshot.Owner == Player.GetPlayerShip())
+			{
+				BroadcastAddObject(shot != null ? (GameObject)shot : lshot, (sender as Space.Space).Sector.Name);
 			}
 		}
 
@@ -225,7 +233,7 @@ namespace SpaceSalvagerBeta.Components.Multiplayer
 			// The fields go tag, type name, sector, density, level. Count is written as a float
 			// before level as an int, and the reader must match.
 			msg.Write("POPULATION_REQUEST");
-			msg.Write(type.ToString());
+			msg.Write(type.Name);
 			msg.Write(sector);
 			msg.Write(count);
 			msg.Write(level);
@@ -261,6 +269,12 @@ namespace SpaceSalvagerBeta.Components.Multiplayer
 						throw new NotSupportedException();
 				}
 			}
+		}
+
+		private void TranslateStatusChanged(NetIncomingMessage msg)
+		{
+			if ((NetConnectionStatus)msg.ReadByte() == NetConnectionStatus.Connected)
+				mState = State.Connected;
 		}
 
 		private void TranslateDiscoveryResponse(NetIncomingMessage msg)
@@ -327,8 +341,7 @@ namespace SpaceSalvagerBeta.Components.Multiplayer
 		private void BroadcastAddObject(GameObject obj, string sector)
 		{
 			NetOutgoingMessage msg = NetClient.CreateMessage();
-			// No type tag is written before the sector, unlike the messages above, so the receiver
-			// must tell this message apart by some other means.
+			msg.Write("ADD_OBJECT");
 			msg.Write(sector);
 			obj.GetCreationNetworkStream(msg);
 			NetClient.SendMessage(msg, NetDeliveryMethod.ReliableOrdered);

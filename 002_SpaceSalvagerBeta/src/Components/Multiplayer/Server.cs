@@ -188,6 +188,7 @@ namespace SpaceSalvagerBeta.Components.Multiplayer
 
             NetOutgoingMessage msg_out = NetServer.CreateMessage();
             msg_out.Write("REMOVE_OBJECT");
+            msg_out.Write(sector);
             msg_out.Write(tracking_id);
 
             SendMessages(msg_out, sector);
@@ -244,6 +245,7 @@ namespace SpaceSalvagerBeta.Components.Multiplayer
 
                             msg_out = NetServer.CreateMessage();
                             msg_out.Write("ADD_OBJECT");
+                            msg_out.Write(mPlayers[i].Sector);
                             msg_out.Write(GetTrackedObject(object_).Value);
                             object_.GetCreationNetworkStream(msg_out);
                             NetServer.SendMessage(msg_out, mPlayers[i].Connection,
@@ -270,11 +272,11 @@ namespace SpaceSalvagerBeta.Components.Multiplayer
 
         private void PopulationRequest(NetIncomingMessage msg)
         {
-            msg.ReadString();
+            string type = msg.ReadString();
             Space.Space space = Game.GetSpace(msg.ReadString());
             float ammount = msg.ReadFloat();
             int modifier = msg.ReadInt32();
-            switch (msg.ReadString())
+            switch (type)
             {
                 case "Asteroid":
                     space.AddAsteroids((int)ammount, false);
@@ -282,7 +284,7 @@ namespace SpaceSalvagerBeta.Components.Multiplayer
                 case "Salvage":
                     space.AddDebris((int)ammount, false);
                     return;
-                case "Ship":
+                case "SpaceShip":
                     space.AddFighters((int)ammount, modifier, false);
                     return;
                 case "Beacon":

@@ -36,6 +36,12 @@ namespace SpaceSalvagerBeta.Components.Services
 
         private Stopwatch mStopwatch;
 
+        /// <summary>
+        /// An exception from a worker, rethrown by Update on the game thread so that it reaches
+        /// the crash screen.
+        /// </summary>
+        private Exception mWorkerFailure;
+
         public SalvagerGame Game { get { return base.Game as SalvagerGame; } }
 
         public SalvagerServices(SalvagerGame game)
@@ -76,6 +82,9 @@ namespace SpaceSalvagerBeta.Components.Services
         public override void Update(GameTime gameTime)
         {
             base.Update(gameTime);
+
+            if (mWorkerFailure != null)
+                System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(mWorkerFailure).Throw();
 
             ExecuteIUThreads();
 
@@ -159,7 +168,14 @@ namespace SpaceSalvagerBeta.Components.Services
 
             while (true)
             {
-                data.Start();
+                try
+                {
+                    data.Start();
+                }
+                catch (Exception e)
+                {
+                    mWorkerFailure = e;
+                }
 
                 try
                 {

@@ -246,7 +246,9 @@ namespace SpaceSalvagerBeta.Components.Space
 
                         if (in_bounds)
                         {
-                            drawable.Enabled = 
+                            // Particle engines have no render part.
+                            drawable.Enabled = true;
+                            if (drawable.RenderComponent != null)
                                 drawable.RenderComponent.Visible = true;
 
                             if (drawable is SpaceShip && ((SpaceShip)drawable).GetController() is Objects.GameObjects.Controllers.AIController)
@@ -262,6 +264,7 @@ namespace SpaceSalvagerBeta.Components.Space
                             RemoveGameObject(drawable);
                         }
                     };
+                    ExecuteObjectsInParallel(typeof(DrawableObject), check);
 
                     if (camera.Player.IsMasterPlayer())
                     {
@@ -348,7 +351,7 @@ namespace SpaceSalvagerBeta.Components.Space
             // Zoom is the ratio of the first ship sprite's height to this ship's rendered height,
             // so larger ships zoom out. Example: a 64 high reference sprite on a 128 high ship
             // gives 0.5.
-            float zoom = s.Height / (float)ship.RenderComponent.GetBounds().Height;
+            float zoom = bounds.Height / (float)ship.RenderComponent.GetBounds().Height;
             camera.SetZoom(zoom);
             // SetZoom already clamps to 0.5 to 1.0, so these two calls leave the value unchanged;
             // they only restate the same range.

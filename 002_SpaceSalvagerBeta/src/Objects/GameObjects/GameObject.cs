@@ -212,7 +212,7 @@ namespace SpaceSalvagerBeta.Objects.GameObjects
                 
                 // The type name comes first so the receiver knows which class to build before that
                 // class reads the creation fields.
-                msg.Write(GetType().ToString());
+                msg.Write(GetType().Name);
 
                 GetCreationNetworkData(msg);
 

@@ -105,8 +105,8 @@ namespace SpaceSalvagerBeta.Objects.HUDLibrary
 						check = false;
 
 				// The toggle key is only consulted when the owner uses the keyboard.
-				if (!mOwner.Owner.Keyboard && GamePadManager.IsKeyDownExclusive(mToggleKey))
-					check = false;
+				if (mOwner.Owner.Keyboard && GamePadManager.IsKeyDownExclusive(mToggleKey))
+					check = true;
 
 				if (check)
 				{

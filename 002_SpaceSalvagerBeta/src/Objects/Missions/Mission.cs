@@ -107,7 +107,7 @@ namespace SpaceSalvagerBeta.Objects.Missions
                 }
             }
             // Randomly pick destination
-            mDestination = d[Configuration.Random.Next(d.Count)];
+            Destination = d[Configuration.Random.Next(d.Count)];
             mMaxTime = Configuration.Random.Next(MinTime, MaxTime + 1);
             mCurrentTime = 0f;
         }

@@ -39,16 +39,16 @@ namespace SpaceSalvagerBeta.Objects.RenderObjects
         protected override void Update(float delta)
         {
             Rectangle frame = Source;
-            // Frames advance down a column first, then move to the next column, then wrap back to
-            // the start of the bounds.
-            frame.Y += frame.Height;
-            if (frame.Y >= mBounds.Bottom)
+            // Frames advance along a row first, then move to the next row, then wrap back to the
+            // start of the bounds.
+            frame.X += frame.Width;
+            if (frame.X >= mBounds.Right)
             {
-                frame.Y = mBounds.Top;
-                frame.X += frame.Width;
-                if (frame.X >= mBounds.Right)
+                frame.X = mBounds.Left;
+                frame.Y += frame.Height;
+                if (frame.Y >= mBounds.Bottom)
                 {
-                    frame.X = mBounds.Left;
+                    frame.Y = mBounds.Top;
                 }
             }
             Source = frame;          

@@ -217,7 +217,7 @@ namespace SpaceSalvagerBeta.Objects.ResourceObjects
                 case "IRON":
                     mIron = msg.ReadInt32();
                     break;
-                case "HP:":
+                case "HEALTH:":
                     mHP = msg.ReadInt32();
                     break;
                 default:

@@ -224,10 +224,11 @@ namespace SpaceSalvagerBeta.Objects.ResourceObjects
 		{
 			switch (name)
 			{
-				// The values are consumed here without being read into fields, so these counts do
-				// not change on the receiving side.
 				case "ELECTRICALS":
+					this.mElectricals = msg.ReadInt32();
+					break;
 				case "MACHINERY":
+					this.mMachinery = msg.ReadInt32();
 					break;
 
 				case "LOOT_NAME":

@@ -88,9 +88,10 @@ namespace SpaceSalvagerBeta.Objects.GameObjects.Controllers
                 foreach ( Pawn pawn in this.ComponentOwner.FindObjectByType( type ) )
                 {
                     // Cheap squared distance and faction tests run first; the ray trace only runs
-                    // for pawns that pass them, and a null hit means nothing blocks the view.
+                    // for pawns that pass them, and a hit on nothing or on the pawn itself means
+                    // nothing blocks the view.
                     if ( Vector2.DistanceSquared( this.Target.Position, pawn.Position ) < this.ViewRangeSq && pawn.Faction != this.Target.Faction &&
-                        this.Target.PerformRayTrace( this.Target.CollisionComponent.GetCollidingTypes(), pawn, out temp ) == null )
+                        !( this.Target.PerformRayTrace( this.Target.CollisionComponent.GetCollidingTypes(), pawn, out temp ) is DrawableObject h && h != pawn ) )
                     {
                         this.PlayerSeen( pawn );
                         // Leaves only the inner loop, so PlayerSeen may run once more for each

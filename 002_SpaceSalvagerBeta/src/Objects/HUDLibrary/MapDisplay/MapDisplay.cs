@@ -374,7 +374,7 @@ namespace SpaceSalvagerBeta.Objects.HUDLibrary.MapDisplay
                 // At most one pointer per object.
                 foreach (MapPointer mapPointer in this.mMapPointers)
                 {
-                    if (mapPointer.Owner == obj)
+                    if (mapPointer.Target == obj)
                     {
                         return;
                     }

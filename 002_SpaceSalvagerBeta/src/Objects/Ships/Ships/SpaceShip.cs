@@ -297,8 +297,8 @@ namespace SpaceSalvagerBeta.Objects.Ships.Ships
 
         public bool AddCargo(ItemData cargo)
         {
-            // The space check uses cargo Mass, while CargoUsed sums Size.
-            if (CargoSpaceLeft() >= cargo.Mass)
+            // The space check uses cargo Size, the unit CargoUsed sums.
+            if (CargoSpaceLeft() >= cargo.Size)
             {
                 mTemplate.AddCargo(cargo);
                 Mass += cargo.Mass;

@@ -521,9 +521,8 @@ namespace SpaceSalvagerBeta.Objects.Menus.StationMenu.Specifics
 
             for (int index = 0; index < mShip.MaxWeapons; index++)
             {
-                // The weapon label is the character whose code equals the index, not the digit
-                // itself.
-                CreateSlot(safeArea, rotation, mCentre - Position, @"Weapon_" + index, (char) index,
+                // Weapon slots are labelled with their number, counted from 1.
+                CreateSlot(safeArea, rotation, mCentre - Position, @"Weapon_" + index, (char) ('1' + index),
                            DataManager.GetItemColour(typeof (WeaponData)));
 
                 rotation -= gap;

@@ -42,8 +42,8 @@ namespace SpaceSalvagerBeta.Objects.Menus.StationMenu.Specifics
             mMenu = null;
 
             // Category labels double as lookup keys in GetItemArray, so renaming one here requires
-            // the matching case there. The empty entry fills the 2x3 grid.
-            string[,] elements = new string[2, 3] { { "Engines", "Shields", "Armours" }, { "Mass Drivers", "Lasers", "" } };
+            // the matching case there.
+            string[,] elements = new string[2, 3] { { "Engines", "Shields", "Armours" }, { "Mass Drivers", "Lasers", "Plasma Cannons" } };
 
             CreateDisplay(elements, FontManager.GetFont("Arial_Title").Small, position, TextAlignment.TopRight, base.Bounds);
         }

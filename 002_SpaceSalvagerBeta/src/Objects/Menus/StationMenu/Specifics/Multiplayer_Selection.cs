@@ -56,9 +56,9 @@ namespace SpaceSalvagerBeta.Objects.Menus.StationMenu.Specifics
 
             this.Exiting += delegate(object a, EventArgs b)
             {
-                // On exit the client is removed only when no connection is open. A client that
-                // just connected has to stay alive.
-                if (mClient.Peer.ConnectionsCount <= 0)
+                // On exit the client is removed only when no connection is open or pending. A
+                // client that just connected has to stay alive.
+                if (mClient.Peer.ConnectionsCount <= 0 && !mClient.Connecting)
                 {
                     ComponentOwner.Game.Components.Remove(mClient);
                     mClient.Dispose();

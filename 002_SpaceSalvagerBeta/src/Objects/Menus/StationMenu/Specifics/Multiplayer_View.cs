@@ -13,7 +13,6 @@ namespace SpaceSalvagerBeta.Objects.Menus.StationMenu.Specifics
 	/// </summary>
 	public class Multiplayer_View : ButtonMenu
 	{
-		private Rectangle mBounds;
 		private Data_Display mDataDisplay;
 		private TextObject mStatus;
 		private Components.Multiplayer.Entity mEntity;
@@ -69,7 +68,7 @@ namespace SpaceSalvagerBeta.Objects.Menus.StationMenu.Specifics
 			EventHandler no = delegate(object a, EventArgs b) {
 				Visible = true;
 			};
-			Rectangle menuBounds = mBounds;
+			Rectangle menuBounds = Bounds;
 			menuBounds.Width = Configuration.DefaultViewport.TitleSafeArea.Width;
 			SwitchMenus (new YesNoMenu (menuBounds, ComponentOwner, "Exit Server?", new[] {
 				yes,

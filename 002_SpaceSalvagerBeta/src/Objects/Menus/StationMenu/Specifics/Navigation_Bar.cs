@@ -220,6 +220,7 @@ namespace SpaceSalvagerBeta.Objects.Menus.StationMenu.Specifics
                                         if (amount > 0 && ComponentOwner.Player.Player.Credits >= amount)
                                         {
                                             ComponentOwner.Player.Player.Credits -= amount;
+                                            armour.CurrentHealth = armour.GetHealth(ComponentOwner.Player.Player);
                                             SoundManager.GetSoundEffect("construction").Play(SoundManager.EffectsVolume, 0f, 0f);
                                             SoundManager.GetSoundEffect("credits_change").Play(SoundManager.EffectsVolume, 0f, 0f);
                                         }
@@ -260,6 +261,7 @@ namespace SpaceSalvagerBeta.Objects.Menus.StationMenu.Specifics
                                         if (amount > 0 && ComponentOwner.Player.Player.Credits >= amount)
                                         {
                                             ComponentOwner.Player.Player.Credits -= amount;
+                                            ship.CurrentHull = ship.Hull;
                                             SoundManager.GetSoundEffect("construction").Play(SoundManager.EffectsVolume, 0f, 0f);
                                             SoundManager.GetSoundEffect("credits_change").Play(SoundManager.EffectsVolume, 0f, 0f);
                                         }

@@ -226,7 +226,7 @@ namespace SpaceSalvagerBeta.Objects.Ships.Controllers.AIControllers
 
         private float GetFiringSolution()
         {
-            Modules.Weapons.Weapon[] weapons = mTracking.GetWeapons();
+            Modules.Weapons.Weapon[] weapons = Target.GetWeapons();
             float speed = 0;
             int wep_count = 0;
             foreach (Modules.Weapons.Weapon weapon in weapons)

@@ -54,7 +54,7 @@ namespace SpaceSalvagerBeta.Objects.Ships.Controllers.PlayerControllers
             if (GamePadManager.IsButtonDownExclusive(mWeaponCycleDownButton, Player.PlayerIndex))
                 weaponCycle--;
 
-            fire = GamePadManager.IsButtonDownExclusive(mFireButton, Player.PlayerIndex);
+            fire = GamePadManager.IsButtonDown(mFireButton, Player.PlayerIndex);
             flightModeToggle = GamePadManager.IsButtonDownExclusive(mFlightModeToggleButton, Player.PlayerIndex);
 
             // Held D-pad keeps reporting a change on every check. Holding up and down together

@@ -144,9 +144,9 @@ namespace SpaceSalvagerBeta.Objects.Ships.Controllers.PlayerControllers
 
                     Target.Move(direction, speed);
 
-                    // Strafe force is a tenth of current power, so boosting also strengthens
+                    // Strafe force is a quarter of current power, so boosting also strengthens
                     // strafing.
-                    Target.ApplyForce(strafe * Target.Power * 0.1f);
+                    Target.ApplyForce(strafe * Target.Power * PlayerController.StrafeMultiplier);
 
                     if (weapon_cycle != 0)
                     {

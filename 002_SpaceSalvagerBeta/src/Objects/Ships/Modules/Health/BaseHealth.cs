@@ -63,7 +63,7 @@ namespace SpaceSalvagerBeta.Objects.Ships.Modules.Health
 			float change = original - GetDamage (amount, damage);
 			if (change < 0)
 			{
-				change -= original;
+				change = original;
 				Health = 0;
 				return amount-change;
 			}

@@ -10,13 +10,13 @@ namespace SpaceSalvagerBeta.Objects.Data.Ships.Modules.Health
     public class ArmourData : HealthData
     {
         private float mPolarisation;
-        private float mCurrentHealth;
+        private float mCurrentHealth = -1;
         public float CurrentHealth { get { return mCurrentHealth; } set { mCurrentHealth = value; } }
         public ArmourData(StreamReader reader) : base(reader)
         {
-            // Save data leaves no player context, so current armour starts at the base health
-            // before Load lines are applied.
-            mCurrentHealth = GetHealth(null);
+            // This runs after base(reader) has called Load; with no CURRENT_ARMOUR line read, the
+            // armour starts at its base health.
+            if (mCurrentHealth < 0) mCurrentHealth = GetHealth(null);
         }
         public ArmourData(
             float polorisation,

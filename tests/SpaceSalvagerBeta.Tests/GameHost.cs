@@ -1,0 +1,208 @@
+using System;
+using System.Collections.Concurrent;
+using System.IO;
+using System.Runtime.InteropServices;
+using System.Threading;
+
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
+
+using SpaceSalvagerBeta.Games;
+
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
+namespace SpaceSalvagerBeta.Tests
+{
+	/// <summary>
+	/// Runs a real WindowsGame (under Xvfb where there is no display) on a thread of its own, as
+	/// Program.Main would, and lets a test run code on that thread between frames, wait for a
+	/// condition and press keys through SDL's own event queue, which the game reads as a player's
+	/// keyboard. One game at a time: tests do not run in parallel.
+	/// </summary>
+	public sealed class GameHost : IDisposable
+	{
+		private readonly ConcurrentQueue<Action> mActions = new ConcurrentQueue<Action>();
+		private readonly Thread mThread;
+		private Exception mFailure;
+		private volatile bool mRunning = true;
+
+		public WindowsGame Game { get; private set; }
+
+		/// <summary>
+		/// The folder the game runs in (beside its Content) and where it keeps its saves.
+		/// </summary>
+		public static string SaveFolder { get; } = Path.Combine(Path.GetTempPath(), "salvager-tests-" + Environment.ProcessId);
+
+		private GameHost()
+		{
+			ManualResetEventSlim started = new ManualResetEventSlim();
+			mThread = new Thread(() =>
+			{
+				try
+				{
+					Game = new WindowsGame();
+					Game.Components.Add(new Driver(Game, this));
+					started.Set();
+					Game.Run();
+				}
+				catch (Exception e)
+				{
+					mFailure = e;
+					started.Set();
+				}
+				finally
+				{
+					mRunning = false;
+					Game?.Dispose();
+				}
+			});
+			mThread.Start();
+			started.Wait();
+			if (mFailure != null)
+				throw new Exception("The game failed to start", mFailure);
+		}
+
+		public static GameHost Start()
+		{
+			Directory.SetCurrentDirectory(AppContext.BaseDirectory);
+			Environment.SetEnvironmentVariable("SALVAGER_SAVE_DIR", SaveFolder);
+			return new GameHost();
+		}
+
+		/// <summary>
+		/// Runs the action on the game thread at the next update and waits for it.
+		/// </summary>
+		public T Get<T>(Func<WindowsGame, T> function, double seconds = 30)
+		{
+			T result = default(T);
+			Exception error = null;
+			ManualResetEventSlim done = new ManualResetEventSlim();
+			mActions.Enqueue(() =>
+			{
+				try { result = function(Game); }
+				catch (Exception e) { error = e; }
+				done.Set();
+			});
+			while (!done.Wait(50))
+			{
+				if (!mRunning)
+					throw new Exception("The game stopped", mFailure);
+				if ((seconds -= 0.05) < 0)
+					throw new TimeoutException("The game thread did not answer");
+			}
+			if (error != null)
+				throw new Exception("Failed on the game thread", error);
+			return result;
+		}
+
+		public void Do(Action<WindowsGame> action)
+		{
+			Get<bool>(game => { action(game); return true; });
+		}
+
+		/// <summary>
+		/// Waits, frame by frame, until the condition holds on the game thread.
+		/// </summary>
+		public void WaitFor(Func<WindowsGame, bool> condition, double seconds = 60, string what = null)
+		{
+			DateTime end = DateTime.Now.AddSeconds(seconds);
+			while (!Get(condition))
+			{
+				if (DateTime.Now > end)
+					throw new TimeoutException("Timed out waiting for " + (what ?? "the condition"));
+			}
+		}
+
+		public void Frames(int count)
+		{
+			for (int i = 0; i < count; ++i)
+				Do(game => { });
+		}
+
+		public void Hold(Keys key) { PushKey(0x300, key); Frames(3); }
+		public void Release(Keys key) { PushKey(0x301, key); Frames(3); }
+		public void Press(Keys key) { Hold(key); Release(key); }
+
+		public void Dispose()
+		{
+			if (mRunning)
+				mActions.Enqueue(() => Game.Exit());
+			mThread.Join(TimeSpan.FromSeconds(30));
+		}
+
+		/// <summary>
+		/// Puts an SDL key event into SDL's queue; the game's event loop turns it into its
+		/// keyboard state.
+		/// </summary>
+		private static void PushKey(uint type, Keys key)
+		{
+			byte[] e = new byte[56];
+			BitConverter.GetBytes(type).CopyTo(e, 0);
+			e[12] = (byte)(type == 0x300 ? 1 : 0);
+			int code = SdlKeyCode(key);
+			BitConverter.GetBytes(SdlScanCode(key, code)).CopyTo(e, 16);
+			BitConverter.GetBytes(code).CopyTo(e, 20);
+			if (SDL_PushEvent(e) < 0)
+				throw new Exception("SDL_PushEvent failed");
+		}
+
+		private static int SdlScanCode(Keys key, int code)
+		{
+			if (key >= Keys.A && key <= Keys.Z)
+				return 4 + (key - Keys.A);
+			if (key >= Keys.D1 && key <= Keys.D9)
+				return 30 + (key - Keys.D1);
+			switch (key)
+			{
+				case Keys.D0: return 39;
+				case Keys.Enter: return 40;
+				case Keys.Escape: return 41;
+				case Keys.Space: return 44;
+				default: return code & ~0x40000000;
+			}
+		}
+
+		private static int SdlKeyCode(Keys key)
+		{
+			if (key >= Keys.A && key <= Keys.Z)
+				return 'a' + (key - Keys.A);
+			if (key >= Keys.D0 && key <= Keys.D9)
+				return '0' + (key - Keys.D0);
+			switch (key)
+			{
+				case Keys.Enter: return 13;
+				case Keys.Escape: return 27;
+				case Keys.Space: return 32;
+				case Keys.Right: return 0x4000004F;
+				case Keys.Left: return 0x40000050;
+				case Keys.Down: return 0x40000051;
+				case Keys.Up: return 0x40000052;
+				case Keys.PrintScreen: return 0x40000046;
+				case Keys.LeftShift: return 0x400000E1;
+				case Keys.LeftAlt: return 0x400000E2;
+				default: throw new NotSupportedException(key.ToString());
+			}
+		}
+
+		[DllImport("libSDL2-2.0.so.0")]
+		private static extern int SDL_PushEvent(byte[] sdlEvent);
+
+		private class Driver : GameComponent
+		{
+			private readonly GameHost mHost;
+
+			public Driver(Microsoft.Xna.Framework.Game game, GameHost host) : base(game)
+			{
+				mHost = host;
+				UpdateOrder = int.MaxValue;
+			}
+
+			public override void Update(GameTime gameTime)
+			{
+				Action action;
+				while (mHost.mActions.TryDequeue(out action))
+					action();
+			}
+		}
+	}
+}
