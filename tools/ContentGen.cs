@@ -133,24 +133,28 @@ Xnb.Effect(root, "Glow_Effect", 0x5E0004, new string[] { "SourceTexture" }, -1, 
 /// </summary>
 static class Shapes
 {
-    public static float Box(float u, float v) { return 1; }
-    public static float Disc(float u, float v) { return u * u + v * v <= 1 ? 1 : 0; }
-    public static float Glow(float u, float v) { float d = 1 - MathF.Sqrt(u * u + v * v); return d > 0 ? d * d : 0; }
-    public static float Ring(float u, float v) { float d = MathF.Sqrt(u * u + v * v); return d <= 1 && d >= 0.75f ? 1 : 0; }
-    public static float Dashed(float u, float v) { return Ring(u, v) * (((int)MathF.Floor(MathF.Atan2(v, u) * 8 / MathF.PI) & 1) == 0 ? 1 : 0); }
-    public static float Galaxy(float u, float v) { return Math.Max(Dashed(u, v), Disc(u * 3, v * 3)); }
-    public static float Square(float u, float v) { return Math.Abs(u) <= 0.7f && Math.Abs(v) <= 0.7f ? 1 : 0; }
-    public static float Frame(float u, float v) { return Math.Abs(u) >= 0.97f || Math.Abs(v) >= 0.9f ? 1 : 0; }
-    public static float Bar(float u, float v) { return Math.Abs(v) <= 0.2f ? 1 : 0; }
-    public static float Plus(float u, float v) { return Math.Min(Math.Abs(u), Math.Abs(v)) <= 0.25f && Math.Max(Math.Abs(u), Math.Abs(v)) <= 0.9f ? 1 : 0; }
-    public static float Diamond(float u, float v) { return Math.Abs(u) + Math.Abs(v) <= 1 ? 1 : 0; }
-    public static float Triangle(float u, float v) { return Math.Abs(v) <= (1 - u) * 0.5f ? 1 : 0; }
-    public static float Up(float u, float v) { return Triangle(-v, u); }
-    public static float Wedge(float u, float v) { return Math.Abs(v) <= 0.3f + (1 - u) * 0.35f ? 1 : 0; }
-    public static float Lorry(float u, float v) { return Math.Abs(v) <= (u < 0.5f ? 0.8f : 1.6f * (1 - u)) ? 1 : 0; }
-    public static float Pointer(float u, float v) { return u <= v && u + v <= 0.6f ? 1 : 0; }
-    public static float CrossHair(float u, float v) { return Math.Max(Ring(u, v), Math.Min(Math.Abs(u), Math.Abs(v)) <= 0.07f ? 1 : 0); }
-    public static float Rock(float u, float v) { return MathF.Sqrt(u * u + v * v) <= 0.8f + 0.15f * MathF.Cos(5 * MathF.Atan2(v, u)) ? 1 : 0; }
+    public static float Box(float u, float v) => 1;
+    public static float Disc(float u, float v) => u * u + v * v <= 1 ? 1 : 0;
+    public static float Glow(float u, float v)
+    {
+        float d = Math.Max(0, 1 - MathF.Sqrt(u * u + v * v));
+        return d * d;
+    }
+    public static float Ring(float u, float v) => u * u + v * v <= 1 && u * u + v * v >= 0.5625f ? 1 : 0;
+    public static float Dashed(float u, float v) => Ring(u, v) * (((int)MathF.Floor(MathF.Atan2(v, u) * 8 / MathF.PI) & 1) == 0 ? 1 : 0);
+    public static float Galaxy(float u, float v) => Math.Max(Dashed(u, v), Disc(u * 3, v * 3));
+    public static float Square(float u, float v) => Math.Abs(u) <= 0.7f && Math.Abs(v) <= 0.7f ? 1 : 0;
+    public static float Frame(float u, float v) => Math.Abs(u) >= 0.97f || Math.Abs(v) >= 0.9f ? 1 : 0;
+    public static float Bar(float u, float v) => Math.Abs(v) <= 0.2f ? 1 : 0;
+    public static float Plus(float u, float v) => Math.Min(Math.Abs(u), Math.Abs(v)) <= 0.25f && Math.Max(Math.Abs(u), Math.Abs(v)) <= 0.9f ? 1 : 0;
+    public static float Diamond(float u, float v) => Math.Abs(u) + Math.Abs(v) <= 1 ? 1 : 0;
+    public static float Triangle(float u, float v) => Math.Abs(v) <= (1 - u) * 0.5f ? 1 : 0;
+    public static float Up(float u, float v) => Triangle(-v, u);
+    public static float Wedge(float u, float v) => Math.Abs(v) <= 0.3f + (1 - u) * 0.35f ? 1 : 0;
+    public static float Lorry(float u, float v) => Math.Abs(v) <= (u < 0.5f ? 0.8f : 1.6f * (1 - u)) ? 1 : 0;
+    public static float Pointer(float u, float v) => u <= v && u + v <= 0.6f ? 1 : 0;
+    public static float CrossHair(float u, float v) => Math.Max(Ring(u, v), Math.Min(Math.Abs(u), Math.Abs(v)) <= 0.07f ? 1 : 0);
+    public static float Rock(float u, float v) => MathF.Sqrt(u * u + v * v) <= 0.8f + 0.15f * MathF.Cos(5 * MathF.Atan2(v, u)) ? 1 : 0;
 }
 
 /// <summary>

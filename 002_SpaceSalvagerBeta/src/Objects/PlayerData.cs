@@ -239,8 +239,9 @@ namespace SpaceSalvagerBeta.Objects
         }
 
         /// <summary>
-        /// Writes each ship through its own storage, one ACTIVESHIP_DATA block after another, then
-        /// closes the stream.
+        /// Writes each owned ship through its own storage, one ACTIVESHIP_DATA block after
+        /// another, then closes the stream. The ship being flown is not among them until it docks
+        /// (docking also takes off its hull, which cannot be stored).
         /// </summary>
         public void SaveShips(Stream stream)
         {

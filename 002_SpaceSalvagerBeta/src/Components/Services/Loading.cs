@@ -93,6 +93,9 @@ namespace SpaceSalvagerBeta.Components.Services
                     {
                         // Remove the services and stop this...
                         Game.MyServices.ServicesState = MyServices.State.Ended;
+                        // The skip key counts as already held, so the same press does not also
+                        // join a player at the "Press Any Key or Button" prompt.
+                        GamePadManager.KeyboardState = lKeyboardState;
                         // The component removes itself and returns at once, so nothing after this
                         // point touches disposed members.
                         Game.Components.Remove(this);

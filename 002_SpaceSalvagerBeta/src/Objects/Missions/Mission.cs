@@ -94,8 +94,8 @@ namespace SpaceSalvagerBeta.Objects.Missions
             List<SectorData> d = new List<SectorData>();
             foreach (SectorData s in DataManager.Sectors)
             {
-                // The start sector and sectors already in use are never picked.
-                if (s == start || s.InUse) continue; // Skip start
+                // The start sector is never picked.
+                if (s == start) continue; // Skip start
                 // Iterate for any types that math sector data
                 foreach (SectorType t in types)
                 {
@@ -106,6 +106,10 @@ namespace SpaceSalvagerBeta.Objects.Missions
                     }
                 }
             }
+            // Sectors already in use are only picked when every sector of these types is in use.
+            List<SectorData> free = d.FindAll(s => !s.InUse);
+            if (free.Count > 0)
+                d = free;
             // Randomly pick destination
             Destination = d[Configuration.Random.Next(d.Count)];
             mMaxTime = Configuration.Random.Next(MinTime, MaxTime + 1);

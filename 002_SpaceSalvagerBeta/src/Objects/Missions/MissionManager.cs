@@ -59,6 +59,9 @@ namespace SpaceSalvagerBeta.Objects.Missions
 
                 if (mMissions[i].Item2 <= 0)
                 {
+                    // An offer nobody took frees its destination for new missions.
+                    if (mMissions[i].Item1 != null)
+                        mMissions[i].Item1.Destination.InUse = false;
                     // A taken mission (null) is also refilled here once its timer runs out.
                     mMissions[i] = new Tuple<Mission, float>(GenerateMission(), MaxMissionLife);
                 }
