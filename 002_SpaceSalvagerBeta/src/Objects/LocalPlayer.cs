@@ -167,8 +167,10 @@ namespace SpaceSalvagerBeta.Objects
             }
 
             // Each frame is rounded to whole milliseconds before it is added. At 60 fps that is 17
-            // ms per frame instead of 16.67.
-            mPlayer.TimePlayed += TimeSpan.FromMilliseconds( (int)System.Math.Round( delta * 1000f ) );
+            // ms per frame instead of 16.67. The frame that asks for the profile is not counted,
+            // so a new profile still has no play time when it arrives.
+            if ( mState != PlayerState.Loading )
+                mPlayer.TimePlayed += TimeSpan.FromMilliseconds( (int)System.Math.Round( delta * 1000f ) );
         }
 
         private void UpdateInSpace( float delta )
