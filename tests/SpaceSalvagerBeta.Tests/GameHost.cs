@@ -22,7 +22,6 @@ namespace SpaceSalvagerBeta.Tests
 	public sealed class GameHost : IDisposable
 	{
 		private readonly ConcurrentQueue<Action> mActions = new ConcurrentQueue<Action>();
-		private readonly Thread mThread;
 		private Exception mFailure;
 		private volatile bool mRunning = true;
 
@@ -33,10 +32,48 @@ namespace SpaceSalvagerBeta.Tests
 		/// </summary>
 		public static string SaveFolder { get; } = Path.Combine(Path.GetTempPath(), "salvager-tests-" + Environment.ProcessId);
 
+		/// <summary>
+		/// MonoGame and OpenGL belong to the thread that first made a game, so every game of the
+		/// test run is made and run on this one thread, one after another.
+		/// </summary>
+		private static readonly System.Collections.Concurrent.BlockingCollection<Action> mGameThreadWork = StartGameThread();
+
+		private static System.Collections.Concurrent.BlockingCollection<Action> StartGameThread()
+		{
+			System.Collections.Concurrent.BlockingCollection<Action> work = new System.Collections.Concurrent.BlockingCollection<Action>();
+			Thread thread = new Thread(() => { foreach (Action action in work.GetConsumingEnumerable()) action(); });
+			thread.IsBackground = true;
+			thread.Start();
+			return work;
+		}
+
+		/// <summary>
+		/// Runs the action on the game thread and returns once it has started.
+		/// </summary>
+		public static ManualResetEventSlim RunOnGameThread(Action action)
+		{
+			ManualResetEventSlim finished = new ManualResetEventSlim();
+			mGameThreadWork.Add(() =>
+			{
+				try { action(); }
+				finally
+				{
+					// Disposing a game shuts MonoGame's sound down for good; the next game of the
+					// test run starts it again.
+					System.Reflection.FieldInfo sound = typeof(Microsoft.Xna.Framework.Audio.SoundEffect).GetField("_systemState", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic);
+					sound.SetValue(null, Enum.ToObject(sound.FieldType, 0));
+					finished.Set();
+				}
+			});
+			return finished;
+		}
+
+		private readonly ManualResetEventSlim mFinished;
+
 		private GameHost()
 		{
 			ManualResetEventSlim started = new ManualResetEventSlim();
-			mThread = new Thread(() =>
+			mFinished = RunOnGameThread(() =>
 			{
 				try
 				{
@@ -56,10 +93,22 @@ namespace SpaceSalvagerBeta.Tests
 					Game?.Dispose();
 				}
 			});
-			mThread.Start();
 			started.Wait();
 			if (mFailure != null)
 				throw new Exception("The game failed to start", mFailure);
+		}
+
+		/// <summary>
+		/// Starts a game and waits until it has loaded, then skips the loading screen.
+		/// </summary>
+		public static GameHost StartAndSkip()
+		{
+			GameHost host = Start();
+			host.WaitFor(game => game.MyServices != null, what: "loading to finish");
+			host.Frames(5);
+			host.Press(Keys.Enter);
+			host.WaitFor(game => game.MyServices.ServicesState == SpaceSalvagerBeta.Components.Services.MyServices.State.Ended, what: "the skip");
+			return host;
 		}
 
 		public static GameHost Start()
@@ -119,22 +168,38 @@ namespace SpaceSalvagerBeta.Tests
 				Do(game => { });
 		}
 
-		public void Hold(Keys key) { PushKey(0x300, key); Frames(3); }
-		public void Release(Keys key) { PushKey(0x301, key); Frames(3); }
+		/// <summary>
+		/// Pushes the key down and waits until the game's keyboard shows it, then two frames more
+		/// so that every reader of the keyboard has seen it.
+		/// </summary>
+		public void Hold(Keys key)
+		{
+			PushKey(0x300, key);
+			WaitFor(game => Keyboard.GetState().IsKeyDown(key), 10, key + " down");
+			Frames(2);
+		}
+
+		public void Release(Keys key)
+		{
+			PushKey(0x301, key);
+			WaitFor(game => Keyboard.GetState().IsKeyUp(key), 10, key + " up");
+			Frames(2);
+		}
+
 		public void Press(Keys key) { Hold(key); Release(key); }
 
 		public void Dispose()
 		{
 			if (mRunning)
 				mActions.Enqueue(() => Game.Exit());
-			mThread.Join(TimeSpan.FromSeconds(30));
+			mFinished.Wait(TimeSpan.FromSeconds(30));
 		}
 
 		/// <summary>
 		/// Puts an SDL key event into SDL's queue; the game's event loop turns it into its
 		/// keyboard state.
 		/// </summary>
-		private static void PushKey(uint type, Keys key)
+		internal static void PushKey(uint type, Keys key)
 		{
 			byte[] e = new byte[56];
 			BitConverter.GetBytes(type).CopyTo(e, 0);
@@ -142,7 +207,7 @@ namespace SpaceSalvagerBeta.Tests
 			int code = SdlKeyCode(key);
 			BitConverter.GetBytes(SdlScanCode(key, code)).CopyTo(e, 16);
 			BitConverter.GetBytes(code).CopyTo(e, 20);
-			if (SDL_PushEvent(e) < 0)
+			if (SDL_PushEvent(e) != 1)
 				throw new Exception("SDL_PushEvent failed");
 		}
 

@@ -1,4 +1,8 @@
+using System;
+using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Threading;
 
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
@@ -30,6 +34,78 @@ namespace SpaceSalvagerBeta.Tests
 				host.WaitFor(game => game.MyServices.Players.Count == 1, what: "a player to join");
 				Assert.Equal(PlayerIndex.Four, host.Get(game => game.MyServices.Players[0].PlayerIndex));
 			}
+		}
+
+		[Fact]
+		public void PrintScreenSavesTheDisplayBesideTheLog()
+		{
+			using (GameHost host = GameHost.StartAndSkip())
+			{
+				host.Press(Keys.Space);
+				host.WaitFor(game => game.MyServices.ServicesState == MyServices.State.Running, what: "a player to join");
+				string[] before = Directory.GetFiles(".", "Screenshot_*.png");
+				host.Press(Keys.PrintScreen);
+				string shot = Directory.GetFiles(".", "Screenshot_*.png").Except(before).Single();
+				using (FileStream file = File.OpenRead(shot))
+				using (BinaryReader png = new BinaryReader(file))
+				{
+					Assert.Equal(0x474E5089u, png.ReadUInt32());
+					png.ReadBytes(12);
+					Assert.Equal(1280, System.Buffers.Binary.BinaryPrimitives.ReadInt32BigEndian(png.ReadBytes(4)));
+					Assert.Equal(720, System.Buffers.Binary.BinaryPrimitives.ReadInt32BigEndian(png.ReadBytes(4)));
+				}
+				File.Delete(shot);
+			}
+		}
+
+		[Fact]
+		public void AMissingDataFileEndsOnTheCrashScreen()
+		{
+			string folder = Path.Combine(GameHost.SaveFolder, "crash");
+			foreach (string data in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "Content"), "*.*t", SearchOption.AllDirectories))
+				if (Path.GetFileName(data) != "Levels.dat")
+				{
+					string copy = Path.Combine(folder, Path.GetRelativePath(AppContext.BaseDirectory, data));
+					Directory.CreateDirectory(Path.GetDirectoryName(copy));
+					File.Copy(data, copy, true);
+				}
+			string previous = Directory.GetCurrentDirectory();
+			Directory.SetCurrentDirectory(folder);
+			try
+			{
+				MethodInfo main = typeof(SalvagerGame).Assembly.GetType("SpaceSalvagerBeta.Program").GetMethod("Main", BindingFlags.Static | BindingFlags.NonPublic);
+				ManualResetEventSlim program = GameHost.RunOnGameThread(() => main.Invoke(null, new object[] { new string[0] }));
+
+				PropertyInfo instance = typeof(Game).GetProperty("Instance", BindingFlags.Static | BindingFlags.NonPublic);
+				FieldInfo display = typeof(ExceptionGame).GetField("mDisplayMessage", BindingFlags.Instance | BindingFlags.NonPublic);
+				FieldInfo error = typeof(ExceptionGame).GetField("mErrorMessage", BindingFlags.Instance | BindingFlags.NonPublic);
+				FieldInfo font = typeof(ExceptionGame).GetField("mFont", BindingFlags.Instance | BindingFlags.NonPublic);
+				SpinWait.SpinUntil(() => instance.GetValue(null) is ExceptionGame crash && font.GetValue(crash) != null, TimeSpan.FromSeconds(60));
+				ExceptionGame screen = (ExceptionGame)instance.GetValue(null);
+				Thread.Sleep(500);
+				Assert.StartsWith("Due to an unhandled exception", (string)display.GetValue(screen));
+
+				Key(Keys.Y);
+				Assert.Contains("Levels.dat", (string)display.GetValue(screen));
+				Assert.Same(error.GetValue(screen), display.GetValue(screen));
+				Key(Keys.Y);
+				Assert.StartsWith("Due to an unhandled exception", (string)display.GetValue(screen));
+
+				Key(Keys.Escape);
+				Assert.True(program.Wait(TimeSpan.FromSeconds(30)), "Escape closes the crash screen");
+			}
+			finally
+			{
+				Directory.SetCurrentDirectory(previous);
+			}
+		}
+
+		private static void Key(Keys key)
+		{
+			GameHost.PushKey(0x300, key);
+			Thread.Sleep(300);
+			GameHost.PushKey(0x301, key);
+			Thread.Sleep(300);
 		}
 	}
 }

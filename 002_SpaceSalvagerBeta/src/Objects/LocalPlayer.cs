@@ -490,8 +490,9 @@ namespace SpaceSalvagerBeta.Objects
                                     // The ship starts from rest at the station with a full shield.
                                     mActiveShip.ForceImmediateHalt();
 
-                                    manager.AddPlayer( this, station );
+                                    // InSpace first: AddPlayer tells the network client the state.
                                     mState = PlayerState.InSpace;
+                                    manager.AddPlayer( this, station );
                                     // The controller follows the Keyboard property: keyboard
                                     // control only when no gamepad is connected on the keyboard
                                     // index.

@@ -261,7 +261,7 @@ namespace SpaceSalvagerBeta.Components.Multiplayer
 						ReceiveObjectUpdate(msg);
 						break;
 					case "FLUSH_SECTOR":
-						FlushSector(msg.ReadString());
+						FlushSector(msg.ReadString(), msg.ReadInt64());
 						break;
 					default:
 						// An unknown tag throws. MessagePump catches the exception and logs it, so
@@ -332,7 +332,8 @@ namespace SpaceSalvagerBeta.Components.Multiplayer
 		private void ReceiveObjectUpdate(NetIncomingMessage msg)
 		{
 			long id = msg.ReadInt64();
-			if (ObjectTracked(id))
+			// This player's own ship moves by its own controls.
+			if (ObjectTracked(id) && GetTrackedObject(id) != Player.GetPlayerShip())
 			{
 				GetTrackedObject(id).TakeUpdateNetworkStream(msg);
 			}
@@ -348,8 +349,12 @@ namespace SpaceSalvagerBeta.Components.Multiplayer
 		}
 
 
-		private void FlushSector(string sector)
+		private void FlushSector(string sector, long identifier)
 		{
+			// The player's ship is tracked under the server's id for it, so it stays and its shots
+			// name their owner.
+			RemoveTrackedObject(identifier);
+			AddTrackedObject(Player.GetPlayerShip(), identifier);
 			// Any trackable object in the sector that the server hasn't registered gets destroyed.
 			// Locally made copies go unless they were tracked.
 			foreach (GameObject obj in Game.GetSpace(sector).FindObjectByType(typeof(GameObject)))

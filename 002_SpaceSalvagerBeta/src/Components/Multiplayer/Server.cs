@@ -5,6 +5,7 @@ using System.Threading;
 using Lidgren.Network;
 using SpaceSalvagerBeta.Components.Space;
 using SpaceSalvagerBeta.Objects.GameObjects;
+using SpaceSalvagerBeta.Objects.Ships.Shots;
 
 namespace SpaceSalvagerBeta.Components.Multiplayer
 {
@@ -70,6 +71,7 @@ namespace SpaceSalvagerBeta.Components.Multiplayer
             AddMessageTranslator(TranslateConnectionApproval, NetIncomingMessageType.ConnectionApproval);
             AddMessageTranslator(TranslateData, NetIncomingMessageType.Data);
             AddMessageTranslator(TranslateDiscoveryRequest, NetIncomingMessageType.DiscoveryRequest);
+            AddMessageTranslator(TranslateStatusChanged, NetIncomingMessageType.StatusChanged);
 
             NetPeerConfiguration config = new NetPeerConfiguration(Managers.Configuration.GameTitle);
             config.Port = player.Player.Port;
@@ -83,8 +85,10 @@ namespace SpaceSalvagerBeta.Components.Multiplayer
 
             SetPeer(new NetServer(config));
 
-            if (player.ComponentOwner != null)
-                NotifySectorAdded(player.ComponentOwner);
+            // Sectors made before hosting; GetSpace notifies the ones made later.
+            foreach (Microsoft.Xna.Framework.GameComponent component in game.Components)
+                if (component is Space.Space)
+                    NotifySectorAdded((Space.Space)component);
         }
 
         public override void Update(Microsoft.Xna.Framework.GameTime gameTime)
@@ -137,6 +141,11 @@ namespace SpaceSalvagerBeta.Components.Multiplayer
                 if (IsOfTrackableType(args.Object.GetType()))
                     BroadcastRemoveObject(args.Object, (sender as Space.Space).Sector.Name);
             };
+
+            // Objects already there are tracked too, so the players who arrive get them.
+            foreach (GameObject object_ in space.FindObjectByType(typeof(GameObject)))
+                if (IsOfTrackableType(object_) && !ObjectTracked(object_))
+                    BroadcastAddObject(object_, space.Sector.Name);
         }
 
         private void TranslateConnectionApproval(NetIncomingMessage msg)
@@ -183,21 +192,25 @@ namespace SpaceSalvagerBeta.Components.Multiplayer
 
         private void BroadcastRemoveObject(GameObject obj, string sector)
         {
-            long tracking_id = GetTrackedObject(obj).Value;
-            RemoveTrackedObject(obj);
+            long? tracking_id = GetTrackedObject(obj);
+            if (tracking_id == null)
+                return;
 
             NetOutgoingMessage msg_out = NetServer.CreateMessage();
             msg_out.Write("REMOVE_OBJECT");
             msg_out.Write(sector);
-            msg_out.Write(tracking_id);
+            msg_out.Write(tracking_id.Value);
 
-            SendMessages(msg_out, sector);
+            SendMessages(msg_out, sector, obj);
+            RemoveTrackedObject(obj);
         }
 
         private void BroadcastAddObject(GameObject obj, string sector)
         {
-            long ident = System.Threading.Interlocked.Increment(ref mTrackingIdentifier);
-            AddTrackedObject(obj, ident);
+            // A remote player's ship keeps the id of its player.
+            long ident = GetTrackedObject(obj) ?? System.Threading.Interlocked.Increment(ref mTrackingIdentifier);
+            if (!ObjectTracked(obj))
+                AddTrackedObject(obj, ident);
 
             NetOutgoingMessage msg_out = NetServer.CreateMessage();
             msg_out.Write("ADD_OBJECT");
@@ -205,7 +218,7 @@ namespace SpaceSalvagerBeta.Components.Multiplayer
             msg_out.Write(ident);
             obj.GetCreationNetworkStream(msg_out);
 
-            SendMessages(msg_out, sector);
+            SendMessages(msg_out, sector, obj);
         }
 
         private void PlayerChanged(NetIncomingMessage msg)
@@ -234,13 +247,14 @@ namespace SpaceSalvagerBeta.Components.Multiplayer
                         NetOutgoingMessage msg_out = NetServer.CreateMessage();
                         msg_out.Write("FLUSH_SECTOR");
                         msg_out.Write(mPlayers[i].Sector);
+                        msg_out.Write(mPlayers[i].ShipIdentifier);
                         NetServer.SendMessage(msg_out, mPlayers[i].Connection, 
                             NetDeliveryMethod.ReliableUnordered);
 
                         Space.Space current_space = Game.GetSpace(mPlayers[i].Sector);
                         foreach (GameObject object_ in current_space.FindObjectByType(typeof(GameObject)))
                         {
-                            if (!ObjectTracked(object_))
+                            if (!ObjectTracked(object_) || object_ == tracked)
                                 continue;
 
                             msg_out = NetServer.CreateMessage();
@@ -256,6 +270,21 @@ namespace SpaceSalvagerBeta.Components.Multiplayer
 
                     break;
                 }
+            }
+        }
+
+        /// <summary>
+        /// A player who leaves is dropped with the copy of its ship.
+        /// </summary>
+        private void TranslateStatusChanged(NetIncomingMessage msg)
+        {
+            PlayerInfo? info = FindPlayer(msg.SenderConnection);
+            if (info != null && (NetConnectionStatus)msg.ReadByte() == NetConnectionStatus.Disconnected)
+            {
+                GameObject ship = GetTrackedObject(info.Value.ShipIdentifier);
+                if (ship != null)
+                    Game.GetSpace(info.Value.Sector).RemoveGameObject(ship);
+                mPlayers.Remove(info.Value);
             }
         }
 
@@ -330,9 +359,19 @@ namespace SpaceSalvagerBeta.Components.Multiplayer
             return null;
         }
 
-        private void SendMessages(NetOutgoingMessage msg, string sector)
+        /// <summary>
+        /// Sends to the players in the sector but the one whose ship the object is or fired it.
+        /// </summary>
+        private void SendMessages(NetOutgoingMessage msg, string sector, GameObject obj)
         {
-            SendMessages(new NetOutgoingMessage[] { msg }, sector);
+            Shot shot = obj as Shot;
+            LaserShot laser = obj as LaserShot;
+            GameObject ship = shot != null ? shot.ShipOwner : laser != null ? laser.Owner : obj;
+            List<NetConnection> connections = new List<NetConnection>();
+            foreach (PlayerInfo info in ForEachPlayer(sector))
+                if (ship == null || GetTrackedObject(info.ShipIdentifier) != ship)
+                    connections.Add(info.Connection);
+            NetServer.SendMessage(msg, connections, NetDeliveryMethod.ReliableUnordered, 0);
         }
 
         private void SendMessages(NetOutgoingMessage[] messages, string sector)

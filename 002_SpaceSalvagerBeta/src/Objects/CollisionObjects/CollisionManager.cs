@@ -45,9 +45,9 @@ namespace SpaceSalvagerBeta.Objects.CollisionObjects
     /// <param name="gameTime">A reference to the game time should be provided</param>
     public override void Update( GameTime gameTime )
     {
-      // Multiplayer clients skip detection entirely.
-      if ( Game.MultiplayerClient != null )
-        return;
+      // A multiplayer client tests only stations and gates, to dock and jump; the server tests
+      // the rest.
+      bool client = Game.MultiplayerClient != null;
 
       // A snapshot of the component list, so a level added or removed during a collision callback
       // does not break the loop.
@@ -57,7 +57,7 @@ namespace SpaceSalvagerBeta.Objects.CollisionObjects
       foreach ( GameComponent component in components )
       {
         if ( component.Enabled && component is Level )
-          CheckCollision( component as Level );
+          CheckCollision( component as Level, client );
       }
     }
 
@@ -65,7 +65,8 @@ namespace SpaceSalvagerBeta.Objects.CollisionObjects
     /// Checks for collision amongst respective objects in a level
     /// </summary>
     /// <param name="level">A reference to a level object should be provided</param>
-    private void CheckCollision( Level level )
+    /// <param name="client">Whether only stations and gates are tested</param>
+    private void CheckCollision( Level level, bool client )
     {
       CircularCollision[] objects = new CircularCollision[0];
       {
@@ -90,7 +91,7 @@ namespace SpaceSalvagerBeta.Objects.CollisionObjects
       // each pair is tested from both sides, and both objects refresh when they collide.
       Parallel.For( 0, objects.Length, ( i ) =>
       {
-        if ( objects[i].Enabled )
+        if ( objects[i].Enabled && ( !client || objects[i].Owner is OrbitalObjects.Interactable ) )
         {
           for ( int j = 0; j < objects.Length; j++ )
           {

@@ -197,7 +197,7 @@ namespace SpaceSalvagerBeta.Objects.GameObjects
         /// <returns>The network message for updating.</returns>
         protected virtual void GetUpdateNetworkData(NetOutgoingMessage msg)
         {
-            throw new System.NotSupportedException();
+            // Nothing at this level: every subclass chain ends here.
         }
 
         /// <summary>
@@ -236,7 +236,7 @@ namespace SpaceSalvagerBeta.Objects.GameObjects
         /// </summary>
         protected virtual void GetCreationNetworkData(NetOutgoingMessage msg)
         {
-            throw new System.NotSupportedException();
+            // Nothing at this level: every subclass chain ends here.
         }
 
         /// <summary>

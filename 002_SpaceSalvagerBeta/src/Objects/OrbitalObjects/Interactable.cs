@@ -149,9 +149,11 @@ namespace SpaceSalvagerBeta.Objects.OrbitalObjects
             // root.
             if (ship.FindDistanceSquared(this) <= mDockRangeSq)
             {
+                // Docking opens menus, whose graphics resources MonoGame makes on the game thread
+                // only, which waits for this tick: the handlers run there after this frame's ticks.
                 if (mOnDock != null)
                 {
-                    mOnDock(ship, null);
+                    ComponentOwner.Game.SalvagerServices.QueueUIThread(ComponentOwner, delegate { mOnDock(ship, null); });
                 }
                 return true;
             }

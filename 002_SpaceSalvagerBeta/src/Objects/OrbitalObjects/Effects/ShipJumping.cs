@@ -90,12 +90,18 @@ namespace SpaceSalvagerBeta.Objects.OrbitalObjects.Effects
 					menu.Dispose();
 				}
 
-				// Jump target.
-				ComponentOwner.JumpPlayer(controller.Player, mTarget);
+				// Jump target. The target sector may be built now, and MonoGame makes graphics
+				// resources on the game thread only, which waits for this tick: the jump runs
+				// there after this frame's ticks.
+				var space = ComponentOwner;
+				space.Game.SalvagerServices.QueueUIThread(space, delegate
+				{
+					space.JumpPlayer(controller.Player, mTarget);
 
-				// Re-enable the ship's controller and bring him back to life.
-				mShip.GetController().Enabled = true;
-				mShip.RenderComponent.Fade = 1;
+					// Re-enable the ship's controller and bring him back to life.
+					mShip.GetController().Enabled = true;
+					mShip.RenderComponent.Fade = 1;
+				});
 
 				// The effect was added to the sender's owner separately, so it has to be destroyed
 				// separately or it would stay in that sector.

@@ -1,6 +1,7 @@
 using System;
 using Microsoft.Xna.Framework;
 using Lidgren.Network;
+using Lidgren.Network.Xna;
 using SpaceSalvagerBeta.Objects.GameObjects;
 using SpaceSalvagerBeta.Objects.Ships.Ships;
 using Microsoft.Xna.Framework.Graphics;
@@ -182,6 +183,9 @@ namespace SpaceSalvagerBeta.Objects.Ships.Shots
             // The owner is sent as its multiplayer tracking id, which the receiver turns back into
             // the ship. If the owner is not a SpaceShip there, mShipOwner becomes null.
             msg.Write(ComponentOwner.Game.MultiplayerEntity.GetTrackedObject(mShipOwner).Value);
+            msg.Write("WEAPON");
+            msg.Write(mWeapon.Name);
+            msg.Write(RenderComponent.Scale);
         }
 
         protected override void TakeUpdateNetworkData(string name, NetIncomingMessage msg)
@@ -209,6 +213,16 @@ namespace SpaceSalvagerBeta.Objects.Ships.Shots
                     break;
                 case "OWNED_ID":
                     mShipOwner = ComponentOwner.Game.MultiplayerEntity.GetTrackedObject(msg.ReadInt64()) as SpaceShip;
+                    break;
+                case "WEAPON":
+                    // The look and the hits the weapon gives its own shots.
+                    mWeapon = (WeaponData)DataManager.GetItem(msg.ReadString()).Clone();
+                    RenderComponent = mWeapon is PlasmaCannonData
+                        ? new SpriteAnimation(0.125f, mWeapon.SpritePath, this, 0.5f, Vector2.One, Color.White, SpriteEffects.None, 0f)
+                        : new Sprite(mWeapon.SpritePath, this, 0.5f);
+                    RenderComponent.Scale = msg.ReadVector2();
+                    CollisionComponent = new PolygonCollision(this);
+                    CollisionComponent.AddTypeToCollideWith(typeof(Pawn));
                     break;
                 default:
                     base.TakeCreationNetworkData(name, msg);
