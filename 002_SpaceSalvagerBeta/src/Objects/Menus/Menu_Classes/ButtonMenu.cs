@@ -70,8 +70,8 @@ namespace SpaceSalvagerBeta.Objects.Menus.Menu_Classes
         private Color mInactiveColour;
 
         /// <summary>
-        /// A dynamic grid scrolls to keep the focused button inside the display area and hides the
-        /// buttons that lie outside it, so long lists fit their area.
+        /// A dynamic grid scrolls up and down to keep the focused button inside the display area
+        /// and hides the buttons above or below it, so long lists fit their area.
         /// </summary>
         private bool mDynamic;
         public bool Dynamic
@@ -412,8 +412,8 @@ namespace SpaceSalvagerBeta.Objects.Menus.Menu_Classes
         }
 
         /// <summary>
-        /// Shifts every button so the focused one lies inside the display area, then shows only the
-        /// buttons that lie wholly inside it.
+        /// Shifts every button up or down so the focused one lies inside the display area, then
+        /// shows only the buttons whose top and bottom lie inside it.
         /// </summary>
         private void Scroll()
         {
@@ -423,8 +423,6 @@ namespace SpaceSalvagerBeta.Objects.Menus.Menu_Classes
             Rectangle focus = GetButtonBounds(mHighlighted);
             Vector2 shift = Vector2.Zero;
 
-            if (focus.Right > mDisplayBounds.Right) shift.X = mDisplayBounds.Right - focus.Right;
-            if (focus.Left < mDisplayBounds.Left) shift.X = mDisplayBounds.Left - focus.Left;
             if (focus.Bottom > mDisplayBounds.Bottom) shift.Y = mDisplayBounds.Bottom - focus.Bottom;
             if (focus.Top < mDisplayBounds.Top) shift.Y = mDisplayBounds.Top - focus.Top;
 
@@ -435,7 +433,8 @@ namespace SpaceSalvagerBeta.Objects.Menus.Menu_Classes
 
                 button.Position += shift;
 
-                bool visible = mDisplayBounds.Contains(GetButtonBounds(button));
+                Rectangle bounds = GetButtonBounds(button);
+                bool visible = bounds.Top >= mDisplayBounds.Top && bounds.Bottom <= mDisplayBounds.Bottom;
                 foreach (RenderObject r in button.ForEachComponent<RenderObject>())
                     r.Visible = visible;
             }
