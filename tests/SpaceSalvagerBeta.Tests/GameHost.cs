@@ -111,6 +111,18 @@ namespace SpaceSalvagerBeta.Tests
 			return host;
 		}
 
+		/// <summary>
+		/// Starts a game, skips the loading screen and joins with a key; the new profile arrives
+		/// in space in its first ship, with the tutorial. Waits until the player is there.
+		/// </summary>
+		public static GameHost StartInSpace()
+		{
+			GameHost host = StartAndSkip();
+			host.Press(Keys.Space);
+			host.WaitFor(game => game.MyServices.Players.Count == 1 && game.MyServices.Players[0].State == SpaceSalvagerBeta.Objects.LocalPlayer.PlayerState.InSpace, what: "the player in space");
+			return host;
+		}
+
 		public static GameHost Start()
 		{
 			Directory.SetCurrentDirectory(AppContext.BaseDirectory);

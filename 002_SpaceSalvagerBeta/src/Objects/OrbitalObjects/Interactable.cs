@@ -151,8 +151,10 @@ namespace SpaceSalvagerBeta.Objects.OrbitalObjects
             {
                 // Docking opens menus, whose graphics resources MonoGame makes on the game thread
                 // only, which waits for this tick: the handlers run there after this frame's ticks.
+                // Until then the controller is off, so no new beam docks the ship a second time.
                 if (mOnDock != null)
                 {
+                    ship.GetController().Enabled = false;
                     ComponentOwner.Game.SalvagerServices.QueueUIThread(ComponentOwner, delegate { mOnDock(ship, null); });
                 }
                 return true;
