@@ -518,9 +518,13 @@ namespace SpaceSalvagerBeta.Objects
 
         public void Save(EventHandler<PlayerData> onLoadedEvent)
         {
+            // A station menu under the picker is paused too, so that its menus do not also take
+            // the picker's keys (its Escape would close a menu and archive the controls).
+            StationMenu station = GetStationMenu();
             EventHandler<PlayerData> action = delegate(object sender, PlayerData args)
             {
                 Enabled = true;
+                if ( station != null ) station.Enabled = true;
             };
 
             // The caller's handler runs first, then this one re-enables the player once saving
@@ -529,6 +533,7 @@ namespace SpaceSalvagerBeta.Objects
             else onLoadedEvent = action;
 
             Enabled = false;
+            if ( station != null ) station.Enabled = false;
             mPlayer.Save(onLoadedEvent);
         }
         public void LeaveGame()

@@ -144,7 +144,7 @@ namespace SpaceSalvagerBeta.Objects.Missions
                 mPlayer.GetPlayerShip().DetachComponent(this);
             // Remove self from local player missions
             mPlayer.RemoveMission(this);
-            GetDestination().InUse = false;
+            ComponentOwner.Game.MissionManager.FreeDestination(this);
         }
         /// <summary>
         /// Gets the destination <see cref="Space"/> instance in this instances game.

@@ -61,7 +61,7 @@ namespace SpaceSalvagerBeta.Objects.Missions
                 {
                     // An offer nobody took frees its destination for new missions.
                     if (mMissions[i].Item1 != null)
-                        mMissions[i].Item1.Destination.InUse = false;
+                        FreeDestination(mMissions[i].Item1);
                     // A taken mission (null) is also refilled here once its timer runs out.
                     mMissions[i] = new Tuple<Mission, float>(GenerateMission(), MaxMissionLife);
                 }
@@ -128,6 +128,19 @@ namespace SpaceSalvagerBeta.Objects.Missions
                     mMissions[i] = new Tuple<Mission, float>(null, mMissions[i].Item2);
                 }
             }
+        }
+
+        /// <summary>
+        /// Frees the mission's destination for new missions and for Space.Reset, unless another
+        /// offer or a player's mission still goes there.
+        /// </summary>
+        public void FreeDestination(Mission mission)
+        {
+            List<Mission> missions = new List<Mission>(GetMissions());
+            foreach (LocalPlayer player in Game.MyServices.Players)
+                missions.AddRange(player.GetMissions());
+            if (!missions.Exists(m => m != null && m != mission && m.Destination == mission.Destination))
+                mission.Destination.InUse = false;
         }
 
         #endregion
