@@ -195,8 +195,10 @@ namespace SpaceSalvagerBeta.Tests
 				Vector3 health = host.Get(game => pirates[0].GetHealth());
 				float shield = host.Get(game => Ship(game).GetEquipment<Shield>().Health);
 
-				// Space fires the fitted mass driver at the one ahead; the one behind attacks.
-				Input(host, 60, new Point(940, 360), keys: Keys.Space);
+				// Space fires the fitted mass driver at the one ahead (once the ship has turned to it);
+				// the one behind attacks.
+				for (int i = 0; i < 30 && host.Get(game => pirates[0].GetHealth().Length() >= health.Length()); i++)
+					Input(host, 10, new Point(940, 360), keys: Keys.Space);
 				Assert.True(host.Get(game => pirates[0].GetHealth().Length() < health.Length()), "the shots hit");
 				host.WaitFor(game => Ship(game).GetEquipment<Shield>().Health < shield, 60, "the pirate to attack");
 				Assert.Contains("Low_Action", host.Get(game => Music()));

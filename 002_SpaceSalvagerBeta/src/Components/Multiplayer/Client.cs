@@ -242,8 +242,7 @@ namespace SpaceSalvagerBeta.Components.Multiplayer
 
 
 		/// <summary>
-		/// Runs on the message pump task, not the game thread. Messages that arrive before the
-		/// client is Connected are dropped without being read.
+		/// Messages that arrive before the client is Connected are dropped without being read.
 		/// </summary>
 		private void TranslateData(NetIncomingMessage msg)
 		{
@@ -264,8 +263,8 @@ namespace SpaceSalvagerBeta.Components.Multiplayer
 						FlushSector(msg.ReadString(), msg.ReadInt64());
 						break;
 					default:
-						// An unknown tag throws. MessagePump catches the exception and logs it, so
-						// the message is discarded.
+						// An unknown tag throws. The game thread's queue logs the exception, so the
+						// message is discarded.
 						throw new NotSupportedException();
 				}
 			}
@@ -351,17 +350,18 @@ namespace SpaceSalvagerBeta.Components.Multiplayer
 
 		private void FlushSector(string sector, long identifier)
 		{
-			// The player's ship is tracked under the server's id for it, so it stays and its shots
-			// name their owner.
+			// The player's ship is tracked under the server's id for it, so that its shots name
+			// their owner.
 			RemoveTrackedObject(identifier);
 			AddTrackedObject(Player.GetPlayerShip(), identifier);
-			// Any trackable object in the sector that the server hasn't registered gets destroyed.
-			// Locally made copies go unless they were tracked.
+			// Every other trackable object in the sector goes, copies kept from earlier too: the
+			// server sends all of its own next.
 			foreach (GameObject obj in Game.GetSpace(sector).FindObjectByType(typeof(GameObject)))
 			{
-				if (IsOfTrackableType(obj) && !ObjectTracked(obj))
+				if (IsOfTrackableType(obj) && obj != Player.GetPlayerShip())
 				{
 					obj.Destroy();
+					RemoveTrackedObject(obj);
 				}
 			}
 		}

@@ -96,8 +96,9 @@ namespace SpaceSalvagerBeta.Components.Multiplayer
 		}
 
 		/// <summary>
-		/// Runs on a background task started by SetPeer. A translator's exception is logged so the
-		/// loop keeps running.
+		/// Runs on a background task started by SetPeer. Translators change sectors and their
+		/// objects, so each runs on the game thread, in the order the messages came; a
+		/// translator's exception is logged there.
 		/// </summary>
 		private void MessagePump()
 		{
@@ -111,7 +112,7 @@ namespace SpaceSalvagerBeta.Components.Multiplayer
 				{
 					try
 					{
-						mMessageTranslators[msg.MessageType](msg);
+						Game.SalvagerServices.QueueUIThread(this, delegate { mMessageTranslators[msg.MessageType](msg); });
 					}
 					catch (Exception e)
 					{

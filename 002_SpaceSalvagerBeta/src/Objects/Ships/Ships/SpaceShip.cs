@@ -345,9 +345,12 @@ namespace SpaceSalvagerBeta.Objects.Ships.Ships
             switch (name)
             {
                 case "SHIP_NAME":
-                    // Creation data carries only the template name. The ship rebuilds its full
-                    // data from DataManager on the receiving side.
+                    // Creation data carries the template name, then each fitting by name. The
+                    // ship rebuilds them from DataManager on the receiving side.
                     SetShipData(new ActiveShipData(DataManager.GetItem(msg.ReadString()) as TemplateShipData));
+                    break;
+                case "EQUIPMENT":
+                    AttachEquipment(DataManager.GetItem(msg.ReadString()).Clone());
                     break;
                 default:
                     base.TakeCreationNetworkData(name, msg);
@@ -526,10 +529,19 @@ namespace SpaceSalvagerBeta.Objects.Ships.Ships
 
         protected override void GetCreationNetworkData(NetOutgoingMessage msg)
         {
-            base.GetCreationNetworkData(msg);
-
+            // The ship and its fittings come before the XP, which fitting counts again.
             msg.Write("SHIP_NAME");
             msg.Write(mTemplate.Name);
+            foreach (Equipment equipment in ForEachComponent<Equipment>())
+            {
+                if (!(equipment is Hull))
+                {
+                    msg.Write("EQUIPMENT");
+                    msg.Write(equipment.TemplateData.Name);
+                }
+            }
+
+            base.GetCreationNetworkData(msg);
         }
 
         protected override void Damaged(float damage, DamageType type, Vector2 location, Pawn sender)
