@@ -195,11 +195,13 @@ namespace SpaceSalvagerBeta.Tests
 				Vector3 health = host.Get(game => pirates[0].GetHealth());
 				float shield = host.Get(game => Ship(game).GetEquipment<Shield>().Health);
 
-				// Space fires the fitted mass driver at the one ahead (once the ship has turned to it);
-				// the one behind attacks.
-				for (int i = 0; i < 30 && host.Get(game => pirates[0].GetHealth().Length() >= health.Length()); i++)
-					Input(host, 10, new Point(940, 360), keys: Keys.Space);
-				Assert.True(host.Get(game => pirates[0].GetHealth().Length() < health.Length()), "the shots hit");
+				// With the pointer on the one ahead, held Space fires the fitted mass driver at it; the
+				// one behind attacks.
+				host.Do(game => Mouse.SetPosition(940, 360));
+				host.WaitFor(game => GamePadManager.MouseState.Position == new Point(940, 360), 10, "the pointer");
+				host.Hold(Keys.Space);
+				host.WaitFor(game => pirates[0].GetHealth().Length() < health.Length(), 60, "the shots to hit");
+				host.Release(Keys.Space);
 				host.WaitFor(game => Ship(game).GetEquipment<Shield>().Health < shield, 60, "the pirate to attack");
 				Assert.Contains("Low_Action", host.Get(game => Music()));
 

@@ -256,6 +256,9 @@ namespace SpaceSalvagerBeta.Objects.Menus.PlayerMenu.Specifics
           // of the component list.
           for ( int i = texts.GetLength( 1 ) - 1; i >= 0; i-- )
           {
+            if ( texts[0, i] == null )
+              continue;
+
             texts[0, i].Position = new Vector2( position.X + border + texts[0, i].RenderComponent.Centre.X, yColumn[i] );
             DetachComponent( texts[0, i] );
             AttachComponent( texts[0, i] );
