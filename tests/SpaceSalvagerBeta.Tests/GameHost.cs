@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.IO;
+using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading;
 
@@ -8,6 +9,9 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 
 using SpaceSalvagerBeta.Games;
+using SpaceSalvagerBeta.Objects;
+using SpaceSalvagerBeta.Objects.Menus.StationMenu;
+using SpaceSalvagerBeta.Objects.OrbitalObjects;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
@@ -26,6 +30,30 @@ namespace SpaceSalvagerBeta.Tests
 		private volatile bool mRunning = true;
 
 		public WindowsGame Game { get; private set; }
+
+		public static LocalPlayer Player(WindowsGame game) => game.MyServices.Players[0];
+
+		/// <summary>
+		/// The station of the player's sector: its first interactable that is not a gate.
+		/// </summary>
+		public static Interactable Station(WindowsGame game) => Player(game).ComponentOwner.FindObjectByType(typeof(Interactable)).Cast<Interactable>().First(i => !(i is JumpGate));
+
+		/// <summary>
+		/// The HUD's floating and big messages now on screen.
+		/// </summary>
+		public static string[] Messages(WindowsGame game) => Player(game).GetHUD().FindObjectByType(typeof(FadingMessage)).Cast<FadingMessage>().Select(m => m.RenderComponent.RenderText).ToArray();
+
+		/// <summary>
+		/// Launches the first ship as the Hangar Bay's Launch does: undocks, then closes the station
+		/// menu.
+		/// </summary>
+		public static void Launch(WindowsGame game)
+		{
+			StationMenu menu = Player(game).GetStationMenu();
+			Xunit.Assert.True(Player(game).Undock(Player(game).Player.GetShips()[0]));
+			game.Components.Remove(menu);
+			menu.Dispose();
+		}
 
 		/// <summary>
 		/// The folder the game runs in (beside its Content) and where it keeps its saves.

@@ -27,6 +27,8 @@ using SpaceSalvagerBeta.Objects.Missions;
 using SpaceSalvagerBeta.Objects.OrbitalObjects;
 using SpaceSalvagerBeta.Objects.RenderObjects;
 
+using static SpaceSalvagerBeta.Tests.GameHost;
+
 namespace SpaceSalvagerBeta.Tests
 {
 	/// <summary>
@@ -325,7 +327,7 @@ namespace SpaceSalvagerBeta.Tests
 		{
 			if (host.Get(game => Player(game).State == LocalPlayer.PlayerState.InSpace))
 			{
-				host.Do(game => Player(game).GetPlayerShip().Position = Player(game).ComponentOwner.FindObjectByType(typeof(Interactable)).Cast<Interactable>().First(i => !(i is JumpGate)).Position + new Vector2(100, 0));
+				host.Do(game => Player(game).GetPlayerShip().Position = Station(game).Position + new Vector2(100, 0));
 				host.Hold(Keys.LeftAlt);
 				host.WaitFor(game => Player(game).State == LocalPlayer.PlayerState.Docked, 90, "docking");
 				host.Release(Keys.LeftAlt);
@@ -424,8 +426,6 @@ namespace SpaceSalvagerBeta.Tests
 
 		private static string[] Texts(ButtonMenu menu) => menu.ForEachComponent<TextObject>().Select(Label).ToArray();
 
-		internal static LocalPlayer Player(WindowsGame game) => game.MyServices.Players[0];
-
 		private static PlayerData Data(WindowsGame game) => Player(game).Player;
 
 		private static object Field(object owner, string name) => owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
@@ -442,18 +442,18 @@ namespace SpaceSalvagerBeta.Tests
 			using (GameHost host = GameHost.StartInSpace())
 			{
 				MenuTests.ToPlayerMenu(host);
-				Assert.False(host.Get(game => MenuTests.Player(game).GetHUD().Visible));
+				Assert.False(host.Get(game => Player(game).GetHUD().Visible));
 				MenuTests.Choose(host, "Ship Panel");
-				Assert.True(host.Get(game => MenuTests.Player(game).GetPlayerMenu().FindObjectByType(typeof(Hangar_Bay)).Cast<Hangar_Bay>().Single().Ship == MenuTests.Player(game).GetPlayerShip().Template));
+				Assert.True(host.Get(game => Player(game).GetPlayerMenu().FindObjectByType(typeof(Hangar_Bay)).Cast<Hangar_Bay>().Single().Ship == Player(game).GetPlayerShip().Template));
 
 				// The destination's route shows on the HUD, hidden while the menu is open.
 				MenuTests.ToPlayerMenu(host);
 				MenuTests.Choose(host, "Constellation Map");
 				MenuTests.Choose(host, "Outer Ring");
 				MenuTests.Choose(host, "Vanaheim");
-				Assert.Equal("Vanaheim", host.Get(game => MenuTests.Player(game).Destination));
+				Assert.Equal("Vanaheim", host.Get(game => Player(game).Destination));
 				Assert.Contains(host.Get(game => ((List<MapPointer>)typeof(MapDisplay).GetField("mMapPointers", BindingFlags.NonPublic | BindingFlags.Instance)
-					.GetValue(MenuTests.Player(game).GetHUD().FindComponent(typeof(MapDisplay)))).Select(p => p.Text).ToArray()), t => t != null && t.EndsWith("Destination - Vanaheim"));
+					.GetValue(Player(game).GetHUD().FindComponent(typeof(MapDisplay)))).Select(p => p.Text).ToArray()), t => t != null && t.EndsWith("Destination - Vanaheim"));
 
 				// Yes quits: Enter is let go as the game exits, before SDL closes.
 				MenuTests.ToPlayerMenu(host);

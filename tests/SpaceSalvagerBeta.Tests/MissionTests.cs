@@ -12,11 +12,11 @@ using SpaceSalvagerBeta.Objects;
 using SpaceSalvagerBeta.Objects.Data;
 using SpaceSalvagerBeta.Objects.GameObjects;
 using SpaceSalvagerBeta.Objects.HUDLibrary.MapDisplay;
-using SpaceSalvagerBeta.Objects.Menus.StationMenu;
 using SpaceSalvagerBeta.Objects.Missions;
-using SpaceSalvagerBeta.Objects.OrbitalObjects;
 using SpaceSalvagerBeta.Objects.ResourceObjects;
 using SpaceSalvagerBeta.Objects.Ships.Ships;
+
+using static SpaceSalvagerBeta.Tests.GameHost;
 
 namespace SpaceSalvagerBeta.Tests
 {
@@ -271,14 +271,7 @@ namespace SpaceSalvagerBeta.Tests
 			}
 		}
 
-		private static LocalPlayer Player(WindowsGame game) { return game.MyServices.Players[0]; }
-
 		private static Space Here(WindowsGame game) { return (Space)Player(game).ComponentOwner; }
-
-		private static Interactable Station(WindowsGame game)
-		{
-			return Here(game).FindObjectByType(typeof(Interactable)).Cast<Interactable>().First(i => !(i is JumpGate));
-		}
 
 		/// <summary>
 		/// A mission from the player's station, owned by the manager as its offers are.
@@ -321,29 +314,11 @@ namespace SpaceSalvagerBeta.Tests
 			host.WaitFor(game => Player(game).State == LocalPlayer.PlayerState.Docked, what: "docking");
 		}
 
-		/// <summary>
-		/// Launches the first ship as the Hangar Bay's Launch does.
-		/// </summary>
-		private static void Launch(WindowsGame game)
-		{
-			Assert.True(Player(game).Undock(Player(game).Player.GetShips()[0]));
-			foreach (StationMenu menu in game.Components.OfType<StationMenu>().ToArray())
-			{
-				game.Components.Remove(menu);
-				menu.Dispose();
-			}
-		}
-
 		private static DrawableObject[] Targets(WindowsGame game, Type type)
 		{
 			Mission mission = Player(game).GetMissions().FirstOrDefault();
 			Space space = mission == null ? Here(game) : game.GetSpace(mission.Destination.Name);
 			return space.FindObjectByType(type).Cast<DrawableObject>().Where(o => o != Player(game).GetPlayerShip()).ToArray();
-		}
-
-		private static string[] Messages(WindowsGame game)
-		{
-			return Player(game).GetHUD().FindObjectByType(typeof(FadingMessage)).Cast<FadingMessage>().Select(m => m.RenderComponent.RenderText).ToArray();
 		}
 
 		/// <summary>

@@ -30,6 +30,8 @@ using SpaceSalvagerBeta.Objects.Ships.Modules.Weapons;
 using SpaceSalvagerBeta.Objects.Ships.Ships;
 using SpaceSalvagerBeta.Objects.Ships.Shots;
 
+using static SpaceSalvagerBeta.Tests.GameHost;
+
 namespace SpaceSalvagerBeta.Tests
 {
 	/// <summary>
@@ -225,7 +227,6 @@ namespace SpaceSalvagerBeta.Tests
 			}
 		}
 
-		private static LocalPlayer Player(WindowsGame game) => game.MyServices.Players[0];
 		private static SpaceShip Ship(WindowsGame game) => Player(game).GetPlayerShip();
 
 		/// <summary>The other player's ships here: a copy from the network has no controller.</summary>
@@ -253,15 +254,6 @@ namespace SpaceSalvagerBeta.Tests
 		/// <summary>Docks at the sector's station, as its handler does when the ship reaches it.</summary>
 		private static void Dock(WindowsGame game) =>
 			Player(game).ComponentOwner.FindObjectByType(typeof(Interactable)).OfType<Interactable>().First(i => i.GetType() == typeof(Interactable)).OnDock(Ship(game), null);
-
-		/// <summary>The hangar's Launch: undocks in the first ship and closes the station's menus.</summary>
-		private static void Launch(WindowsGame game)
-		{
-			GameComponent station = Player(game).GetStationMenu();
-			Player(game).Undock(Player(game).Player.GetShips()[0]);
-			game.Components.Remove(station);
-			station.Dispose();
-		}
 
 		private static void Shoot(GameHost host)
 		{

@@ -28,6 +28,8 @@ using SpaceSalvagerBeta.Objects.Ships.Modules.Weapons;
 using SpaceSalvagerBeta.Objects.Ships.Ships;
 using SpaceSalvagerBeta.Utilities;
 
+using static SpaceSalvagerBeta.Tests.GameHost;
+
 namespace SpaceSalvagerBeta.Tests
 {
 	/// <summary>
@@ -38,18 +40,11 @@ namespace SpaceSalvagerBeta.Tests
 	{
 		private const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
 
-		private static LocalPlayer Player(WindowsGame game) => game.MyServices.Players[0];
 		private static SpaceShip Ship(WindowsGame game) => Player(game).GetPlayerShip();
 		private static Space Sector(WindowsGame game) => Player(game).ComponentOwner;
 		private static T Find<T>(WindowsGame game) where T : class => Sector(game).FindObjectByType(typeof(T)).OfType<T>().FirstOrDefault();
-		private static Interactable Station(WindowsGame game) => Sector(game).FindObjectByType(typeof(Interactable)).Cast<Interactable>().First(i => !(i is JumpGate));
 		private static JumpGate Gate(WindowsGame game, string to) => Sector(game).FindObjectByType(typeof(JumpGate)).Cast<JumpGate>().Single(g => g.Destination == to);
 		private static object Field(object owner, string name) => (owner as Type ?? owner.GetType()).GetField(name, Private).GetValue(owner is Type ? null : owner);
-
-		/// <summary>
-		/// The HUD's floating and big messages now on screen.
-		/// </summary>
-		private static string[] Messages(WindowsGame game) => Player(game).GetHUD().FindObjectByType(typeof(FadingMessage)).Cast<FadingMessage>().Select(m => m.RenderComponent.RenderText).ToArray();
 
 		/// <summary>
 		/// The music tracks fading in or playing.
@@ -363,14 +358,7 @@ namespace SpaceSalvagerBeta.Tests
 				host.WaitFor(game => Player(game).State == LocalPlayer.PlayerState.Docked && Player(game).GetStationMenu() != null, 30, "the station");
 				Assert.Single(host.Get(game => Player(game).Player.GetShips()));
 
-				// Launch as the hangar does: undock, then close the station menu.
-				host.Do(game =>
-				{
-					StationMenu menu = Player(game).GetStationMenu();
-					Player(game).Undock(Player(game).Player.GetShips()[0]);
-					game.Components.Remove(menu);
-					menu.Dispose();
-				});
+				host.Do(Launch);
 				host.Do(die);
 				Assert.StartsWith("Re-Start (Press Enter", host.Get(text));
 				host.Press(Keys.Enter);
