@@ -171,5 +171,9 @@ namespace SpaceSalvagerBeta
 
 		public abstract void Log(string message);
 		public abstract bool IsTrialMode();
+		/// <summary>
+		/// Makes the graphics resources that workers are waiting for, on the game thread.
+		/// </summary>
+		public abstract void RunWorkersGraphics();
 	}
 }

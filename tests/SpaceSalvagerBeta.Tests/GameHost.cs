@@ -228,6 +228,12 @@ namespace SpaceSalvagerBeta.Tests
 
 		public void Press(Keys key) { Hold(key); Release(key); }
 
+		/// <summary>
+		/// Whether, within the time, Run has returned and the game is disposed, as Program.Main
+		/// disposes it.
+		/// </summary>
+		public bool Ended(double seconds) => mFinished.Wait(TimeSpan.FromSeconds(seconds));
+
 		public void Dispose()
 		{
 			if (mRunning)

@@ -343,6 +343,24 @@ namespace SpaceSalvagerBeta.Tests
 		}
 
 		[Fact]
+		public void ExitWhileASectorsPiratesAreBeingMadeDisposesTheGame()
+		{
+			using (GameHost host = GameHost.StartInSpace())
+			{
+				// Arriving in Muspel, a Pirates sector, makes its pirates on a worker; the game ends
+				// before they are all there.
+				JumpTo(host, "Alfheim");
+				JumpTo(host, "Muspel");
+				Assert.True(host.Get(game =>
+				{
+					game.Exit();
+					return Sector(game).FindObjectByType(typeof(SpaceShip)).Count(s => ((SpaceShip)s).GetController() is AIController) < (int)typeof(Space).GetMethod("GetObjectCount", Private).Invoke(Sector(game), null);
+				}), "pirates still being made");
+				Assert.True(host.Ended(10), "Run returned and Dispose completed");
+			}
+		}
+
+		[Fact]
 		public void DeathDocksWithTheShipsLeftThenRestartsToTheJoinPrompt()
 		{
 			using (GameHost host = GameHost.StartInSpace())

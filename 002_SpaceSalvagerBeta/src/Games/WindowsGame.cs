@@ -33,6 +33,13 @@ namespace SpaceSalvagerBeta.Games
 			quit.SetValue(null, Delegate.CreateDelegate(quit.FieldType, typeof(WindowsGame).GetMethod(nameof(KeepSdlRunning), BindingFlags.Static | BindingFlags.NonPublic)));
 		}
 
+		/// <summary>
+		/// MonoGame, unlike XNA, has a worker that makes a graphics resource wait until the game
+		/// thread makes it, which the game loop does each frame; this runs that work outside the loop.
+		/// </summary>
+		private static readonly Action mRunGraphicsWork = (Action)Delegate.CreateDelegate(typeof(Action),
+			typeof(Game).Assembly.GetType("Microsoft.Xna.Framework.Threading").GetMethod("Run", BindingFlags.Static | BindingFlags.NonPublic));
+
 		private static void KeepSdlRunning()
 		{
 			// Stands in for SDL_Quit: SDL stays initialised for the next game.
@@ -61,6 +68,11 @@ namespace SpaceSalvagerBeta.Games
 				Console.WriteLine(line);
 				File.AppendAllText(LogFile, line + Environment.NewLine);
 			}
+		}
+
+		public override void RunWorkersGraphics()
+		{
+			mRunGraphicsWork();
 		}
 
 		public override bool IsTrialMode()

@@ -100,7 +100,9 @@ namespace SpaceSalvagerBeta.Components.Services
             if (disposing)
             {
                 // Ensure that all asynchronous operations have stopped before we get rid of the queue.
-                WaitHandle.WaitAll(mAsyncOperations);
+                // The game loop has ended, so the graphics work that workers wait for is run here.
+                while (!WaitHandle.WaitAll(mAsyncOperations, 10))
+                    Game.RunWorkersGraphics();
 
                 try
                 {
