@@ -37,6 +37,66 @@ namespace SpaceSalvagerBeta.Tests
 		}
 
 		[Fact]
+		public void QueuedUIWorkSignalsEachCallerEvenWhenItFails()
+		{
+			using (GameHost host = GameHost.StartAndSkip())
+			{
+				int runs = 0;
+				SalvagerServices.SalvagerAsyncOperation count = () => runs++;
+				ManualResetEventSlim[] flags = host.Get(game => new[]
+				{
+					game.SalvagerServices.QueueUIThread(game.MyServices, count),
+					game.SalvagerServices.QueueUIThread(game.MyServices, count),
+					game.SalvagerServices.QueueUIThread(game.MyServices, () => throw new InvalidOperationException("a failing UI operation")),
+				});
+				Assert.All(flags, Assert.NotNull);
+				Assert.All(flags, flag => Assert.True(flag.Wait(TimeSpan.FromSeconds(10))));
+				Assert.Equal(2, host.Get(game => runs));
+			}
+		}
+
+		[Fact]
+		public void WorkersNeverOutnumberTheSlotsAndQueuedWorkAllRuns()
+		{
+			using (GameHost host = GameHost.StartAndSkip())
+			{
+				SalvagerServices services = host.Get(game => game.SalvagerServices);
+				int slots = Environment.ProcessorCount, running = 0, most = 0, done = 0, unknown = 0;
+				SalvagerServices.SalvagerAsyncOperation work = () =>
+				{
+					int now = Interlocked.Increment(ref running);
+					InterlockedMax(ref most, now);
+					if (!services.IsManagedTask(Environment.CurrentManagedThreadId))
+						Interlocked.Increment(ref unknown);
+					Thread.SpinWait(200);
+					Interlocked.Decrement(ref running);
+					Interlocked.Increment(ref done);
+				};
+				// Two threads start work at once, in rounds that each end with every operation run.
+				const int rounds = 2000, perThread = 3;
+				for (int round = 1; round <= rounds; round++)
+				{
+					Thread other = new Thread(() => { for (int i = 0; i < perThread; i++) services.BeginThread(null, work); });
+					other.Start();
+					for (int i = 0; i < perThread; i++)
+						services.BeginThread(null, work);
+					other.Join();
+					Assert.True(SpinWait.SpinUntil(() => Volatile.Read(ref done) == round * perThread * 2, TimeSpan.FromSeconds(10)), "round " + round + " ran all its work");
+				}
+				Assert.InRange(most, 1, slots);
+				Assert.Equal(0, unknown);
+			}
+		}
+
+		private static void InterlockedMax(ref int most, int value)
+		{
+			int seen;
+			while ((seen = Volatile.Read(ref most)) < value && Interlocked.CompareExchange(ref most, value, seen) != seen)
+			{
+			}
+		}
+
+		[Fact]
 		public void PrintScreenSavesTheDisplayBesideTheLog()
 		{
 			using (GameHost host = GameHost.StartAndSkip())

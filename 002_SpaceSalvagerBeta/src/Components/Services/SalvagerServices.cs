@@ -165,8 +165,16 @@ namespace SpaceSalvagerBeta.Components.Services
         private void ExecuteManagedThread(ManualResetEvent start, ThreadData data)
         {
             // The managed thread ID is recorded so IsManagedTask can tell worker threads apart.
-            // Adds and removes here happen outside mQueueLock.
-            mOperationIDs.Add(Thread.CurrentThread.ManagedThreadId);
+            // Adds and removes take mQueueLock, as IsManagedTask does.
+            try
+            {
+                mQueueLock.Lock();
+                mOperationIDs.Add(Thread.CurrentThread.ManagedThreadId);
+            }
+            finally
+            {
+                mQueueLock.Unlock();
+            }
 
             while (true)
             {
@@ -203,7 +211,15 @@ namespace SpaceSalvagerBeta.Components.Services
                 }
             }
 
-            mOperationIDs.Remove(Thread.CurrentThread.ManagedThreadId);
+            try
+            {
+                mQueueLock.Lock();
+                mOperationIDs.Remove(Thread.CurrentThread.ManagedThreadId);
+            }
+            finally
+            {
+                mQueueLock.Unlock();
+            }
         }
 
         /// <summary>
@@ -226,10 +242,6 @@ namespace SpaceSalvagerBeta.Components.Services
                         mUIQueueLock.Unlock();
 
                         operation.Start();
-                        // The caller's wait handle is signalled only after a successful run. If
-                        // the operation throws, its flag is neither set nor removed.
-                        mUIOperationsQueueFlags[operation].Set();
-                        mUIOperationsQueueFlags.Remove(operation);
                     }
                     catch (Exception e)
                     {
@@ -238,6 +250,10 @@ namespace SpaceSalvagerBeta.Components.Services
                     finally
                     {
                         mUIQueueLock.Lock();
+                        // The caller's wait handle is signalled, under the lock, after the run
+                        // whether or not the operation threw.
+                        mUIOperationsQueueFlags[operation].Set();
+                        mUIOperationsQueueFlags.Remove(operation);
                     }
 
                     // Once the frame budget is used up, the remaining UI operations wait for the
@@ -300,36 +316,40 @@ namespace SpaceSalvagerBeta.Components.Services
             ThreadData data = new ThreadData(comp, start);
             bool usedThread = false;
 
-            // Test each of the threads for availabilty.  We need to despatch any operation that is queued just because this works multithreaded doesn't mean that it runs at all accurately considering XNA is not
-            // completely thread safe.  We still need to limit these tasks to the pace of the main thread.
-            for (int i = 0; i < mAsyncOperations.Length; i++)
+            try
             {
-                // A zero timeout tests the slot without blocking.
-                if (mAsyncOperations[i].WaitOne(TimeSpan.Zero))
-                {
-                    mAsyncOperations[i].Reset();
-                    StartThread(data, mAsyncOperations[i]);
-                    usedThread = true;
-                    break;
-                }
-            }
+                // The slots are tested and the operation queued under the lock a worker takes to
+                // free its slot, so no two calls claim one slot and no operation is queued just
+                // after the last busy worker found the queue empty.
+                mQueueLock.Lock();
 
-            // If we get this far, then we need to queue the operation.
-            if (!usedThread)
-            {
-                try
+                // Test each of the threads for availabilty.  We need to despatch any operation that is queued just because this works multithreaded doesn't mean that it runs at all accurately considering XNA is not
+                // completely thread safe.  We still need to limit these tasks to the pace of the main thread.
+                for (int i = 0; i < mAsyncOperations.Length; i++)
                 {
-                    mQueueLock.Lock();
+                    // A zero timeout tests the slot without blocking.
+                    if (mAsyncOperations[i].WaitOne(TimeSpan.Zero))
+                    {
+                        mAsyncOperations[i].Reset();
+                        StartThread(data, mAsyncOperations[i]);
+                        usedThread = true;
+                        break;
+                    }
+                }
+
+                // If we get this far, then we need to queue the operation.
+                if (!usedThread)
+                {
                     mOperationsQueue.Enqueue(data);
                 }
-                catch (Exception e)
-                {
-                    Game.Log(e.ToString());
-                }
-                finally
-                {
-                    mQueueLock.Unlock();
-                }
+            }
+            catch (Exception e)
+            {
+                Game.Log(e.ToString());
+            }
+            finally
+            {
+                mQueueLock.Unlock();
             }
         }
 
@@ -367,10 +387,10 @@ namespace SpaceSalvagerBeta.Components.Services
 
         #region Structs ---------------------------------------------------------------------------
         /// <summary>
-        /// A value type used as a dictionary key, compared by owner and delegate. Two identical
-        /// pending entries would collide on Add.
+        /// A reference type, so each queued entry is its own dictionary key even when the same
+        /// component queues the same method twice.
         /// </summary>
-        private struct ThreadData
+        private class ThreadData
         {
             public GameComponent Owner { get { return mOwner; } }
             public SalvagerAsyncOperation Start { get { return mStart; } }
