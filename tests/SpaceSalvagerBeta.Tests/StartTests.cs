@@ -19,8 +19,16 @@ namespace SpaceSalvagerBeta.Tests
 		{
 			using (GameHost host = GameHost.Start())
 			{
-				Assert.True(host.Get(game => game.Components.OfType<Loading>().Any()));
+				// The loading thread has the game thread add the services to the component list.
+				bool? addedOnGameThread = null;
+				Assert.True(host.Get(game =>
+				{
+					int thread = Environment.CurrentManagedThreadId;
+					game.Components.ComponentAdded += (sender, e) => addedOnGameThread ??= e.GameComponent is MyServices ? Environment.CurrentManagedThreadId == thread : null;
+					return game.Components.OfType<Loading>().Any() && game.MyServices == null;
+				}));
 				host.WaitFor(game => game.MyServices != null, what: "loading to finish");
+				Assert.True(addedOnGameThread);
 				host.Frames(5);
 				host.Press(Keys.Enter);
 				host.WaitFor(game => !game.Components.OfType<Loading>().Any(), what: "the skip");

@@ -43,7 +43,7 @@ namespace SpaceSalvagerBeta.Components.Services
             mLoaded = false;
             mSpriteBatch = new SpriteBatch(game.GraphicsDevice);
 
-            // This runs on the loading thread once every component has been initialised. It sets
+            // This runs on the game thread once every component has been initialised. It sets
             // mLoaded last, so Update only accepts the skip input after the prompt text and its
             // fade are in place.
             mLoadingComplete += ((object a, EventArgs b) =>
@@ -147,7 +147,14 @@ namespace SpaceSalvagerBeta.Components.Services
             PolygonCollision.InitialisePolygonStore(Game);
 
             MyServices services = new MyServices(Game);
-            Game.Components.Add(services);
+            IGameComponent[] components = null;
+            // The component list belongs to the game thread, which updates and draws from it, so
+            // the services are added and the list copied there while this thread waits.
+            Game.SalvagerServices.QueueUIThread(this, delegate
+            {
+                Game.Components.Add(services);
+                components = Game.Components.ToArray();
+            }).Wait();
             // These orders only apply once the services component is in the component list. Its
             // Update runs after components with a lower order.
             services.UpdateOrder = 2;
@@ -156,7 +163,7 @@ namespace SpaceSalvagerBeta.Components.Services
             // This loop initialises every other component, including the services just added. A
             // failure in one component is logged and shown on screen, and the loop goes on to the
             // rest, so loading still completes.
-            foreach (GameComponent component in Game.Components)
+            foreach (GameComponent component in components)
             {
                 try
                 {
@@ -171,8 +178,9 @@ namespace SpaceSalvagerBeta.Components.Services
                     UpdateStatus("Error in Components");
                 }
             }
-            // The completion handler is raised whether or not any component failed to initialise.
-            mLoadingComplete.Invoke(this, null);
+            // The completion handler is raised whether or not any component failed to initialise,
+            // on the game thread, so Update cannot put the loading text back over the prompt.
+            Game.SalvagerServices.QueueUIThread(this, delegate { mLoadingComplete.Invoke(this, null); });
         }
 
         protected override void Dispose(bool disposing)

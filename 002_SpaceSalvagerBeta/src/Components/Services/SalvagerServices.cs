@@ -100,9 +100,13 @@ namespace SpaceSalvagerBeta.Components.Services
             if (disposing)
             {
                 // Ensure that all asynchronous operations have stopped before we get rid of the queue.
-                // The game loop has ended, so the graphics work that workers wait for is run here.
+                // The game loop has ended, so the graphics and UI work that workers wait for is run
+                // here.
                 while (!WaitHandle.WaitAll(mAsyncOperations, 10))
+                {
                     Game.RunWorkersGraphics();
+                    ExecuteIUThreads();
+                }
 
                 try
                 {
