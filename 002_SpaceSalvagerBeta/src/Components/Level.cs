@@ -120,7 +120,6 @@ namespace SpaceSalvagerBeta.Components
 
             {
                 Rectangle playerBounds = Rectangle.Empty;
-                Point objectPosition = Point.Zero;
                 foreach(Camera cam in ForEachCamera())
                 {
                     playerBounds = cam.Viewport.Bounds;
@@ -138,6 +137,8 @@ namespace SpaceSalvagerBeta.Components
                         c = delegate(GameObject obj)
                         {
                             DrawableObject temp = obj as DrawableObject;
+                            // Each call has its own position, as the objects are tested in parallel.
+                            Point objectPosition = Point.Zero;
                             try
                             {
                                 obj.Lock();

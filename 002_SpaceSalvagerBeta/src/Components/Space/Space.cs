@@ -253,7 +253,8 @@ namespace SpaceSalvagerBeta.Components.Space
 
                             if (drawable is SpaceShip && ((SpaceShip)drawable).GetController() is Objects.GameObjects.Controllers.AIController)
                             {
-                                pirates++;
+                                // The objects are tested in parallel, so the count is raised atomically.
+                                System.Threading.Interlocked.Increment(ref pirates);
                             }
                         }
 

@@ -88,8 +88,9 @@ namespace SpaceSalvagerBeta.Objects.CollisionObjects
       } );
 
       // Each disabled object is skipped as the outer object but can still be hit as the inner one;
-      // each pair is tested from both sides, and both objects refresh when they collide.
-      Parallel.For( 0, objects.Length, ( i ) =>
+      // each pair is tested from both sides, and both objects refresh when they collide. A test
+      // moves and touches both objects, so the pairs are tested one at a time.
+      for ( int i = 0; i < objects.Length; i++ )
       {
         if ( objects[i].Enabled && ( !client || objects[i].Owner is OrbitalObjects.Interactable ) )
         {
@@ -105,7 +106,7 @@ namespace SpaceSalvagerBeta.Objects.CollisionObjects
             }
           }
         }
-      } );
+      }
     }
   }
 }
