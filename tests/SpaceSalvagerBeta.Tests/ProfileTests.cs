@@ -296,6 +296,20 @@ namespace SpaceSalvagerBeta.Tests
 		}
 
 		[Fact]
+		public void AnItemIsUsableFromItsCertificationAndAShipFromItsGradeUp()
+		{
+			PlayerData fresh = mHost.Get(game => new PlayerData(null)), veteran = mHost.Get(game => new PlayerData(null));
+			veteran.IncreaseXP(DataManager.GetRequiredXP(DataManager.GetMaxLevel()));
+			foreach (string attribute in new[] { "Weapons", "Shield", "Armour", "Engines" })
+				for (int i = 0; i < 2; i++)
+					veteran.IncreaseAttribute(attribute);
+			// As the hangar's check and the item display have it.
+			foreach (PlayerData data in new[] { fresh, veteran })
+				foreach (ItemData item in DataManager.GetItems(typeof(ItemData)))
+					Assert.Equal(item is TemplateShipData ? item.PointRequirement <= data.Level : data.CheckAttribute(item), item.CanUseItem(data));
+		}
+
+		[Fact]
 		public void BuyingAndBuildingAreRefusedWhenShortAndTakeNothing()
 		{
 			PlayerData data = mHost.Get(game => new PlayerData(null));

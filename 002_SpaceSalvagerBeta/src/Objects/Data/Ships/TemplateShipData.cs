@@ -162,8 +162,8 @@ namespace SpaceSalvagerBeta.Objects.Data.Ships
         }
         public override bool CanUseItem(PlayerData player)
         {
-            // Usable only when player level does not exceed PointRequirement.
-            return player.Level <= PointRequirement;
+            // Usable only when player level reaches PointRequirement.
+            return PointRequirement <= player.Level;
         }
         public override GameObject GetObjectFromData()
         {

@@ -88,9 +88,9 @@ public class EngineData : ItemData
 
     public override bool CanUseItem( PlayerData player )
     {
-        // Returns true only when the player's "Engines" attribute is at most the point
+        // Returns true only when the player's "Engines" attribute is at least the point
         // requirement.
-        return player.GetAttribute( "Engines" ) <= this.PointRequirement;
+        return this.PointRequirement <= player.GetAttribute( "Engines" );
     }
 
     public override GameObject GetObjectFromData()

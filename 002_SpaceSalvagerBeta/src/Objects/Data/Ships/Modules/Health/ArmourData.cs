@@ -70,8 +70,8 @@ namespace SpaceSalvagerBeta.Objects.Data.Ships.Modules.Health
         }
         public override bool CanUseItem(PlayerData player)
         {
-            // True only when the player's Armour attribute is at most PointRequirement.
-            return player.GetAttribute("Armour") <= PointRequirement;
+            // True only when the player's Armour attribute is at least PointRequirement.
+            return PointRequirement <= player.GetAttribute("Armour");
         }
         public override GameObject GetObjectFromData()
         {

@@ -75,7 +75,7 @@ namespace SpaceSalvagerBeta.Objects.Data.Ships.Modules.Health
 
     public override bool CanUseItem( PlayerData player )
     {
-      return player.GetAttribute( "Shield" ) <= PointRequirement;
+      return PointRequirement <= player.GetAttribute( "Shield" );
     }
 
     public override GameObject GetObjectFromData()

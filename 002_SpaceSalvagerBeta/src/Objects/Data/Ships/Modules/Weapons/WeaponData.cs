@@ -93,7 +93,7 @@ namespace SpaceSalvagerBeta.Objects.Data.Ships.Modules.Weapons
 
         public override bool CanUseItem(PlayerData player)
         {
-            return player.GetAttribute("Weapons") <= PointRequirement;
+            return PointRequirement <= player.GetAttribute("Weapons");
         }
 
         public override string GetDataString()
