@@ -92,6 +92,17 @@ namespace SpaceSalvagerBeta.Tests
 		}
 
 		[Fact]
+		public void EngineAndHealthDescriptionsBreakTheLineAfterTheCost()
+		{
+			foreach (ItemData item in DataManager.GetItems(typeof(EngineData)).Concat(DataManager.GetItems(typeof(HealthData))))
+			{
+				string[] lines = item.GetDataString().Split('\n');
+				Assert.Equal(item.Cost.ToString("#,##0") + "c", lines[4]);
+				Assert.Equal("", lines[5]);
+			}
+		}
+
+		[Fact]
 		public void SpriteSheetsGiveSourcesAndFrames()
 		{
 			Rectangle source, frame;

@@ -78,8 +78,7 @@ public class EngineData : ItemData
     public override String GetDataString()
     {
         String data = base.GetDataString();
-        // This appends the number 20 as the text "20".
-        data += 20;
+        data += "\n\n";
         // Example: an output of 1234.567 is shown as "1,234.57N".
         data += Math.Round( mEngineOutput, 2 ).ToString( "#,##0.##" ) + "N";
         return data;

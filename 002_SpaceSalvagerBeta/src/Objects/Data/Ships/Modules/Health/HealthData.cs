@@ -53,7 +53,7 @@ namespace SpaceSalvagerBeta.Objects.Data.Ships.Modules.Health
 
         public override string GetDataString()
         {
-            string retval = base.GetDataString() + 20;
+            string retval = base.GetDataString() + '\n' + '\n';
             // Format "#,###,##0" prints 0 as "0" and 1234567 as "1,234,567".
             retval += mHealth.ToString( "#,###,##0" ) + "HP" + '\n';
 
