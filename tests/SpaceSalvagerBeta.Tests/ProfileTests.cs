@@ -338,7 +338,7 @@ namespace SpaceSalvagerBeta.Tests
 		}
 
 		[Fact]
-		public void ASavedProfileReadsBackEqual()
+		public void ASavedProfileReadsBackEqualAndACopiedShipKeepsItsHull()
 		{
 			mHost.Do(game =>
 			{
@@ -364,6 +364,9 @@ namespace SpaceSalvagerBeta.Tests
 				string[] again = Save(copy);
 				Assert.Equal(WithoutLastPlayed(saved[0]), WithoutLastPlayed(again[0]));
 				Assert.Equal(saved[1], again[1]);
+
+				ActiveShipData ship = data.GetShips()[0], clone = (ActiveShipData)ship.Clone();
+				Assert.Equal(new float[] { ship.Hull, 33 }, new float[] { clone.Hull, clone.CurrentHull });
 			});
 		}
 

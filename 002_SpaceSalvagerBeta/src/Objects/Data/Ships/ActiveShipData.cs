@@ -205,9 +205,10 @@ public class ActiveShipData : TemplateShipData
 
     public override ItemData Clone()
     {
-        // The clone is built with Mass and the truncated current hull, so a fractional hull loses
-        // its fraction. The docked station index is not copied.
-        var clonedData = new ActiveShipData( Mass, (int)CurrentHull, base.Clone() as TemplateShipData );
+        // The clone is built with Mass and Hull and keeps the current hull. The docked station
+        // index is not copied.
+        var clonedData = new ActiveShipData( Mass, Hull, base.Clone() as TemplateShipData );
+        clonedData.CurrentHull = CurrentHull;
 
         foreach ( ItemData item in mEquipped )
         {
