@@ -115,8 +115,9 @@ namespace SpaceSalvagerBeta.Tests
 					File.WriteAllText(Path.Combine(Profiles, PlayerLoader.GetShipDataFilepath(2)), "unreadable");
 					host.Press(Keys.Space);
 					PlayerLoader loader = WaitForPicker(host);
-					// Every slot has a card, the unreadable one an empty card.
+					// Every slot has a card, the unreadable one an empty card, and no file is left open.
 					Assert.All(host.Get(game => Field<object[]>(loader, "mSaveFiles")), Assert.NotNull);
+					Assert.Empty(OpenFiles(Profiles));
 
 					host.Press(Keys.Enter);
 					LocalPlayer player = Join(host);
@@ -137,9 +138,10 @@ namespace SpaceSalvagerBeta.Tests
 				using (GameHost host = Start())
 				{
 					host.Press(Keys.Space);
-					WaitForPicker(host);
+					PlayerLoader loader = WaitForPicker(host);
 					host.Press(Keys.Right);
-					host.Press(Keys.Enter);
+					// The pad's Y, as the picker's hint says, chooses as Enter does.
+					host.Do(game => GamePadManager.Player[(int)Field<LocalPlayer>(loader, "mLocalPlayer").PlayerIndex] = new GamePadState(Vector2.Zero, Vector2.Zero, 0, 0, Buttons.Y));
 					LocalPlayer player = Join(host);
 					Assert.Equal(LocalPlayer.PlayerState.InSpace, host.Get(game => player.State));
 					Assert.Equal(PlayerData.StartingCredits, host.Get(game => player.Player.Credits));
@@ -218,6 +220,14 @@ namespace SpaceSalvagerBeta.Tests
 				&& Field<object>(loader, "mState").ToString() == "WaitingOnUser", what: "the profile picker");
 			host.Do(game => game.IsFixedTimeStep = false);
 			return loader;
+		}
+
+		/// <summary>
+		/// The files in the folder that this process holds open.
+		/// </summary>
+		private static string[] OpenFiles(string folder)
+		{
+			return Directory.GetFiles("/proc/self/fd").Select(fd => new FileInfo(fd).LinkTarget).Where(target => target != null && target.StartsWith(folder)).ToArray();
 		}
 
 		private class Counter : GameComponent

@@ -182,7 +182,7 @@ namespace SpaceSalvagerBeta.Objects
                     mSpriteBatch.Begin();
 
                     Rectangle rectFake = Rectangle.Empty;
-                    mSpriteBatch.Draw(TextureManager.GetSpriteData("Blank", out rectFake, out rectFake), rectFake, GraphicsDevice.Viewport.Bounds, Color.Black);
+                    mSpriteBatch.Draw(TextureManager.GetSpriteData("Blank", out rectFake, out rectFake), new Rectangle(0, 0, GraphicsDevice.Viewport.Width, GraphicsDevice.Viewport.Height), rectFake, Color.Black);
 
                     mSpriteBatch.DrawString(mainFont, label + DrawManager.GetLoadingDots(), position, Color.White);
 
@@ -572,11 +572,11 @@ namespace SpaceSalvagerBeta.Objects
                 }
             }
 
-            // Enter works whether or not the mouse is over a card. Only a left click on a card
+            // Enter or Y works whether or not the mouse is over a card. Only a left click on a card
             // advances through the mouse path.
             if (!advance)
             {
-                advance = GamePadManager.IsKeyDownExclusive(Keys.Enter);
+                advance = GamePadManager.IsKeyDownExclusive(Keys.Enter) || GamePadManager.IsButtonDownExclusive(Buttons.Y, mIndex);
             }
 
             if (advance)
@@ -698,11 +698,15 @@ namespace SpaceSalvagerBeta.Objects
                                             // files, leaves the loop.
                                             for (int y = 0; y < 5; y++)//Sometimes streams are hard to open for reading even if they're closed, resulting in an exception being thrown.
                                             {
+                                                Stream ships = null;
+                                                Stream profile = null;
                                                 try
                                                 {
                                                     if (container.FileExists(GetShipDataFilepath(i)) && container.FileExists(GetProfileFilepath(i)))
                                                     {
-                                                        load = Load(container.OpenFile(GetShipDataFilepath(i), FileMode.Open), container.OpenFile(GetProfileFilepath(i), FileMode.Open));
+                                                        ships = container.OpenFile(GetShipDataFilepath(i), FileMode.Open);
+                                                        profile = container.OpenFile(GetProfileFilepath(i), FileMode.Open);
+                                                        load = Load(ships, profile);
                                                     }
                                                     else
                                                     {
@@ -714,6 +718,18 @@ namespace SpaceSalvagerBeta.Objects
                                                     Game.Log(ex.ToString());
                                                     load = null;
                                                     continue;//only break if successful
+                                                }
+                                                finally
+                                                {
+                                                    // Both streams are closed whatever the outcome, as BeginLoad does.
+                                                    if (ships != null)
+                                                    {
+                                                        ships.Close();
+                                                    }
+                                                    if (profile != null)
+                                                    {
+                                                        profile.Close();
+                                                    }
                                                 }
                                                 break;
                                             }
