@@ -43,6 +43,8 @@ namespace SpaceSalvagerBeta.Objects.Data
             }
             catch
             {
+                // A record that cannot be written fails the save rather than leaving it cut short.
+                throw;
             }
         }
         private string GetDataEnd()
