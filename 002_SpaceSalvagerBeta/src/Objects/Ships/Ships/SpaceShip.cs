@@ -489,7 +489,8 @@ namespace SpaceSalvagerBeta.Objects.Ships.Ships
 
             foreach (Equipment equip in ForEachComponent<Equipment>())
             {
-                mass += equip.TemplateData.Cost * 0.01f;
+                if (equip.TemplateData != null)
+                    mass += equip.TemplateData.Cost * 0.01f;
             }
 
             return xp + (int)Math.Round(mass);

@@ -223,7 +223,7 @@ namespace SpaceSalvagerBeta.Objects.Ships.Shots
 
 		public Boolean IsDying()
 		{
-			return mLife < 0;
+			return mLife > mMaxLife;
 		}
 
 		public override Single GetDepth()

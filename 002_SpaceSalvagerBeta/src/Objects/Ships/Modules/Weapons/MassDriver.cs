@@ -102,7 +102,8 @@ namespace SpaceSalvagerBeta.Objects.Ships.Modules.Weapons
         #region Accessors
         public bool IsReloading()
         {
-            return mCurrentMagazineSize <= 0;
+            // The magazine refills at once, so the reload is the part of RefireTimer above ROF.
+            return RefireTimer > GetROF();
         }
 
         private float GetReloadTime()
