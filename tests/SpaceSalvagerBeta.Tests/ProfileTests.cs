@@ -115,8 +115,9 @@ namespace SpaceSalvagerBeta.Tests
 					File.WriteAllText(Path.Combine(Profiles, PlayerLoader.GetShipDataFilepath(2)), "unreadable");
 					host.Press(Keys.Space);
 					PlayerLoader loader = WaitForPicker(host);
-					// Every slot has a card, the unreadable one an empty card.
+					// Every slot has a card, the unreadable one an empty card, and no file is left open.
 					Assert.All(host.Get(game => Field<object[]>(loader, "mSaveFiles")), Assert.NotNull);
+					Assert.Empty(OpenFiles(Profiles));
 
 					host.Press(Keys.Enter);
 					LocalPlayer player = Join(host);
@@ -137,9 +138,10 @@ namespace SpaceSalvagerBeta.Tests
 				using (GameHost host = Start())
 				{
 					host.Press(Keys.Space);
-					WaitForPicker(host);
+					PlayerLoader loader = WaitForPicker(host);
 					host.Press(Keys.Right);
-					host.Press(Keys.Enter);
+					// The pad's Y, as the picker's hint says, chooses as Enter does.
+					host.Do(game => GamePadManager.Player[(int)Field<LocalPlayer>(loader, "mLocalPlayer").PlayerIndex] = new GamePadState(Vector2.Zero, Vector2.Zero, 0, 0, Buttons.Y));
 					LocalPlayer player = Join(host);
 					Assert.Equal(LocalPlayer.PlayerState.InSpace, host.Get(game => player.State));
 					Assert.Equal(PlayerData.StartingCredits, host.Get(game => player.Player.Credits));
@@ -220,6 +222,14 @@ namespace SpaceSalvagerBeta.Tests
 			return loader;
 		}
 
+		/// <summary>
+		/// The files in the folder that this process holds open.
+		/// </summary>
+		private static string[] OpenFiles(string folder)
+		{
+			return Directory.GetFiles("/proc/self/fd").Select(fd => new FileInfo(fd).LinkTarget).Where(target => target != null && target.StartsWith(folder)).ToArray();
+		}
+
 		private class Counter : GameComponent
 		{
 			public int Updates;
@@ -296,6 +306,20 @@ namespace SpaceSalvagerBeta.Tests
 		}
 
 		[Fact]
+		public void AnItemIsUsableFromItsCertificationAndAShipFromItsGradeUp()
+		{
+			PlayerData fresh = mHost.Get(game => new PlayerData(null)), veteran = mHost.Get(game => new PlayerData(null));
+			veteran.IncreaseXP(DataManager.GetRequiredXP(DataManager.GetMaxLevel()));
+			foreach (string attribute in new[] { "Weapons", "Shield", "Armour", "Engines" })
+				for (int i = 0; i < 2; i++)
+					veteran.IncreaseAttribute(attribute);
+			// As the hangar's check and the item display have it.
+			foreach (PlayerData data in new[] { fresh, veteran })
+				foreach (ItemData item in DataManager.GetItems(typeof(ItemData)))
+					Assert.Equal(item is TemplateShipData ? item.PointRequirement <= data.Level : data.CheckAttribute(item), item.CanUseItem(data));
+		}
+
+		[Fact]
 		public void BuyingAndBuildingAreRefusedWhenShortAndTakeNothing()
 		{
 			PlayerData data = mHost.Get(game => new PlayerData(null));
@@ -324,7 +348,7 @@ namespace SpaceSalvagerBeta.Tests
 		}
 
 		[Fact]
-		public void ASavedProfileReadsBackEqual()
+		public void ASavedProfileReadsBackEqualAndACopiedShipKeepsItsHull()
 		{
 			mHost.Do(game =>
 			{
@@ -350,6 +374,9 @@ namespace SpaceSalvagerBeta.Tests
 				string[] again = Save(copy);
 				Assert.Equal(WithoutLastPlayed(saved[0]), WithoutLastPlayed(again[0]));
 				Assert.Equal(saved[1], again[1]);
+
+				ActiveShipData ship = data.GetShips()[0], clone = (ActiveShipData)ship.Clone();
+				Assert.Equal(new float[] { ship.Hull, 33 }, new float[] { clone.Hull, clone.CurrentHull });
 			});
 		}
 
