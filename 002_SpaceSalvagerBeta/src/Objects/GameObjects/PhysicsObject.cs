@@ -207,9 +207,10 @@ namespace SpaceSalvagerBeta.Objects.GameObjects
         public virtual void Move(Vector2 direction, float multiplier)
         {
             multiplier = MathHelper.Clamp(multiplier, 0.0f, 1.0f);
-            // Normalizing a zero direction (target at our own position) yields NaN, which would
-            // then reach mForce.
-            direction.Normalize();
+            // A zero direction (target at our own position) has no heading and pushes nowhere;
+            // normalizing it would give NaN.
+            if (direction != Vector2.Zero)
+                direction.Normalize();
 
             // The multiplier is clamped to 0..1 so callers can only throttle power, never exceed
             // it.
@@ -257,10 +258,10 @@ namespace SpaceSalvagerBeta.Objects.GameObjects
             direction = direction / (float)Math.Sqrt(direction.X * direction.X + direction.Y * direction.Y);
 
             Vector2 TV = velocity - direction * (direction.X * velocity.X + direction.Y * velocity.Y);
-            Vector2 SV = direction * (float)Math.Sqrt(speed * speed - Math.Pow(TV.X * TV.X + TV.Y * TV.Y, 2));
+            Vector2 SV = direction * (float)Math.Sqrt(speed * speed - (TV.X * TV.X + TV.Y * TV.Y));
             Vector2 AV = SV + TV; // We would subtract VM (which we are assuming is <1,1>) 
 
-            return Tools.Vector2ToRadians(Position - AV);
+            return Tools.Vector2ToRadians(AV);
         }
         #endregion
         #region Collisions
@@ -293,7 +294,7 @@ namespace SpaceSalvagerBeta.Objects.GameObjects
             Vector2 velocityA = a.mVelocity + normal * j / a.mMass;
             Vector2 velocityB = b.mVelocity - normal * j / b.mMass;
             float aVelocityA = a.mAngularVelocity + Vector2.Dot(ra, normal * j) / I1;
-            float aVelocityB = b.mAngularVelocity + Vector2.Dot(rb, normal * j) / I2;
+            float aVelocityB = b.mAngularVelocity - Vector2.Dot(rb, normal * j) / I2;
 
             // The result is applied only when every component is finite and not NaN, so a
             // degenerate contact (zero mass or angular mass) leaves both bodies unchanged.

@@ -93,8 +93,8 @@ namespace SpaceSalvagerBeta.Objects.OrbitalObjects
         {
             // Turns the step into an angle from 0 to 2π. Step 25 of 100 gives π/2.
             float plotPoint = mStep * ((float)Math.PI * 2.0f) / mSteps;
-            // The position is measured from the origin; mOrbitalCentre is not added here.
-            Position = new Vector2(
+            // The position is measured from the orbit's centre.
+            Position = mOrbitalCentre + new Vector2(
                 (mOrbitDistance) * (float)System.Math.Cos(plotPoint),
                 (mOrbitDistance) * (float)System.Math.Sin(plotPoint));
 
