@@ -83,8 +83,10 @@ namespace SpaceSalvagerBeta.Objects.GameObjects
         public override void Move(Vector2 direction, float multiplier)
         {
             // Move sets only the desired heading; thrust goes along the current facing, so the
-            // ship turns toward the new direction over following frames.
-            mTargetRotation = Tools.Vector2ToRadians(direction);
+            // ship turns toward the new direction over following frames. A zero direction has no
+            // heading and keeps the one set before.
+            if (direction != Vector2.Zero)
+                mTargetRotation = Tools.Vector2ToRadians(direction);
 
             base.Move(Tools.RadiansToVector2(Rotation), multiplier);
         }
@@ -240,12 +242,13 @@ namespace SpaceSalvagerBeta.Objects.GameObjects
                     {
                         if (pc.Player.Player.IncreaseXP(mXP))
                         {
-                            // Assumes the killer's HUD exists, unlike the null checks above.
-                            pc.Player.GetHUD().AddBigMessage("Level Up!", this, Color.Gold);
+                            // A killer with no HUD (dead or docked while its shot flies on) gets
+                            // the XP without the messages.
+                            pc.Player.GetHUD()?.AddBigMessage("Level Up!", this, Color.Gold);
                         }
 
                         // New XP
-                        pc.Player.GetHUD().AddSystemMessage('+' + mXP.ToString("###,##0") + " EXP", this, false, Color.Gold);
+                        pc.Player.GetHUD()?.AddSystemMessage('+' + mXP.ToString("###,##0") + " EXP", this, false, Color.Gold);
                     }
                     
                     // MISSION CHECK

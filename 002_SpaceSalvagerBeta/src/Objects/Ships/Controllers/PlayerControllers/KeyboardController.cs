@@ -77,8 +77,10 @@ namespace SpaceSalvagerBeta.Objects.Ships.Controllers.PlayerControllers
             direction = new Vector2(mouse.X, mouse.Y) - pos;
 
             // Normalizing keeps only the cursor's angle from the centre, so the cursor's distance
-            // from the ship never changes the steering.
-            direction.Normalize();
+            // from the ship never changes the steering. A cursor right on the centre gives no
+            // direction, which keeps the heading.
+            if (direction != Vector2.Zero)
+                direction.Normalize();
 
             strafe = Vector2.Zero;
 
