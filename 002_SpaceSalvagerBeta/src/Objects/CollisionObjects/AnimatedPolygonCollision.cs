@@ -46,10 +46,16 @@ namespace SpaceSalvagerBeta.Objects.CollisionObjects
                     if (vertices.Length > 0)
                         mPolygons.Add(new Point(x, y), vertices);
 
+                    // SetVertices works out this frame's radius; the largest over all frames is kept.
+                    SetVertices(vertices);
                     if (this.CircularRadius > mMaxRadius)
                         mMaxRadius = this.CircularRadius;
                 }
             }
+
+            // Back to the current frame's shape, with the largest radius.
+            SetVertices(Texture2DToPolygon(animation.Texture, animation.Source));
+            this.CircularRadius = mMaxRadius;
         }
 
         protected override void Update(float delta)
@@ -59,9 +65,11 @@ namespace SpaceSalvagerBeta.Objects.CollisionObjects
             {
                 mCurrentFrame = new Point(mAnimation.Source.X, mAnimation.Source.Y);
 
-                // The indexer throws KeyNotFoundException for a frame that was left out when the
-                // model was built.
-                SetVertices(mPolygons[mCurrentFrame]);
+                // A fully transparent frame, left out when the model was built, keeps the shape
+                // of the frame before it.
+                Vector2[] vertices;
+                if (mPolygons.TryGetValue(mCurrentFrame, out vertices))
+                    SetVertices(vertices);
                 // SetVertices recalculates the radius for this frame alone; restoring the stored
                 // maximum keeps the broad-phase circle the same size across frames.
                 this.CircularRadius = mMaxRadius; //Preserve the radius circle - helpful otherwise collision framerate bugs become evident

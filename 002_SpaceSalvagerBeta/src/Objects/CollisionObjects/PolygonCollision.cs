@@ -293,6 +293,7 @@ namespace SpaceSalvagerBeta.Objects.CollisionObjects
 
             //If the texture format is a compressed format we need to convert it and trim it to the relevant source
             //as GetData will throw an exception if trying to get byte data from a compressed Texture2D
+            RenderTarget2D target = null;
             if (texture.Format != SurfaceFormat.Color)
             {
                 try
@@ -305,7 +306,7 @@ namespace SpaceSalvagerBeta.Objects.CollisionObjects
                     {
                         // The target is exactly the size of the frame. Drawing the source
                         // rectangle at Vector2.Zero puts the frame at the target's origin.
-                        RenderTarget2D target = new RenderTarget2D(texture.GraphicsDevice, source.Width, source.Height);
+                        target = new RenderTarget2D(texture.GraphicsDevice, source.Width, source.Height);
                         texture.GraphicsDevice.SetRenderTarget(target);
                         texture.GraphicsDevice.Clear(Color.Transparent);
                         renderer.Begin(SpriteSortMode.Immediate, BlendState.AlphaBlend);
@@ -336,6 +337,8 @@ namespace SpaceSalvagerBeta.Objects.CollisionObjects
             // width 256 and a source at (64,32) start row 32 at index 32 * 256 + 64 = 8256.
             Color[] colours = new Color[texture.Width * texture.Height];
             texture.GetData<Color>(colours);
+            // The render target made for a converted frame is only needed for the read above.
+            target?.Dispose();
 
             //Set the data of texture according to whether each pixel is transparent or not by the threshold
             for (int y = source.Top; y < source.Bottom; y++)
@@ -568,7 +571,7 @@ namespace SpaceSalvagerBeta.Objects.CollisionObjects
                 {
                     for (int y = 0; y < frameData.Height / spriteSheetData.Height; y++)
                     {
-                        PolygonCollision.Texture2DToPolygon(texture2D, new Rectangle(x * spriteSheetData.Width, y * spriteSheetData.Height, frameData.Width, frameData.Height));
+                        PolygonCollision.Texture2DToPolygon(texture2D, new Rectangle(frameData.X + x * spriteSheetData.Width, frameData.Y + y * spriteSheetData.Height, spriteSheetData.Width, spriteSheetData.Height));
                     }
                 }
             }
