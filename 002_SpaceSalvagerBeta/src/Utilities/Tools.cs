@@ -202,7 +202,7 @@ namespace SpaceSalvagerBeta.Utilities
 
         public static float LerpFloat( float current, float target, float amount )
         {
-            return Tools.LerpAngle( current, target, amount );
+            return MathHelper.Lerp( current, target, amount );
         }
 
         /// <summary>

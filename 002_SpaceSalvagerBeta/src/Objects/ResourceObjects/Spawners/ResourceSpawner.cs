@@ -168,9 +168,8 @@ namespace SpaceSalvagerBeta.Objects.ResourceObjects.Spawners
         /// <param name="count">The amount of resources wish to be spawned.</param>
         private void SpawnInitialResource(int count)
         {
-            // Overlapping pairs are pushed apart in a single pass. The new positions are measured
-            // from the origin, not from the midpoint of the pair, and the second position uses the
-            // first one's already updated value.
+            // Overlapping pairs are pushed apart in a single pass, each to either side of the
+            // pair's midpoint.
             mResources = SpawnInitialResources(count);
 
             foreach(Resource one in mResources)
@@ -180,8 +179,10 @@ namespace SpaceSalvagerBeta.Objects.ResourceObjects.Spawners
                     if (one != two && one.CollisionComponent.IsColliding(two.CollisionComponent))
                     {
                         float radi       = one.CollisionComponent.CircularRadius + two.CollisionComponent.CircularRadius;
-                        one.Position = Vector2.Normalize(one.Position - two.Position) * radi * 0.51f;
-                        two.Position = Vector2.Normalize(two.Position - one.Position) * radi * 0.51f;
+                        Vector2 middle   = (one.Position + two.Position) * 0.5f;
+                        Vector2 away     = Vector2.Normalize(one.Position - two.Position) * radi * 0.51f;
+                        one.Position = middle + away;
+                        two.Position = middle - away;
                     }
                 }
             }
