@@ -1,10 +1,14 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
 using Xunit;
 
 using SpaceSalvagerBeta.Managers;
+using SpaceSalvagerBeta.Objects.CollisionObjects;
 using SpaceSalvagerBeta.Objects.Data;
 using SpaceSalvagerBeta.Objects.Data.Ships;
 using SpaceSalvagerBeta.Objects.Data.Ships.Modules;
@@ -26,7 +30,9 @@ namespace SpaceSalvagerBeta.Tests
 			public void Dispose() { Host.Dispose(); }
 		}
 
-		public DataTests(LoadedGame loaded) { }
+		private readonly GameHost mHost;
+
+		public DataTests(LoadedGame loaded) { mHost = loaded.Host; }
 
 		[Fact]
 		public void SectorsRegionsAndRoutesHoldTogether()
@@ -106,6 +112,22 @@ namespace SpaceSalvagerBeta.Tests
 			Assert.Equal(TextureManager.GetSprite("station_background").Bounds, source);
 			foreach (ItemData item in DataManager.GetItems(typeof(ItemData)))
 				Assert.NotNull(TextureManager.GetSprite(item.SpritePath));
+		}
+
+		[Fact]
+		public void PreloadingASheetTracesEachOfItsFrames()
+		{
+			Rectangle source, frame;
+			Texture2D sheet = TextureManager.GetSpriteData("asteroid_sheet", out source, out frame);
+			string[] traced = mHost.Get(game =>
+			{
+				PolygonCollision.PreLoadTexture(game, new[] { "asteroid_sheet" });
+				return ((Dictionary<string, Vector2[]>)typeof(PolygonCollision).GetField("mPolygonStore", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Keys.ToArray();
+			});
+			// Each frame is stored under the key an animation's frame asks for.
+			for (int x = source.X; x < source.Right; x += frame.Width)
+				for (int y = source.Y; y < source.Bottom; y += frame.Height)
+					Assert.Contains(sheet.Name + "_" + x + "-" + y + "-" + frame.Width + "-" + frame.Height, traced);
 		}
 
 		[Fact]

@@ -1,11 +1,13 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
+using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
 
@@ -21,6 +23,7 @@ using SpaceSalvagerBeta.Objects.HUDLibrary;
 using SpaceSalvagerBeta.Objects.HUDLibrary.MapDisplay;
 using SpaceSalvagerBeta.Objects.Menus.StationMenu;
 using SpaceSalvagerBeta.Objects.OrbitalObjects;
+using SpaceSalvagerBeta.Objects.RenderObjects;
 using SpaceSalvagerBeta.Objects.ResourceObjects;
 using SpaceSalvagerBeta.Objects.Ships.Modules;
 using SpaceSalvagerBeta.Objects.Ships.Modules.Health;
@@ -95,6 +98,9 @@ namespace SpaceSalvagerBeta.Tests
 				Input(host, 30, new Point(640, 100), left: true);
 				Assert.Equal(Tools.Vector2ToRadians(new Vector2(0, -1)), host.Get(game => Ship(game).TargetRotation), 3);
 				Assert.True(host.Get(game => Ship(game).Rotation < -0.1f && Ship(game).Velocity.Length() > 1), "the ship turns and moves");
+				// The pointer right on the ship gives no new heading: the ship keeps the one it had.
+				Input(host, 5, new Point(640, 360), left: true);
+				Assert.Equal(Tools.Vector2ToRadians(new Vector2(0, -1)), host.Get(game => Ship(game).TargetRotation), 3);
 
 				// The right button boosts: two and a half times the engine's power, paid from the
 				// shield.
@@ -187,6 +193,8 @@ namespace SpaceSalvagerBeta.Tests
 					p[1].Position = Ship(game).Position - new Vector2(400, 0);
 					return p;
 				});
+				// Aiming leads a target crossing the line: shots at 500 against 300 across go 400 along it.
+				Assert.Equal((float)Math.Atan2(300, 400), host.Get(game => pirates[0].FindAttackAngle(pirates[0].Position + new Vector2(300, 0), new Vector2(0, 300), 500)), 3);
 				Vector3 health = host.Get(game => pirates[0].GetHealth());
 				float shield = host.Get(game => Ship(game).GetEquipment<Shield>().Health);
 
@@ -368,10 +376,21 @@ namespace SpaceSalvagerBeta.Tests
 				Func<WindowsGame, string> text = game => (string)Field(Player(game), "mDisplayText");
 				Action<WindowsGame> die = game => Ship(game).Damage(100000, DamageType.Mass, Ship(game).Position, Ship(game));
 				host.Do(game => Player(game).Player.AddShip((ActiveShipData)DataManager.PresetShips[0].Clone()));
+				SpaceShip lost = host.Get(game => { Sector(game).AddFighters(1, 0, false); return Ship(game); });
 
 				host.Do(die);
 				Assert.Equal(LocalPlayer.PlayerState.Ended, host.Get(game => Player(game).State));
 				Assert.StartsWith("To Station (Press Enter", host.Get(text));
+
+				// A shot still flying from the lost ship kills a pirate: the kill counts, with no HUD to
+				// show it.
+				int xp = host.Get(game => Player(game).Player.XP);
+				host.Do(game =>
+				{
+					SpaceShip pirate = Sector(game).FindObjectByType(typeof(SpaceShip)).Cast<SpaceShip>().First(s => s.GetController() is AIController);
+					pirate.Damage(100000, DamageType.Mass, pirate.Position, lost);
+				});
+				Assert.True(host.Get(game => Player(game).Player.XP) > xp);
 				host.Press(Keys.Enter);
 				host.WaitFor(game => Player(game).State == LocalPlayer.PlayerState.Docked && Player(game).GetStationMenu() != null, 30, "the station");
 				Assert.Single(host.Get(game => Player(game).Player.GetShips()));
@@ -381,6 +400,93 @@ namespace SpaceSalvagerBeta.Tests
 				Assert.StartsWith("Re-Start (Press Enter", host.Get(text));
 				host.Press(Keys.Enter);
 				host.WaitFor(game => game.MyServices.Players.Count == 0, 30, "the join prompt");
+			}
+		}
+
+		[Fact]
+		public void AnOffCentreHitSpinsTwoBodiesOppositeWaysAPushWithNoDirectionLeavesOneStillAndOrbitsCircleTheirCentre()
+		{
+			using (GameHost host = GameHost.StartInSpace())
+			{
+				// Two asteroids in view (only objects on screen are updated), apart from each other and
+				// the ship.
+				Asteroid[] rocks = host.Get(game => new[] { -300, 300 }.Select(x =>
+				{
+					Asteroid rock = new Asteroid(Ship(game).Position + new Vector2(x, 200), Sector(game));
+					Sector(game).AddGameObject(rock);
+					return rock;
+				}).ToArray());
+				host.WaitFor(game => rocks.All(r => r.CollisionComponent.Enabled), 20, "the shapes");
+
+				// The first, moving, meets the second still one at a point above the line between them.
+				float[] spins = host.Get(game =>
+				{
+					foreach (Asteroid rock in rocks)
+						rock.ForceImmediateHalt();
+					rocks[0].Velocity = new Vector2(100, 0);
+					rocks[0].Touch(rocks[1], (rocks[0].Position + rocks[1].Position) * 0.5f + new Vector2(0, -30), new Vector2(1, 0));
+					return new[] { rocks[0].AngularVelocity, rocks[1].AngularVelocity };
+				});
+				Assert.True(spins[0] != 0 && Math.Sign(spins[0]) == -Math.Sign(spins[1]), "spins " + spins[0] + " and " + spins[1]);
+
+				// A drop told to move toward its own position gets no force and stays where it is.
+				Loot drop = host.Get(game =>
+				{
+					Loot loot = new Loot(0, "MetalThumb", Color.White, new ResourceData(ResourceType.Iron, 7), Ship(game).Position + new Vector2(0, -250), Sector(game));
+					Sector(game).AddGameObject(loot);
+					return loot;
+				});
+				Vector2 at = host.Get(game =>
+				{
+					drop.ForceImmediateHalt();
+					drop.MoveToward(drop.Position);
+					return drop.Position;
+				});
+				host.Frames(3);
+				Assert.Equal(at, host.Get(game => drop.Position));
+
+				// A quarter of the way round an orbit of 100 about (5000, 0) is 100 below that centre.
+				Vector2 orbit = host.Get(game =>
+				{
+					Interactable body = new Interactable(100, new Vector2(5000, 0), 0.1f, 0, Sector(game), Color.Green);
+					body.ForceCycle(0.25f);
+					return body.Position;
+				});
+				Assert.Equal(5000, orbit.X, 2);
+				Assert.Equal(100, orbit.Y, 2);
+			}
+		}
+
+		[Fact]
+		public void AResourcesCollisionCoversItsLargestFrameAndKeepsItsShapeThroughAnEmptyFrame()
+		{
+			using (GameHost host = GameHost.StartInSpace())
+			{
+				// An asteroid drawn from a sheet of three 32-pixel frames: a small square, a full one,
+				// nothing, in view. Its long frame time holds the first frame until the test moves it on.
+				Asteroid rock = host.Get(game =>
+				{
+					Texture2D sheet = new Texture2D(game.GraphicsDevice, 96, 32) { Name = "three_frames" };
+					sheet.SetData(Enumerable.Range(0, 96 * 32).Select(i => (i % 96 < 32 ? i % 96 >= 12 && i % 96 < 20 && i / 96 >= 12 && i / 96 < 20 : i % 96 < 64) ? Color.White : Color.Transparent).ToArray());
+					Asteroid r = new Asteroid(Ship(game).Position + new Vector2(0, 250), Sector(game));
+					r.RenderComponent = new SpriteAnimation(1000f, sheet, r, new Rectangle(0, 0, 96, 32), new Rectangle(0, 0, 32, 32), 0.5f, Vector2.One, Color.White, SpriteEffects.None, 0f);
+					Sector(game).AddGameObject(r);
+					return r;
+				});
+				host.WaitFor(game => rock.CollisionComponent.Enabled, 20, "the shape");
+
+				// The broad-phase circle is the full square's (20), not the small one's (8).
+				float radius = host.Get(game => rock.CollisionComponent.CircularRadius);
+				Assert.InRange(radius, 19f, 21f);
+
+				// The empty frame keeps the shape and circle the asteroid had, and its update throws
+				// nothing (the game logs what a tick throws).
+				Func<int> thrown = () => File.ReadLines(WindowsGame.LogFile).Count(line => line.Contains("KeyNotFoundException"));
+				int before = thrown();
+				host.Do(game => ((SpriteAnimation)rock.RenderComponent).Source = new Rectangle(64, 0, 32, 32));
+				host.Frames(3);
+				Assert.Equal(radius, host.Get(game => rock.CollisionComponent.CircularRadius));
+				Assert.Equal(before, thrown());
 			}
 		}
 
