@@ -9,6 +9,7 @@ using Microsoft.Xna.Framework.Input;
 using Xunit;
 
 using SpaceSalvagerBeta.Components.Services;
+using SpaceSalvagerBeta.Managers;
 
 namespace SpaceSalvagerBeta.Tests
 {
@@ -29,6 +30,8 @@ namespace SpaceSalvagerBeta.Tests
 				host.Frames(30);
 				Assert.Equal(MyServices.State.Ended, host.Get(game => game.MyServices.ServicesState));
 				Assert.Empty(host.Get(game => game.MyServices.Players));
+				// An idle pad reads as blank.
+				Assert.True(host.Get(game => GamePadManager.IsGamePadBlank(PlayerIndex.One)));
 
 				host.Press(Keys.Space);
 				host.WaitFor(game => game.MyServices.Players.Count == 1, what: "a player to join");

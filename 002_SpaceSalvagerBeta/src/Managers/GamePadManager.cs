@@ -84,7 +84,7 @@ namespace SpaceSalvagerBeta.Managers
             mPrevPlayer = new GamePadState[MaxPlayers];
             mPlayer = new GamePadState[MaxPlayers];
             mVibrationAlarms = new float[MaxPlayers];
-            mBlankGamepad = new GamePadState();
+            mBlankGamepad = new GamePadState(new GamePadThumbSticks(), new GamePadTriggers(), new GamePadButtons(), new GamePadDPad());
             mInputManager = new InputManager();
         }
         /// <summary>
@@ -347,7 +347,7 @@ namespace SpaceSalvagerBeta.Managers
         {
            GamePadState state = mPlayer[(int)playerIndex];
            // Rebuilds the state from sticks, triggers, buttons and d-pad only, so fields outside
-           // those four take no part in the comparison with the default-constructed blank pad.
+           // those four take no part in the comparison with the blank pad, built the same way.
            state = new GamePadState(state.ThumbSticks, state.Triggers, state.Buttons, state.DPad);
            if (state == mBlankGamepad)
             {
