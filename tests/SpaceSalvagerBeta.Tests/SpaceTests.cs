@@ -6,6 +6,7 @@ using System.Reflection;
 
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
+using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
 
@@ -16,11 +17,14 @@ using SpaceSalvagerBeta.Objects;
 using SpaceSalvagerBeta.Objects.Data;
 using SpaceSalvagerBeta.Objects.Data.Ships;
 using SpaceSalvagerBeta.Objects.Data.Ships.Modules.Health;
+using SpaceSalvagerBeta.Objects.Effects.LightAndShadows;
+using SpaceSalvagerBeta.Objects.GameObjects;
 using SpaceSalvagerBeta.Objects.GameObjects.Controllers;
 using SpaceSalvagerBeta.Objects.HUDLibrary;
 using SpaceSalvagerBeta.Objects.HUDLibrary.MapDisplay;
 using SpaceSalvagerBeta.Objects.Menus.StationMenu;
 using SpaceSalvagerBeta.Objects.OrbitalObjects;
+using SpaceSalvagerBeta.Objects.RenderObjects;
 using SpaceSalvagerBeta.Objects.ResourceObjects;
 using SpaceSalvagerBeta.Objects.Ships.Modules;
 using SpaceSalvagerBeta.Objects.Ships.Modules.Health;
@@ -466,6 +470,61 @@ namespace SpaceSalvagerBeta.Tests
 					return r.ToArray();
 				});
 				Assert.Equal(new[] { "True 7", "True 7", "True 7", "True 7", "True 7", "True 50", "False 50", "True 100", "False 100" }, result);
+			}
+		}
+
+		[Fact]
+		public void PartsDrawInDepthOrderAndRectanglesAndHalfLightsPivotOnTheirCentres()
+		{
+			using (GameHost host = GameHost.StartInSpace())
+			{
+				host.Do(game =>
+				{
+					// A low part attached after two higher ones is drawn before them.
+					DrawableObject holder = new DrawableObject(Vector2.Zero, Sector(game));
+					foreach (float depth in new[] { 0.5f, 0.7f, 0.1f })
+						holder.AttachComponent(new Sprite("Blank", holder, depth));
+					Assert.Equal(new[] { 0.1f, 0.5f, 0.7f }, holder.ForEachComponent<Sprite>().Select(part => part.Depth));
+
+					// A half light's camera puts its owner at the middle of the light map.
+					Light light = new Light(holder, Light.Shape.Half, new Vector2(64), ShadowEngine.ShadowSize.Size64);
+					Assert.Equal(new Vector2(light.Texture.Width, light.Texture.Height) * 0.5f, Vector2.Transform(light.GetActualPosition(), light.GetCamera()));
+					light.Texture.Dispose();
+				});
+
+				// A 20x10 rectangle on an owner at (32,32) turned a quarter: it stands 10x20 on the
+				// owner, at half strength.
+				Color[] pixels = host.Get(game =>
+				{
+					DrawableObject owner = new DrawableObject(new Vector2(32), Sector(game));
+					owner.Rotation = MathHelper.PiOver2;
+					Rectangular rectangle = new Rectangular(new Rectangle(0, 0, 20, 10), "Blank", owner, 0f, Color.White, SpriteEffects.None);
+					rectangle.Fade = 0.5f;
+					Color[] drawn = new Color[64 * 64];
+					SalvagerGame.GraphicsLock.Lock();
+					try
+					{
+						using (RenderTarget2D target = new RenderTarget2D(game.GraphicsDevice, 64, 64))
+						using (SpriteBatch batch = new SpriteBatch(game.GraphicsDevice))
+						{
+							game.GraphicsDevice.SetRenderTarget(target);
+							game.GraphicsDevice.Clear(Color.Transparent);
+							batch.Begin(SpriteSortMode.Immediate, BlendState.AlphaBlend);
+							rectangle.Render(batch);
+							batch.End();
+							game.GraphicsDevice.SetRenderTarget(null);
+							target.GetData(drawn);
+						}
+					}
+					finally
+					{
+						SalvagerGame.GraphicsLock.Unlock();
+					}
+					return drawn;
+				});
+				Assert.InRange(pixels[24 * 64 + 32].A, 120, 135);
+				Assert.InRange(pixels[40 * 64 + 32].A, 120, 135);
+				Assert.Equal(0, pixels[32 * 64 + 20].A);
 			}
 		}
 	}

@@ -341,8 +341,8 @@ namespace SpaceSalvagerBeta.Objects.GameObjects
             if (obj != null)
             {
                 mComponents.Add(obj);
-                // Exchange sort after each add. Parts that are not render parts move toward the
-                // end, and render parts go in ascending depth. The loop runs until a full pass
+                // Exchange sort after each add. Render parts move past parts that are not render
+                // parts toward the end, and go in ascending depth. The loop runs until a full pass
                 // makes no swap.
                 mComponents.TrimExcess();
 
@@ -357,12 +357,12 @@ namespace SpaceSalvagerBeta.Objects.GameObjects
                         RenderObject a = mComponents[i] as RenderObject;
                         RenderObject b = mComponents[i + 1] as RenderObject;
 
-                        // A null b swaps too, so a pair of non-render parts swaps back and forth.
-                        if (b == null || (a != null && a.Depth > b.Depth))
+                        if (a != null && (b == null || a.Depth > b.Depth))
                         {
                             GameObject tmp = mComponents[i];
                             mComponents[i] = mComponents[i + 1];
                             mComponents[i + 1] = tmp;
+                            bSorted = true;
                         }
                     }
                 }

@@ -84,10 +84,13 @@ namespace SpaceSalvagerBeta.Objects.RenderObjects
 
         protected override void Draw(SpriteBatch renderer)
         {
-            // Origin is Vector2.Zero, so the rotation pivots on the rectangle's top-left corner
-            // rather than on Centre.
-            renderer.Draw(this.mSprite, this.mRectangle, this.mSource, this.Colour, this.Rotation + this.Owner.Rotation,
-                          Vector2.Zero, this.SpriteEffects, this.Depth);
+            // The origin is the middle of the source and the destination is moved by Centre onto
+            // it, so the rotation pivots on the offset point. Colour keeps its own alpha and is
+            // scaled by Fade.
+            Rectangle destination = this.mRectangle;
+            destination.Offset(this.Centre);
+            renderer.Draw(this.mSprite, destination, this.mSource, this.Colour * this.Fade, this.Rotation + this.Owner.Rotation,
+                          new Vector2(this.mSource.Width, this.mSource.Height) * 0.5f, this.SpriteEffects, this.Depth);
         }
 
         public override Rectangle GetBounds()

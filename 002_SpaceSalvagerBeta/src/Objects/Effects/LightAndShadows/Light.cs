@@ -65,7 +65,7 @@ namespace SpaceSalvagerBeta.Objects.Effects.LightAndShadows
                     
                     Source = actualDraw;
                     // The half shape pivots on the centre of its straight edge.
-                    Centre = new Vector2(actualDraw.Width, 0);
+                    Centre = new Vector2(actualDraw.Width, actualDraw.Height * 0.5f);
                     break;
 
                 case(Shape.Quarter):
