@@ -52,9 +52,8 @@ namespace SpaceSalvagerBeta.Objects.RenderObjects.Effects
             Vector2 size = (new Vector2(max / maxSize.X, max / maxSize.Y) * 0.5f) * Owner.Scale;
 
             float fade = (float)Math.Sin(current * MathHelper.TwoPi * mSpeed);
-            // Sine lies between -1 and 1, so the factor swings from 0.1 to 2.1 around the 1.1
-            // minimum. mMaxScale is never read.
-            size = size * (new Vector2(fade) + mMinScale);
+            // Sine lies between -1 and 1, so the factor swings between mMinScale and mMaxScale.
+            size = size * (mMinScale + (mMaxScale - mMinScale) * (fade + 1) * 0.5f);
 
             // The glow spins one full turn every 8 seconds at a speed of 0.125, around the texture
             // centre.
