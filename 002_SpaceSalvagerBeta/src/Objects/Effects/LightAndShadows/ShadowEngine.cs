@@ -224,6 +224,7 @@ namespace SpaceSalvagerBeta.Objects.Effects.LightAndShadows
                 renderer.Draw(mTargets[camera], Vector2.Zero, Color.White);
                 renderer.End();
                 renderer.Begin(SpriteSortMode.Immediate, normal_blend, normal_sampler, null, null, null, camera.GetRegularCamera());
+                blend.Dispose();
              }
             return;
          }
