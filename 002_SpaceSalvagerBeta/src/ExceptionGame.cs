@@ -114,13 +114,13 @@ namespace SpaceSalvagerBeta
                     mPosition = new Vector2(GraphicsDevice.Viewport.TitleSafeArea.Left, GraphicsDevice.Viewport.TitleSafeArea.Top);
                 }
                 else if (gamepadState.IsButtonDown(Buttons.DPadUp) ||
-                    keyboardState.IsKeyDown(Keys.Up))
+                    (i == 0 && keyboardState.IsKeyDown(Keys.Up)))
                 {
                     // Scrolls 10 pixels per second, scaled by frame time.
                     mPosition.Y -= 10.0f * delta;
                 }
                 else if (gamepadState.IsButtonDown(Buttons.DPadDown) ||
-                    keyboardState.IsKeyDown(Keys.Down))
+                    (i == 0 && keyboardState.IsKeyDown(Keys.Down)))
                 {
                     mPosition.Y += 10.0f * delta;
                 }
