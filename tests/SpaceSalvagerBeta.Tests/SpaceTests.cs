@@ -100,7 +100,9 @@ namespace SpaceSalvagerBeta.Tests
 				Input(host, 30, new Point(640, 100), left: true);
 				Assert.Equal(Tools.Vector2ToRadians(new Vector2(0, -1)), host.Get(game => Ship(game).TargetRotation), 3);
 				Assert.True(host.Get(game => Ship(game).Rotation < -0.1f && Ship(game).Velocity.Length() > 1), "the ship turns and moves");
-				// The pointer right on the ship gives no new heading: the ship keeps the one it had.
+				// The pointer right on the ship (the real one too, which the game reads each frame)
+				// gives no new heading: the ship keeps the one it had.
+				host.Do(game => Mouse.SetPosition(640, 360));
 				Input(host, 5, new Point(640, 360), left: true);
 				Assert.Equal(Tools.Vector2ToRadians(new Vector2(0, -1)), host.Get(game => Ship(game).TargetRotation), 3);
 
