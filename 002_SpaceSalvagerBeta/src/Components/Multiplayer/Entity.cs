@@ -104,19 +104,23 @@ namespace SpaceSalvagerBeta.Components.Multiplayer
 		{
 			while (mPeer.Status != NetPeerStatus.NotRunning)
 			{
-				// Blocks until Lidgren signals a message. ReadMessage can still return null, so
-				// the null check below is needed.
+				// Blocks until Lidgren signals a message. One signal can stand for several
+				// messages, so every queued one is read before waiting again.
 				mPeer.MessageReceivedEvent.WaitOne();
-				NetIncomingMessage msg = mPeer.ReadMessage();
-				if (msg != null && mMessageTranslators.ContainsKey(msg.MessageType))
+				for (NetIncomingMessage read = mPeer.ReadMessage(); read != null; read = mPeer.ReadMessage())
 				{
-					try
+					// A copy per message: the queued translator reads it after the loop moves on.
+					NetIncomingMessage msg = read;
+					if (mMessageTranslators.ContainsKey(msg.MessageType))
 					{
-						Game.SalvagerServices.QueueUIThread(this, delegate { mMessageTranslators[msg.MessageType](msg); });
-					}
-					catch (Exception e)
-					{
-						Game.Log(e.ToString());
+						try
+						{
+							Game.SalvagerServices.QueueUIThread(this, delegate { mMessageTranslators[msg.MessageType](msg); });
+						}
+						catch (Exception e)
+						{
+							Game.Log(e.ToString());
+						}
 					}
 				}
 			}
