@@ -244,8 +244,13 @@ namespace SpaceSalvagerBeta.Objects.Menus.PlayerMenu.Specifics
 
                     confirm.AddEvent(Buttons.B, Keys.Escape, null, () => { if (ComponentOwner.Player.IsMasterPlayer()) { SoundManager.PlaySoundEffect("beep"); } });
                     // Whatever the answer, a fresh list is built on exit so a sold item no longer
-                    // appears.
-                    confirm.Exiting += ((a, b) => ComponentOwner.AddGameObject(this.CreateItemDisplay(type)));
+                    // appears; leaving it brings this menu back, as leaving the first list does.
+                    confirm.Exiting += ((a, b) =>
+                    {
+                        Item_Display rebuilt = this.CreateItemDisplay(type);
+                        rebuilt.Exiting += ((c, d) => { ComponentOwner.AddGameObject(this); });
+                        ComponentOwner.AddGameObject(rebuilt);
+                    });
 
                     ComponentOwner.RemoveGameObject(display);
                     ComponentOwner.AddGameObject(confirm);
