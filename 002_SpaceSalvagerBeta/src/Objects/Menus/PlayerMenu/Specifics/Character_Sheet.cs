@@ -88,13 +88,13 @@ namespace SpaceSalvagerBeta.Objects.Menus.PlayerMenu.Specifics
         if( r.Right > max.X )
           max.X = r.Right;
 
-        if( r.Left < max.X )
+        if( r.Left < min.X )
           min.X = r.Left;
 
         if( r.Bottom > max.Y )
           max.Y = r.Bottom;
 
-        if( r.Top < max.Y )
+        if( r.Top < min.Y )
           min.Y = r.Top;
       }
     }
@@ -208,11 +208,11 @@ namespace SpaceSalvagerBeta.Objects.Menus.PlayerMenu.Specifics
         position.X = position.X + max.X + border;
 
         var vp = Configuration.DefaultViewport.Bounds;
-        // The whole block is shifted vertically by y based on the text extents, and every drawable
-        // moves by the same amount.
+        // The whole block is shifted vertically by y so that its text extents are centred on the
+        // viewport, and every drawable moves by the same amount.
         float height = vp.Bottom - max.Y - min.Y;
         vp = Configuration.DefaultViewport.Bounds;
-        float y = -( height - vp.Top ) * 0.5f;
+        float y = ( height + vp.Top ) * 0.5f;
 
         foreach ( DrawableObject o in ForEachComponent<DrawableObject>() )
           o.Position += new Vector2( 0, y );
