@@ -410,10 +410,14 @@ namespace SpaceSalvagerBeta.Objects.Menus.StationMenu.Specifics
 
         /// <summary>
         /// Moves the focused item back to the player's inventory, then fits the replacement if the
-        /// player's attribute check allows it. Returns true if either step happened.
+        /// player's attribute check allows it. Returns true if either step happened; a replacement
+        /// that fails the check leaves the slot as it is and returns false.
         /// </summary>
         private bool StripFitting(ItemData replacement)
         {
+            if (replacement != null && !ComponentOwner.Player.Player.CheckAttribute(replacement))
+                return false;
+
             if (mCurrentFocus != null)
             {
                 mShip.RemoveEquipment(mCurrentFocus);
@@ -431,8 +435,6 @@ namespace SpaceSalvagerBeta.Objects.Menus.StationMenu.Specifics
                     replacement = null;
             }
 
-            // If the replacement fails the check, the old item has still been removed, and the
-            // call still returns true.
             if (replacement != null || mCurrentFocus != null)
             {
                 RefreshFitting();
