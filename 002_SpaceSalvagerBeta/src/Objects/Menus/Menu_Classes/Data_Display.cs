@@ -286,7 +286,7 @@ namespace SpaceSalvagerBeta.Objects.Menus.Menu_Classes {
 
         // The number of free slots is coloured: more than all slots is never possible, so it is
         // red when under a quarter of the server is free and blue otherwise.
-        output.Add(new Tuple<string, string, Color>("Players", serverInfo.CurrentPopulation + " / " + serverInfo.MaxPopulation, GetColour(serverInfo.MaxPopulation - serverInfo.CurrentPopulation, serverInfo.MaxPopulation * 0.75F, serverInfo.MaxPopulation)));
+        output.Add(new Tuple<string, string, Color>("Players", serverInfo.CurrentPopulation + " / " + serverInfo.MaxPopulation, GetColour(serverInfo.MaxPopulation - serverInfo.CurrentPopulation, serverInfo.MaxPopulation * 0.25F, serverInfo.MaxPopulation)));
         // Lower latency gives a higher score: under 64 ms the row is olive, over 64 ms it is red.
         output.Add(new Tuple<string, string, Color>("Latency", serverInfo.Latency.ToString("#,###,##0 ms"), GetColour(128F - serverInfo.Latency, 64, 128)));
         output.Add(new Tuple<string, string, Color>("Port", serverInfo.IPEndPoint.Port.ToString(), Color.White));

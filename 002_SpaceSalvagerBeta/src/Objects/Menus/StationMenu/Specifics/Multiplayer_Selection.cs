@@ -74,7 +74,7 @@ namespace SpaceSalvagerBeta.Objects.Menus.StationMenu.Specifics
             //Set dimensions of display
             Rectangle prev = Configuration.DefaultViewport.TitleSafeArea;
             // The detail display takes the part of the title-safe area to the right of the list.
-            prev.Width -= Bounds.Width;
+            prev.Width = prev.Right - Bounds.Right;
             prev.X = Bounds.Right;
 
             mStatus.Position = new Vector2(mStatus.Position.X + Bounds.Width * 0.5f, mStatus.Position.Y);
@@ -145,9 +145,10 @@ namespace SpaceSalvagerBeta.Objects.Menus.StationMenu.Specifics
             mStatus.RenderComponent.SetText(info.Length.ToString("#0 Servers Found"));
 
             //Check to see if a new server has been found.
-            bool flag = false;
-            // The list is rebuilt only when a server appears that isn't already in mServers. A
-            // server that drops out alone does not trigger a rebuild.
+            // The first frame builds the list or its placeholder; after that it is rebuilt only
+            // when a server appears that isn't already in mServers. A server that drops out alone
+            // does not trigger a rebuild.
+            bool flag = GetDisplay() == null;
             foreach (Client.ServerInfo server in info)
                 if (!mServers.Contains(server))
                 {

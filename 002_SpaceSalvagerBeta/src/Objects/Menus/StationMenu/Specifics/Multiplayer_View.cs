@@ -24,9 +24,9 @@ namespace SpaceSalvagerBeta.Objects.Menus.StationMenu.Specifics
 			AttachComponent (mStatus);
 
 			// The data display takes the part of the title safe area to the right of this view,
-			// narrowed by this view's width.
+			// from this view's right edge to the safe area's.
 			Rectangle bounds = Configuration.DefaultViewport.TitleSafeArea;
-			bounds.Width -= Bounds.Width;
+			bounds.Width = bounds.Right - Bounds.Right;
 			bounds.X = Bounds.Right;
 			// Moves the bottom-centred status text to the horizontal middle of this view.
 			mStatus.Position = new Vector2 (mStatus.Position.X + (Bounds.Width * 0.5f), mStatus.Position.Y);
