@@ -182,6 +182,9 @@ namespace SpaceSalvagerBeta.Tests
 			ToPlayerMenu(mHost);
 			Choose(mHost, "Pilot Licence");
 			Assert.Contains("Pilot Grade " + mHost.Get(game => Data(game).Level), mHost.Get(game => Texts(Focused(game))));
+			// The sheet's text is centred on the screen: as far from its top as from its bottom.
+			Rectangle[] boxes = mHost.Get(game => Focused(game).ForEachComponent<TextObject>().Select(t => t.GetBoundingBox()).ToArray());
+			Assert.InRange(boxes.Min(b => b.Top) + boxes.Max(b => b.Bottom), 719, 721);
 			string attribute = attributes[mHost.Get(game => Focused(game).GetFocus().Y)];
 			int[] points = mHost.Get(game => new[] { Data(game).GetAttribute(attribute), Data(game).GetAttribute("Spare") });
 			mHost.Press(Keys.Enter);
@@ -198,6 +201,10 @@ namespace SpaceSalvagerBeta.Tests
 			mHost.Press(Keys.Enter);
 			Assert.Equal(credits + 150, mHost.Get(game => Data(game).Credits));
 			Assert.DoesNotContain(laser, mHost.Get(game => Data(game).ForEachItem().ToArray()));
+			// Leaving the list built again after the sale returns to the categories.
+			Assert.IsType<Item_Display>(mHost.Get(Focused));
+			mHost.Press(Keys.Escape);
+			Assert.IsType<Assets_Menu>(mHost.Get(Focused));
 		}
 
 		[Fact]
@@ -261,14 +268,12 @@ namespace SpaceSalvagerBeta.Tests
 			ItemData old = mHost.Get(game => hangar.Ship.ForEachEquipment().OfType<ShieldData>().Single());
 			Click(mHost, Slot(hangar, "Shield"), 1);
 			Choose(mHost, "Heavy Deflector");
-			// The old shield still goes to the inventory; the refused one is not fitted.
+			// The old shield stays fitted, the refused one in the inventory, and the list stays open.
 			mHost.Do(game =>
 			{
-				Assert.Empty(hangar.Ship.ForEachEquipment().OfType<ShieldData>());
-				Assert.Contains(old, Data(game).ForEachItem());
+				Assert.Same(old, hangar.Ship.ForEachEquipment().OfType<ShieldData>().Single());
 				Assert.Contains("Heavy Deflector", Data(game).ForEachItem().Select(i => i.Name));
-				Data(game).RemoveItem(old);
-				hangar.Ship.AddEquipment(old);
+				Assert.Contains("Heavy Deflector", Labels(Focused(game)));
 			});
 		}
 
