@@ -48,8 +48,8 @@ namespace SpaceSalvagerBeta.Objects.Menus.StationMenu.Specifics
 		{
 			base.Initialise ();
 			// B or Escape only closes the view. The multiplayer entity is left running.
-			AddEvent (Buttons.B, Keys.Escape, default(GamePadManager.MouseButton), () => Destroy ());
-			AddEvent (Buttons.X, Keys.E, default(GamePadManager.MouseButton), ExitServer);
+			AddEvent (Buttons.B, Keys.Escape, null, () => Destroy ());
+			AddEvent (Buttons.X, Keys.E, null, ExitServer);
 		}
 		protected override void Update (float delta)
 		{
