@@ -371,7 +371,7 @@ namespace SpaceSalvagerBeta.Tests
 		/// Moves the pointer over the point and clicks the button there (1 left, 3 right) through the
 		/// X server, as a player's mouse does.
 		/// </summary>
-		private static void Click(GameHost host, Vector2 at, int button)
+		internal static void Click(GameHost host, Vector2 at, int button)
 		{
 			Point point = new Point((int)Math.Round(at.X), (int)Math.Round(at.Y));
 			host.Do(game => Mouse.SetPosition(point.X, point.Y));

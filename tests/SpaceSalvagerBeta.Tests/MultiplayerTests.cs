@@ -150,6 +150,10 @@ namespace SpaceSalvagerBeta.Tests
 				JoinAHostInThisGame(host);
 				Choose<Hub>(host, "View Server");
 				host.WaitFor(game => Menu<Multiplayer_View>(game) != null, 10, "the session view");
+				// A left click in the view neither closes it nor asks to exit.
+				MenuTests.Click(host, host.Get(game => Menu<Multiplayer_View>(game).Bounds.Center.ToVector2()), 1);
+				Assert.NotNull(host.Get(Menu<Multiplayer_View>));
+				Assert.Null(host.Get(Menu<YesNoMenu>));
 				host.Press(Keys.E);
 				host.WaitFor(game => Menu<YesNoMenu>(game) != null, 10, "Exit Server?");
 				host.Press(Keys.Enter);
