@@ -23,8 +23,7 @@ namespace Microsoft.Xna.Framework.Storage
 		}
 
 		/// <summary>
-		/// A file may be opened again while an earlier stream on it is still open, because the
-		/// profile picker leaves some streams for the collector to close.
+		/// A file may be opened again while an earlier stream on it is still open.
 		/// </summary>
 		public Stream OpenFile(string file, FileMode fileMode)
 		{

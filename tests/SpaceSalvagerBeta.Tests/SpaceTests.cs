@@ -95,14 +95,15 @@ namespace SpaceSalvagerBeta.Tests
 		{
 			using (GameHost host = GameHost.StartInSpace())
 			{
+				// The real pointer, which the game also reads each frame, rests on the ship.
+				host.Do(game => Mouse.SetPosition(640, 360));
+				host.WaitFor(game => Mouse.GetState().Position == new Point(640, 360));
 				// The mouse above the centre of the screen with the left button: the ship turns up
 				// and thrusts.
 				Input(host, 30, new Point(640, 100), left: true);
 				Assert.Equal(Tools.Vector2ToRadians(new Vector2(0, -1)), host.Get(game => Ship(game).TargetRotation), 3);
 				Assert.True(host.Get(game => Ship(game).Rotation < -0.1f && Ship(game).Velocity.Length() > 1), "the ship turns and moves");
-				// The pointer right on the ship (the real one too, which the game reads each frame)
-				// gives no new heading: the ship keeps the one it had.
-				host.Do(game => Mouse.SetPosition(640, 360));
+				// The pointer right on the ship gives no new heading: the ship keeps the one it had.
 				Input(host, 5, new Point(640, 360), left: true);
 				Assert.Equal(Tools.Vector2ToRadians(new Vector2(0, -1)), host.Get(game => Ship(game).TargetRotation), 3);
 
