@@ -485,8 +485,8 @@ namespace SpaceSalvagerBeta.Tests
 				Assert.InRange(radius, 19f, 21f);
 
 				// The empty frame keeps the shape and circle the asteroid had, and its update throws
-				// nothing (the game logs what a tick throws).
-				Func<int> thrown = () => File.ReadLines(WindowsGame.LogFile).Count(line => line.Contains("KeyNotFoundException"));
+				// nothing (the game logs what a tick throws, and makes its log at the first line).
+				Func<int> thrown = () => File.Exists(WindowsGame.LogFile) ? File.ReadLines(WindowsGame.LogFile).Count(line => line.Contains("KeyNotFoundException")) : 0;
 				int before = thrown();
 				host.Do(game => ((SpriteAnimation)rock.RenderComponent).Source = new Rectangle(64, 0, 32, 32));
 				host.Frames(3);
