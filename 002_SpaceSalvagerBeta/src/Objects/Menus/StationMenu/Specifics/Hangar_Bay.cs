@@ -426,13 +426,8 @@ namespace SpaceSalvagerBeta.Objects.Menus.StationMenu.Specifics
 
             if (replacement != null)
             {
-                if (ComponentOwner.Player.Player.CheckAttribute(replacement))
-                {
-                    ComponentOwner.Player.Player.RemoveItem(replacement);
-                    mShip.AddEquipment(replacement);
-                }
-                else
-                    replacement = null;
+                ComponentOwner.Player.Player.RemoveItem(replacement);
+                mShip.AddEquipment(replacement);
             }
 
             if (replacement != null || mCurrentFocus != null)
