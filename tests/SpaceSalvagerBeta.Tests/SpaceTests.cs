@@ -517,6 +517,8 @@ namespace SpaceSalvagerBeta.Tests
 				Assert.Equal(new float[] { 0, 10, 150, 150 }, host.Get(game => Hit(game, 0, 100, 100, DamageType.Laser)));
 				// 30 past a 10 shield, 20 past 10 armour: the hull takes the 20 at face value.
 				Assert.Equal(new float[] { 0, 0, 130, 130 }, host.Get(game => Hit(game, 10, 10, 40, DamageType.Environment)));
+				// 50 against 20 armour, which mass doubles: 10 of the hit empties it, the hull takes 40.
+				Assert.Equal(new float[] { 0, 0, 110, 110 }, host.Get(game => Hit(game, 0, 20, 50, DamageType.Mass)));
 				// Through all three: the ship is destroyed.
 				Assert.Equal(new float[] { 0, 0, 0, 0 }, host.Get(game => Hit(game, 0, 0, 500, DamageType.Plasma)));
 				Assert.Equal(LocalPlayer.PlayerState.Ended, host.Get(game => Player(game).State));

@@ -60,12 +60,13 @@ namespace SpaceSalvagerBeta.Objects.Ships.Modules.Health
 		public virtual float Damage(float amount, DamageType damage)
 		{
 			float original = Health;
-			float change = original - GetDamage (amount, damage);
+			float scaled = GetDamage (amount, damage);
+			float change = original - scaled;
 			if (change < 0)
 			{
-				change = original;
 				Health = 0;
-				return amount-change;
+				// The share of the hit that the health left could not take, in the hit's own units.
+				return amount * -change / scaled;
 			}
 			else
 			{
