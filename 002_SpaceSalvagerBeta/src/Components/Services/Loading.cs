@@ -149,16 +149,16 @@ namespace SpaceSalvagerBeta.Components.Services
             MyServices services = new MyServices(Game);
             IGameComponent[] components = null;
             // The component list belongs to the game thread, which updates and draws from it, so
-            // the services are added and the list copied there while this thread waits.
+            // the services are added, their orders set and the list copied there while this thread
+            // waits. The orders re-sort the game's update and draw lists once the services are in
+            // them; their Update runs after components with a lower order.
             Game.SalvagerServices.QueueUIThread(this, delegate
             {
                 Game.Components.Add(services);
+                services.UpdateOrder = 2;
+                services.DrawOrder = 1;
                 components = Game.Components.ToArray();
             }).Wait();
-            // These orders only apply once the services component is in the component list. Its
-            // Update runs after components with a lower order.
-            services.UpdateOrder = 2;
-            services.DrawOrder = 1;
 
             // This loop initialises every other component, including the services just added. A
             // failure in one component is logged and shown on screen, and the loop goes on to the
