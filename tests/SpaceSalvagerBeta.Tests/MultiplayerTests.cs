@@ -139,6 +139,17 @@ namespace SpaceSalvagerBeta.Tests
 				int count = host.Get(asteroids);
 				other.Call("Remove " + sector);
 				host.WaitFor(game => asteroids(game) == count - 1, 30, "the removal");
+				// A flush of the sector, as on entering it, keeps this player's own shots.
+				Shoot(host);
+				int[] shots = host.Get(game =>
+				{
+					int before = Shots(game, Ship(game)).Count();
+					typeof(Client).GetMethod("FlushSector", BindingFlags.Instance | BindingFlags.NonPublic)
+						.Invoke(game.MultiplayerClient, new object[] { Player(game).ComponentOwner.Sector.Name, game.MultiplayerClient.GetTrackedObject(Ship(game)).Value });
+					return new[] { before, Shots(game, Ship(game)).Count() };
+				});
+				Assert.True(shots[0] > 0);
+				Assert.Equal(shots[0], shots[1]);
 			}
 		}
 

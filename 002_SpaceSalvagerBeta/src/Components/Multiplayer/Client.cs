@@ -355,10 +355,13 @@ namespace SpaceSalvagerBeta.Components.Multiplayer
 			RemoveTrackedObject(identifier);
 			AddTrackedObject(Player.GetPlayerShip(), identifier);
 			// Every other trackable object in the sector goes, copies kept from earlier too: the
-			// server sends all of its own next.
+			// server sends all of its own next. The player's own shots, untracked, stay.
 			foreach (GameObject obj in Game.GetSpace(sector).FindObjectByType(typeof(GameObject)))
 			{
-				if (IsOfTrackableType(obj) && obj != Player.GetPlayerShip())
+				Shot shot = obj as Shot;
+				LaserShot lshot = obj as LaserShot;
+				if (IsOfTrackableType(obj) && obj != Player.GetPlayerShip() &&
+					(shot == null || shot.ShipOwner != Player.GetPlayerShip()) && (lshot == null || lshot.Owner != Player.GetPlayerShip()))
 				{
 					obj.Destroy();
 					RemoveTrackedObject(obj);
