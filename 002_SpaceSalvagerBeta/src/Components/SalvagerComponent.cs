@@ -342,15 +342,20 @@ namespace SpaceSalvagerBeta.Components
 		{
 			GameObject[] objects = this.GetObjectsAsArray();
 
-			// Parallel.For runs on the calling thread and returns only after every index is done.
-			// An empty snapshot does nothing.
-			Parallel.For(0, objects.Length, (i) =>
+			// Parallel.For returns only after every index is done. An empty snapshot does nothing.
+			// MonoGame, unlike XNA, makes the graphics resources that a tick asks for (the lights
+			// of a new ship or sector) on the game thread alone, so that thread makes them until
+			// the ticks are done.
+			Task ticks = Task.Run(() => Parallel.For(0, objects.Length, (i) =>
 			{
 				if (Tools.CheckTypeIsSubClassOf(type, objects[i].GetType()))
 				{
 					updater(objects[i]);
 				}
-			});
+			}));
+			while (Task.WaitAny(new[] { ticks }, 1) < 0)
+				this.Game.RunWorkersGraphics();
+			ticks.GetAwaiter().GetResult();
 		}
 
 		/// <summary>
