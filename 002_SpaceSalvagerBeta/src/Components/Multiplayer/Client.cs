@@ -356,12 +356,12 @@ namespace SpaceSalvagerBeta.Components.Multiplayer
 			AddTrackedObject(Player.GetPlayerShip(), identifier);
 			// Every other trackable object in the sector goes, copies kept from earlier too: the
 			// server sends all of its own next. The player's own shots, untracked, stay.
+			SpaceShip own = Player.GetPlayerShip();
 			foreach (GameObject obj in Game.GetSpace(sector).FindObjectByType(typeof(GameObject)))
 			{
 				Shot shot = obj as Shot;
 				LaserShot lshot = obj as LaserShot;
-				if (IsOfTrackableType(obj) && obj != Player.GetPlayerShip() &&
-					(shot == null || shot.ShipOwner != Player.GetPlayerShip()) && (lshot == null || lshot.Owner != Player.GetPlayerShip()))
+				if (IsOfTrackableType(obj) && obj != own && (shot == null || shot.ShipOwner != own) && (lshot == null || lshot.Owner != own))
 				{
 					obj.Destroy();
 					RemoveTrackedObject(obj);
