@@ -358,7 +358,7 @@ namespace SpaceSalvagerBeta.Managers
         
         }
         
-        public static void VirbateController(PlayerIndex index, TimeSpan time, float left, float right)
+        public static void VibrateController(PlayerIndex index, TimeSpan time, float left, float right)
         {
             // A new rumble is ignored while one is still running for that player, so the first
             // request keeps its strength and length until its alarm runs out.

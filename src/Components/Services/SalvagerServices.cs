@@ -86,7 +86,7 @@ namespace SpaceSalvagerBeta.Components.Services
             if (mWorkerFailure != null)
                 System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(mWorkerFailure).Throw();
 
-            ExecuteIUThreads();
+            ExecuteUIThreads();
 
             // Restarting here means the next frame's UI budget is measured from the end of this
             // Update.
@@ -105,7 +105,7 @@ namespace SpaceSalvagerBeta.Components.Services
                 while (!WaitHandle.WaitAll(mAsyncOperations, 10))
                 {
                     Game.RunWorkersGraphics();
-                    ExecuteIUThreads();
+                    ExecuteUIThreads();
                 }
 
                 try
@@ -230,7 +230,7 @@ namespace SpaceSalvagerBeta.Components.Services
         /// UI operations run on the game thread. The lock is released around each operation so that
         /// other threads can enqueue meanwhile.
         /// </summary>
-        private void ExecuteIUThreads()
+        private void ExecuteUIThreads()
         {
             try
             {

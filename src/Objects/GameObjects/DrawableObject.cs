@@ -146,7 +146,7 @@ namespace SpaceSalvagerBeta.Objects.GameObjects
             }
         }
 
-        protected override void OnDestory()
+        protected override void OnDestroy()
         {
         }
         #endregion

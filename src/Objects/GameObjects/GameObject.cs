@@ -312,9 +312,9 @@ namespace SpaceSalvagerBeta.Objects.GameObjects
         /// <returns>Whether it was success or not.</returns>
         public bool Destroy()
         {
-            // OnDestory and Dispose run before removal from the owner, so they still see the
+            // OnDestroy and Dispose run before removal from the owner, so they still see the
             // object registered.
-            OnDestory();
+            OnDestroy();
 
             Dispose();
             // An object with no owner counts as destroyed.
@@ -324,7 +324,7 @@ namespace SpaceSalvagerBeta.Objects.GameObjects
         /// <summary>
         /// Called when the object is about to be destroyed.
         /// </summary>
-        protected virtual void OnDestory()
+        protected virtual void OnDestroy()
         {
         }
         #endregion

@@ -134,11 +134,11 @@ namespace SpaceSalvagerBeta.Objects.Missions
         /// <summary>
         /// Called when this mission instance is destroyed.
         /// </summary>
-        protected override void OnDestory()
+        protected override void OnDestroy()
         {
             // Cleanup: detach from the ship, leave the player's list, and free the destination
             // sector.
-            base.OnDestory();
+            base.OnDestroy();
             // Detach if not already detached
             if (mPlayer.GetPlayerShip().ContainsComponent(this))
                 mPlayer.GetPlayerShip().DetachComponent(this);

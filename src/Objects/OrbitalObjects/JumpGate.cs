@@ -89,7 +89,7 @@ namespace SpaceSalvagerBeta.Objects.OrbitalObjects
                     
                     // The ambient loop is cut off immediately when the jump effect ends, but only
                     // if it is still playing.
-                    effect.OnDesctruction += delegate(object a, EventArgs b)
+                    effect.OnDestruction += delegate(object a, EventArgs b)
                     {
                         if(mAmbient != null && mAmbient.State == SoundState.Playing)
                         {

@@ -194,7 +194,7 @@ namespace SpaceSalvagerBeta.Objects.RenderObjects
         /// <summary>
         /// This method handles any on-destory updating the RenderObject may need to handle internally
         /// </summary>
-        protected override void OnDestory()
+        protected override void OnDestroy()
         {
         }
 

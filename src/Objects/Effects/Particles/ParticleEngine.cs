@@ -275,14 +275,14 @@ namespace SpaceSalvagerBeta.Objects.Effects.Particles
             return;
         }
 
-        protected override void OnDestory()
+        protected override void OnDestroy()
         {
             mLife = 0f;
             // Empty pool so Update and Draw loop over nothing after destruction.
             mParticles = new Particle[0];
             mParticleCount = 0;
 
-            base.OnDestory();
+            base.OnDestroy();
 
             return;
         }

@@ -170,9 +170,9 @@ namespace SpaceSalvagerBeta.Objects.Menus.Menu_Classes
         ///  - Invoke the submenu's EventHandler(if the add events have successfully been assigned by something that's using the submenu)
         ///  - Archive the controls of the player, and effectively de-attach the player object from the game
         /// </summary>
-        protected override void OnDestory()
+        protected override void OnDestroy()
         {   
-            base.OnDestory();
+            base.OnDestroy();
             
             // Exiting is raised before the controls are archived.
             if(mExiting != null)

@@ -157,9 +157,9 @@ namespace SpaceSalvagerBeta.Objects.OrbitalObjects.Effects
 			}
 		}
 
-		protected override void OnDestory()
+		protected override void OnDestroy()
 		{
- 			base.OnDestory();
+ 			base.OnDestroy();
 
 			if (mOnDestruction != null)
 				mOnDestruction(this, null);
@@ -169,6 +169,6 @@ namespace SpaceSalvagerBeta.Objects.OrbitalObjects.Effects
 		/// Occurs when this object is destroyed.
 		/// </summary>
 		private EventHandler mOnDestruction;
-		public EventHandler OnDesctruction { get { return mOnDestruction; } set { mOnDestruction = value; } }
+		public EventHandler OnDestruction { get { return mOnDestruction; } set { mOnDestruction = value; } }
 	}
 }

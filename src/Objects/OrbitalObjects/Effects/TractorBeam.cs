@@ -130,9 +130,9 @@ namespace SpaceSalvagerBeta.Objects.OrbitalObjects.Effects
         /// This method implments any on-destroy related updates the TractorBeam will need, it needs to handle internally on destory.
         /// The only updates that will be handled by the method override are to have the Owner for the TractorBeam detach it from its "stack" of components
         /// </summary>
-        protected override void OnDestory()
+        protected override void OnDestroy()
         {
-            base.OnDestory();
+            base.OnDestroy();
             // The owner detaches the beam so it is no longer kept as one of its components after
             // destruction.
             Owner.DetachComponent(this);

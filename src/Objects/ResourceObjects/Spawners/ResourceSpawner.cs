@@ -134,9 +134,9 @@ namespace SpaceSalvagerBeta.Objects.ResourceObjects.Spawners
                 mSpawning.Add(r);
             }
         }
-        protected override void OnDestory()
+        protected override void OnDestroy()
         {
-            base.OnDestory();
+            base.OnDestroy();
 
             // Pending resources and slotted ones are gathered together; null slots are skipped
             // below.

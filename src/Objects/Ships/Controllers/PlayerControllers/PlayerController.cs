@@ -212,9 +212,9 @@ namespace SpaceSalvagerBeta.Objects.Ships.Controllers.PlayerControllers
             
         }
 
-        protected override void OnDestory()
+        protected override void OnDestroy()
         {
-            base.OnDestory();
+            base.OnDestroy();
         }
 
         /// <summary>
