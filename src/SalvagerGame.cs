@@ -69,16 +69,16 @@ namespace SpaceSalvagerBeta
 
 		protected override void LoadContent()
 		{
-			bool flag = false;
+			bool loadingAdded = false;
 			foreach (GameComponent comp in Components)
 				if (comp is Loading)
 				{
-					flag = true;
+					loadingAdded = true;
 					break;
 				}
 
 			// Loading is added at most once even if LoadContent runs again.
-			if (!flag)
+			if (!loadingAdded)
 			{
 				Loading load = new Loading(this);
 				load.Initialize();

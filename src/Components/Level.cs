@@ -110,11 +110,11 @@ namespace SpaceSalvagerBeta.Components
 
             ExecuteObjectsInParallel(typeof(DrawableObject), delegate(GameObject obj)
             {
-                DrawableObject temp = obj as DrawableObject;
-                temp.Enabled = false;
-                if(temp.RenderComponent != null)
+                DrawableObject drawable = obj as DrawableObject;
+                drawable.Enabled = false;
+                if(drawable.RenderComponent != null)
                 {
-                    temp.RenderComponent.Visible = false;
+                    drawable.RenderComponent.Visible = false;
                 }
             });
 
@@ -136,21 +136,21 @@ namespace SpaceSalvagerBeta.Components
                     {
                         c = delegate(GameObject obj)
                         {
-                            DrawableObject temp = obj as DrawableObject;
+                            DrawableObject drawable = obj as DrawableObject;
                             // Each call has its own position, as the objects are tested in parallel.
                             Point objectPosition = Point.Zero;
                             try
                             {
                                 obj.Lock();
-                                objectPosition.X = (int)Math.Round(temp.Position.X);
-                                objectPosition.Y = (int)Math.Round(temp.Position.Y);
+                                objectPosition.X = (int)Math.Round(drawable.Position.X);
+                                objectPosition.Y = (int)Math.Round(drawable.Position.Y);
 
                                 if (playerBounds.Contains(objectPosition))
                                 {
                                     obj.Enabled = true;
-                                    if (temp.RenderComponent != null)
+                                    if (drawable.RenderComponent != null)
                                     {
-                                        temp.RenderComponent.Visible = true;
+                                        drawable.RenderComponent.Visible = true;
                                     }
                                 }
                             }
@@ -161,9 +161,9 @@ namespace SpaceSalvagerBeta.Components
                                 Game.Log(e.ToString());
 
                                 obj.Enabled = true;
-                                if (temp.RenderComponent != null)
+                                if (drawable.RenderComponent != null)
                                 {
-                                    temp.RenderComponent.Visible = true;
+                                    drawable.RenderComponent.Visible = true;
                                 }
                             }
                             finally
@@ -176,8 +176,7 @@ namespace SpaceSalvagerBeta.Components
                     }
 
                     ////////Enable game objects in range for each player
-                    GameObjectUpdater retired = c;
-                    ExecuteObjectsInParallel(typeof(DrawableObject), retired);
+                    ExecuteObjectsInParallel(typeof(DrawableObject), c);
                 }
             }
         }

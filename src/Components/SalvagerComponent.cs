@@ -217,7 +217,7 @@ namespace SpaceSalvagerBeta.Components
 			{
 				this.mObjectsLock.Lock();
 
-				float index = obj.GetDepth();
+				float depth = obj.GetDepth();
 
 				// Insertion keeps the list sorted by ascending depth. A new object goes before the
 				// first deeper one, so an object at an equal depth lands after the existing ones.
@@ -225,7 +225,7 @@ namespace SpaceSalvagerBeta.Components
 				// 0.5(new), 0.9].
 				for (int i = 0, max = mObjects.Count; i < max; i++)
 				{
-					if (this.mObjects[i].GetDepth() > index)
+					if (this.mObjects[i].GetDepth() > depth)
 					{
 						this.mObjects.Insert(i, obj);
 						return true;

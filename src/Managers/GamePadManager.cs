@@ -368,7 +368,7 @@ namespace SpaceSalvagerBeta.Managers
                 // rumbles for 1 second, and a negative one gives 0, so the motors start but Update
                 // never counts that alarm down to stop them.
                 mVibrationAlarms[(int)index] = MathHelper.Clamp((float)time.TotalSeconds, 0, MaxVibrateTime);
-                GamePad.SetVibration((PlayerIndex)index, left, right);
+                GamePad.SetVibration(index, left, right);
 
             }
 

@@ -31,7 +31,7 @@ namespace SpaceSalvagerBeta.Managers
             {
                 // Each sheet gets up to five attempts. A sheet whose data fails to parse every
                 // time is skipped and no error is raised.
-                for (int attempt = 0; attempt < 5; attempt++)
+                for (int attempt = 0; attempt < DataManager.MaxTries; attempt++)
                     if (LoadTextureMap(ref mTextureMaps, game.Content, Path.Combine("TextureMaps", map)))
                         break;
             }

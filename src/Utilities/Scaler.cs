@@ -16,7 +16,7 @@ namespace SpaceSalvagerBeta.Utilities
 
         public static float GetRelativeSize(float size, float scale)
         {
-            return (float)size * scale;
+            return size * scale;
         }
 
         /// <summary>
@@ -29,13 +29,12 @@ namespace SpaceSalvagerBeta.Utilities
 
         public static float GetRelativeSize(float size, Vector2 scale)
         {
-            return (float)size * scale.X;
+            return size * scale.X;
         }
 
         public static Point Vector2ToPoint(Vector2 vector2)
         {
-            Point p = new Point((int)Math.Round((float)vector2.X), (int)Math.Round((float)vector2.Y));
-            return p;
+            return new Point((int)Math.Round(vector2.X), (int)Math.Round(vector2.Y));
         }
 
         public static float Vector2ToRadians(Vector2 vector2)

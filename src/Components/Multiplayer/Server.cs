@@ -304,7 +304,7 @@ namespace SpaceSalvagerBeta.Components.Multiplayer
             string type = msg.ReadString();
             Space.Space space = Game.GetSpace(msg.ReadString());
             float ammount = msg.ReadFloat();
-            int modifier = msg.ReadInt32();
+            int level = msg.ReadInt32();
             switch (type)
             {
                 case "Asteroid":
@@ -314,7 +314,7 @@ namespace SpaceSalvagerBeta.Components.Multiplayer
                     space.AddDebris((int)ammount, false);
                     return;
                 case "SpaceShip":
-                    space.AddFighters((int)ammount, modifier, false);
+                    space.AddFighters((int)ammount, level, false);
                     return;
                 case "Beacon":
                     space.AddBeacons(ammount, false);

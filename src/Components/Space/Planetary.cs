@@ -44,13 +44,13 @@ namespace SpaceSalvagerBeta.Components.Space
 
             //Create a station
             // Green Look and placement
-            Interactable obj = new Interactable((int)Math.Round(OuterSphere.Radius * 0.5f), Vector2.Zero, 0.1f, 0, this, Color.Green);
+            Interactable station = new Interactable((int)Math.Round(OuterSphere.Radius * 0.5f), Vector2.Zero, 0.1f, 0, this, Color.Green);
             Texture2D texture = TextureManager.GetSprite("station_sheet");
             // The source rectangle is only the top half of the sheet.
-            obj.RenderComponent = new SpriteAnimationBlended(1, texture, obj, texture.Bounds, new Rectangle(0, 0, texture.Width, texture.Height / 2), 0.1f, Vector2.One, Color.White, SpriteEffects.None, 0f);
-            AddGameObject(obj);
-            obj.ForceCycle((float)Configuration.Random.NextDouble());
-            obj.OnDock += delegate(object sender, EventArgs args)
+            station.RenderComponent = new SpriteAnimationBlended(1, texture, station, texture.Bounds, new Rectangle(0, 0, texture.Width, texture.Height / 2), 0.1f, Vector2.One, Color.White, SpriteEffects.None, 0f);
+            AddGameObject(station);
+            station.ForceCycle((float)Configuration.Random.NextDouble());
+            station.OnDock += delegate(object sender, EventArgs args)
             {
                 SpaceShip ship = sender as SpaceShip;
                 if (ship != null)

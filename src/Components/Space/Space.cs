@@ -131,42 +131,40 @@ namespace SpaceSalvagerBeta.Components.Space
                 false);
 
             mClearColour = DrawManager.SpaceColour;
-            Color sector = Color.Transparent;
+            Color dustColour = Color.Transparent;
 
             #region Sector Type Calculations
             switch (mSector.Type)
             {
                 case SectorData.SectorType.Debris:
-                    sector = new Color(134, 165, 142, 128);
+                    dustColour = new Color(134, 165, 142, 128);
                     break;
                 case SectorData.SectorType.Asteroids:
-                    sector = new Color(1F, 1F, 1F, 0.5F);
+                    dustColour = new Color(1F, 1F, 1F, 0.5F);
                     break;
                 case SectorData.SectorType.Pirates:
-                    sector = new Color(178, 135, 133, 128);
+                    dustColour = new Color(178, 135, 133, 128);
                     break;
                 case SectorData.SectorType.Barren:
-                    Color b = new Color(Color.Gray.R, Color.Gray.G, Color.Gray.B);
-                    sector = new Color((int)b.R, Color.Gray.G, Color.Gray.B, 128);
+                    dustColour = new Color((int)Color.Gray.R, Color.Gray.G, Color.Gray.B, 128);
                     break;
                 case SectorData.SectorType.Planetary:
-                    Color p = new Color(Color.Gray.R, Color.Gray.G, Color.Gray.B);
-                    sector = new Color((int)p.R, Color.Gray.G, Color.Gray.B, 128);
+                    dustColour = new Color((int)Color.Gray.R, Color.Gray.G, Color.Gray.B, 128);
                     break;
 
             }
 
-            dustfield.SetColour(sector);
+            dustfield.SetColour(dustColour);
             #endregion
 
             // Add Bridges
             List<JumpGate> gates = new List<JumpGate>(mSector.Bridges.Length);
             // Gates are placed at 90 percent of the sector radius, rounded to a whole number.
-            int scale = (int)System.Math.Round(mSector.Radius * 0.9F);
+            int orbitalDistance = (int)System.Math.Round(mSector.Radius * 0.9F);
 
             foreach (string destination in mSector.Bridges)
             {
-                JumpGate jumpgate = new JumpGate(destination, scale, Vector2.Zero, 0.0F, (float)System.Math.PI * 0.5F, this);
+                JumpGate jumpgate = new JumpGate(destination, orbitalDistance, Vector2.Zero, 0.0F, (float)System.Math.PI * 0.5F, this);
                 gates.Add(jumpgate);
                 AddGameObject(jumpgate);
             }
@@ -175,8 +173,7 @@ namespace SpaceSalvagerBeta.Components.Space
             {
                 // Each gate gets a phase in (0, 1], spread evenly, so gates do not cycle in step.
                 // With four gates the phases are 0.25, 0.5, 0.75 and 1.0.
-                float g = ((i + 1) / (float)gates.Count);
-                gates[i].ForceCycle(g);
+                gates[i].ForceCycle((i + 1) / (float)gates.Count);
             }
 
             
@@ -280,7 +277,7 @@ namespace SpaceSalvagerBeta.Components.Space
                         // raised to 3 to push the sound to its top level.
                         if (pirates >= 1 && shield <= 0.0F && armour < 1.0F)
                         {
-                            pirates = 3;
+                            pirates = SoundManager.HighActionPirateCount;
                         }
 
                         SoundManager.SetPiratesVisible(pirates);
@@ -341,23 +338,23 @@ namespace SpaceSalvagerBeta.Components.Space
             AddCamera(camera);
 
             // Calculate zoom level
-            Rectangle bounds, source;
+            Rectangle source, frame;
 
-            Texture2D s = TextureManager.GetSpriteData(
+            TextureManager.GetSpriteData(
                 DataManager.Ships[0].SpritePath,
-                out bounds,
-                out source);
+                out source,
+                out frame);
 
 
             // Zoom is the ratio of the first ship sprite's height to this ship's rendered height,
             // so larger ships zoom out. Example: a 64 high reference sprite on a 128 high ship
             // gives 0.5.
-            float zoom = bounds.Height / (float)ship.RenderComponent.GetBounds().Height;
+            float zoom = source.Height / (float)ship.RenderComponent.GetBounds().Height;
             camera.SetZoom(zoom);
             // SetZoom already clamps to 0.5 to 1.0, so these two calls leave the value unchanged;
             // they only restate the same range.
-            camera.SetZoom(camera.Zoom < 0.5F ? 0.5F : camera.Zoom);
-            camera.SetZoom(camera.Zoom > 1.0F ? 1.0F : camera.Zoom);
+            camera.SetZoom(camera.Zoom < Camera.ZoomMinUnscaled ? Camera.ZoomMinUnscaled : camera.Zoom);
+            camera.SetZoom(camera.Zoom > Camera.ZoomMaxUnscaled ? Camera.ZoomMaxUnscaled : camera.Zoom);
 
             player.Player.SectorVisited(mSector);
             player.ChangeLocation(this);
