@@ -317,10 +317,10 @@ namespace SpaceSalvagerBeta.Objects.CollisionObjects
 
 			if (inPlay)
 			{
-				Rectangle dummy;
-				Texture2D dummyTexture = TextureManager.GetSpriteData("Blank", out dummy, out dummy);
+				Rectangle bounds;
+				Texture2D texture = TextureManager.GetSpriteData("Blank", out bounds, out bounds);
 
-				DrawManager.DrawCircle(renderer, dummyTexture, Color.Yellow, Tools.CalculateWidth(this.mCircularRadius), this.Centre, this.mCircularRadius, (float)Math.PI * 2.0f, 0.0f, true, dummy);
+				DrawManager.DrawCircle(renderer, texture, Color.Yellow, Tools.CalculateWidth(this.mCircularRadius), this.Centre, this.mCircularRadius, (float)Math.PI * 2.0f, 0.0f, true, bounds);
 			}
 		}
 
@@ -344,8 +344,7 @@ namespace SpaceSalvagerBeta.Objects.CollisionObjects
 		/// <returns>The transformation matrix required to calculate matrix-corrected bounding objects</returns>
 		public static Matrix GetTransformationMatrix(Vector2 scale, float rotation, Vector2 position, Vector2 centre)
 		{
-			Matrix matrix = Matrix.CreateScale(scale.X, scale.Y, 1.0f) * Matrix.CreateRotationZ(rotation) * Matrix.CreateTranslation(new Vector3(position + Vector2.Transform(-centre * (Vector2)scale, Matrix.CreateRotationZ(rotation)), 0.0f));
-			return matrix;
+			return Matrix.CreateScale(scale.X, scale.Y, 1.0f) * Matrix.CreateRotationZ(rotation) * Matrix.CreateTranslation(new Vector3(position + Vector2.Transform(-centre * scale, Matrix.CreateRotationZ(rotation)), 0.0f));
 		}
 
 		/// <summary>

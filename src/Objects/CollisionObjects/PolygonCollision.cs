@@ -561,17 +561,17 @@ namespace SpaceSalvagerBeta.Objects.CollisionObjects
         {
             foreach (var texture in textures)
             {
-                Rectangle frameData, spriteSheetData;
-                Texture2D texture2D = TextureManager.GetSpriteData(texture, out frameData, out spriteSheetData);
+                Rectangle source, frame;
+                Texture2D texture2D = TextureManager.GetSpriteData(texture, out source, out frame);
 
                 // Integer division drops any partial cell at the edge of the sheet. The cache only
                 // helps when these rectangles match the later requests exactly, since the key
                 // holds both position and size.
-                for (int x = 0; x < frameData.Width / spriteSheetData.Width; x++)
+                for (int x = 0; x < source.Width / frame.Width; x++)
                 {
-                    for (int y = 0; y < frameData.Height / spriteSheetData.Height; y++)
+                    for (int y = 0; y < source.Height / frame.Height; y++)
                     {
-                        PolygonCollision.Texture2DToPolygon(texture2D, new Rectangle(frameData.X + x * spriteSheetData.Width, frameData.Y + y * spriteSheetData.Height, spriteSheetData.Width, spriteSheetData.Height));
+                        PolygonCollision.Texture2DToPolygon(texture2D, new Rectangle(source.X + x * frame.Width, source.Y + y * frame.Height, frame.Width, frame.Height));
                     }
                 }
             }

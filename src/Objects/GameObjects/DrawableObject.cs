@@ -346,11 +346,11 @@ namespace SpaceSalvagerBeta.Objects.GameObjects
                 // makes no swap.
                 mComponents.TrimExcess();
 
-                bool bSorted = true;
+                bool bSwapped = true;
 
-                while (bSorted)
+                while (bSwapped)
                 {
-                    bSorted = false;
+                    bSwapped = false;
 
                     for (int i = 0; i < mComponents.Count - 1; i++)
                     {
@@ -362,7 +362,7 @@ namespace SpaceSalvagerBeta.Objects.GameObjects
                             GameObject tmp = mComponents[i];
                             mComponents[i] = mComponents[i + 1];
                             mComponents[i + 1] = tmp;
-                            bSorted = true;
+                            bSwapped = true;
                         }
                     }
                 }

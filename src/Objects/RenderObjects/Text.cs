@@ -110,7 +110,7 @@ namespace SpaceSalvagerBeta.Objects.RenderObjects
             // overrides Left and Bottom overrides Top.
             for (int i = 0; i < 5; ++i)
             {
-                int mask = (int)mAlignment & (int)(1 << i);
+                int mask = (int)mAlignment & (1 << i);
                 if (mask > 0)
                 {
                     switch ((TextAlignment)mask)

@@ -30,7 +30,7 @@ namespace SpaceSalvagerBeta.Objects.Effects.LightAndShadows
         /// mShadowSize. Every engine shares them, so every instance must use the same size.
         /// </summary>
         private static RenderTarget2D mDistancesRT,                                      
-                                      mDistrotedRT,
+                                      mDistortedRT,
                                       mShadowMapRT,
                                       mShadowsRT,                     
                                       mProcessedShadowsRT;        
@@ -75,9 +75,9 @@ namespace SpaceSalvagerBeta.Objects.Effects.LightAndShadows
              {
                 mProcessedShadowsRT = new RenderTarget2D(ComponentOwner.GraphicsDevice, 2 << (int)mShadowSize, 2 << (int)mShadowSize);
              }
-            if (mDistrotedRT == null)
+            if (mDistortedRT == null)
              {
-                mDistrotedRT = new RenderTarget2D(ComponentOwner.GraphicsDevice, 2 << (int)mShadowSize, 2 << (int)mShadowSize, false, SurfaceFormat.HalfVector2, DepthFormat.None);
+                mDistortedRT = new RenderTarget2D(ComponentOwner.GraphicsDevice, 2 << (int)mShadowSize, 2 << (int)mShadowSize, false, SurfaceFormat.HalfVector2, DepthFormat.None);
              }
             if (mDistancesRT == null)
              {
@@ -102,7 +102,7 @@ namespace SpaceSalvagerBeta.Objects.Effects.LightAndShadows
             Tick(TickMax);
             return;
          }
-        protected override void Update(float detla)
+        protected override void Update(float delta)
          {
             SalvagerServices.SalvagerAsyncOperation operation = null;
             // A new render is queued only after the previous queued one has finished, so at most
@@ -121,13 +121,12 @@ namespace SpaceSalvagerBeta.Objects.Effects.LightAndShadows
                           {
                              foreach (Camera camera in (ComponentOwner as Level).ForEachCamera())
                               {
-                                 Viewport port = Configuration.DefaultViewport;
                                  // Both sides are squared: the viewport width squared is compared
                                  // against the squared distance minus the light's squared size.
-                                 float view_sixe = port.Width * Configuration.DefaultViewport.Width;
+                                 float view_size = Configuration.DefaultViewport.Width * Configuration.DefaultViewport.Width;
                                  float light_distance = Vector2.DistanceSquared(camera.Target.Position, light.GetActualPosition()) - light.Size.LengthSquared();
 
-                                 if (light_distance <= view_sixe)
+                                 if (light_distance <= view_size)
                                   {
                                      PrepareLightMap(mRenderer, light);
                                      ApplyLighting(light.Texture, light.GetActualPosition(), mRenderer);
@@ -256,8 +255,8 @@ namespace SpaceSalvagerBeta.Objects.Effects.LightAndShadows
             // Order matters: each pass reads the previous pass's output. The last pass writes back
             // into target, the same texture the first pass read.
             ApplyTechnique("ComputeDistances", target, mDistancesRT, null);
-            ApplyTechnique("Distort", mDistancesRT, mDistrotedRT, null);
-            ApplyHorizontalReduction(mDistrotedRT, mShadowMapRT);
+            ApplyTechnique("Distort", mDistancesRT, mDistortedRT, null);
+            ApplyHorizontalReduction(mDistortedRT, mShadowMapRT);
             ApplyTechnique("DrawShadows", null, mShadowsRT, mShadowMapRT);
             ApplyTechnique("BlurHorizontally", mShadowsRT, mProcessedShadowsRT, null);
             ApplyTechnique("BlurVerticallyAndAttenuate", mProcessedShadowsRT, target, null);

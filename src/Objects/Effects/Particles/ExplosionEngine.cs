@@ -93,12 +93,12 @@ public class ExplosionEngine : ParticleEngine
     {
         // The sprite data is looked up by the "explosion" name even when a different texture was
         // passed to the constructor.
-        Rectangle messagingRect = Rectangle.Empty;
+        Rectangle source = Rectangle.Empty;
         // Both out parameters are the same variable, so the last value written is the one that
         // stays.
-        TextureManager.GetSpriteData( TextureName, out messagingRect, out messagingRect );
+        TextureManager.GetSpriteData( TextureName, out source, out source );
         // The source rectangle is set before base.Initialise, which may read it.
-        SourceRectangle = messagingRect;
+        SourceRectangle = source;
 
         base.Initialise();
 

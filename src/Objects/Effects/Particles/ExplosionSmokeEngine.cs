@@ -56,12 +56,12 @@ public class ExplosionSmokeEngine : ParticleEngine
     protected override void Initialise()
     {
         // Smoke sprite has one sprite
-        Rectangle messagingRect = Rectangle.Empty;
+        Rectangle source = Rectangle.Empty;
         // The same rectangle is passed for both out parameters, so it ends up holding whichever
         // value the call writes last.
-        TextureManager.GetSpriteData(TextureName, out messagingRect, out messagingRect );
+        TextureManager.GetSpriteData(TextureName, out source, out source );
         // The source rectangle must be set before base.Initialise, which may read it.
-        this.SourceRectangle = messagingRect;
+        this.SourceRectangle = source;
 
         base.Initialise();
 

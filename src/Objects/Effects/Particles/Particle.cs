@@ -123,9 +123,7 @@ namespace SpaceSalvagerBeta.Objects.Effects.Particles
         {
             float progression = mCurrent / mMax;
             // Alpha falls linearly from 1 to 0 over the life, e.g. half way gives 0.5.
-            float alpha = -((progression * 1f) - 1f);
-
-            mAlpha = alpha;
+            mAlpha = -((progression * 1f) - 1f);
 
             // Scale grows from 75% to 100% of the original over the life.
             mScale = mOriginalScale * (0.75f + (0.25f * progression));
@@ -137,9 +135,7 @@ namespace SpaceSalvagerBeta.Objects.Effects.Particles
             var progression = mCurrent / mMax;
 
             // Parabola peaking at 1 half way and 0 at both ends, e.g. 0.25 gives 0.75.
-            var alpha = 4 * progression * (1 - progression);
-
-            mAlpha = alpha;
+            mAlpha = 4 * progression * (1 - progression);
 
             mScale = mOriginalScale * (0.75f + (0.25f * progression));
         }

@@ -50,7 +50,7 @@ namespace SpaceSalvagerBeta.Objects.GameObjects.Controllers
 
             mFieldOfView = MathHelper.TwoPi;
             // With a full circle field of view only this range limits sight; the field of view is
-            // never checked in the shown code.
+            // never checked.
             mViewRange = Configuration.DefaultViewport.Width; //making very far, shouldn't be relevant anyway because field of view is 360 degrees
         }
 
@@ -82,7 +82,7 @@ namespace SpaceSalvagerBeta.Objects.GameObjects.Controllers
 
         private void CheckCanSeePlayer()
         {
-            Vector2 temp = Vector2.Zero;
+            Vector2 hit = Vector2.Zero;
             foreach ( Type type in mTrackableTypes )
             {
                 foreach ( Pawn pawn in this.ComponentOwner.FindObjectByType( type ) )
@@ -91,7 +91,7 @@ namespace SpaceSalvagerBeta.Objects.GameObjects.Controllers
                     // for pawns that pass them, and a hit on nothing or on the pawn itself means
                     // nothing blocks the view.
                     if ( Vector2.DistanceSquared( this.Target.Position, pawn.Position ) < this.ViewRangeSq && pawn.Faction != this.Target.Faction &&
-                        !( this.Target.PerformRayTrace( this.Target.CollisionComponent.GetCollidingTypes(), pawn, out temp ) is DrawableObject h && h != pawn ) )
+                        !( this.Target.PerformRayTrace( this.Target.CollisionComponent.GetCollidingTypes(), pawn, out hit ) is DrawableObject h && h != pawn ) )
                     {
                         this.PlayerSeen( pawn );
                         // Leaves only the inner loop, so PlayerSeen may run once more for each
