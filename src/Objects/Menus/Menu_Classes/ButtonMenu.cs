@@ -199,14 +199,14 @@ namespace SpaceSalvagerBeta.Objects.Menus.Menu_Classes
 
                     // The text is centred in its box unless the alignment asks for a side; as in
                     // Text, Right wins over Left.
-                    Vector2 text = topleft + (box - size) * 0.5f;
+                    Vector2 textPosition = topleft + (box - size) * 0.5f;
                     if ((alignment & Text.TextAlignment.Right) != 0)
-                        text.X = topleft.X + box.X - border - size.X;
+                        textPosition.X = topleft.X + box.X - border - size.X;
                     else if ((alignment & Text.TextAlignment.Left) != 0)
-                        text.X = topleft.X + border;
+                        textPosition.X = topleft.X + border;
 
                     // Position is the text's origin, its top-left corner plus the alignment centre.
-                    button.Position = text + button.RenderComponent.Centre;
+                    button.Position = textPosition + button.RenderComponent.Centre;
 
                     Sprite back = new Sprite("Blank", button, 0.9f);
                     back.Scale = box / new Vector2(back.Source.Width, back.Source.Height);

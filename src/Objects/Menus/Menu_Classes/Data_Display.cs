@@ -104,7 +104,7 @@ namespace SpaceSalvagerBeta.Objects.Menus.Menu_Classes {
         ItemData data = obj as ItemData;
 
         bool skill = false;
-        string nomin = string.Empty;
+        string unit = string.Empty;
 
         // Module rows reuse the type colour from GetTypeName, so stat values match the icon tint.
         Tuple<string, Color> type = GetTypeName(data);
@@ -114,7 +114,7 @@ namespace SpaceSalvagerBeta.Objects.Menus.Menu_Classes {
         if (data is EngineData) {
           skill = data.PointRequirement <= ComponentOwner.Player.Player.GetAttribute("Engines");
           output.Add(new Tuple<string, string, Color>("Output", (data as EngineData).GetOutput(ComponentOwner.Player.Player).ToString("#,###,##0") + " N", type.Item2));
-          nomin = " Hours";
+          unit = " Hours";
         } else if (data is HealthData) {
           output.Add(new Tuple<string, string, Color>("Health", (data as HealthData).GetHealth(ComponentOwner.Player.Player).ToString("#,###,##0") + " HP", type.Item2));
 
@@ -131,7 +131,7 @@ namespace SpaceSalvagerBeta.Objects.Menus.Menu_Classes {
             output.Add(new Tuple<string, string, Color>("Recharge Time", time.ToString("#,###,##0.00") + " s", type.Item2));
           }
 
-          nomin = " Damage";
+          unit = " Damage";
         } else if (data is WeaponData) {
           WeaponData weapon = data as WeaponData;
 
@@ -152,7 +152,7 @@ namespace SpaceSalvagerBeta.Objects.Menus.Menu_Classes {
             // The reload time is spread over the magazine: a 2 s rate of fire, a 6 s reload and a
             // 3-round magazine give damage / (2 + 2), i.e. 25 HP per second for 100 damage.
             output.Add(new Tuple<string, string, Color>("Damage (per second)", (damage / (rof + massDriver.GetReloadTime(ComponentOwner.Player.Player) / massDriver.MagazineCapacity)).ToString("#,###,##0.00") + " HP", type.Item2));
-            output.Add(new Tuple<string, string, Color>("Magazine Capacity", (data as MassDriverData).MagazineCapacity.ToString("#,###,##0") ?? "", type.Item2));
+            output.Add(new Tuple<string, string, Color>("Magazine Capacity", (data as MassDriverData).MagazineCapacity.ToString("#,###,##0"), type.Item2));
             output.Add(new Tuple<string, string, Color>("Reload Time", (data as MassDriverData).GetReloadTime(ComponentOwner.Player.Player).ToString("#,###,##0.00") + " s", type.Item2));
           } else if (data is LaserData) {
             LaserData laser = weapon as LaserData;
@@ -176,7 +176,7 @@ namespace SpaceSalvagerBeta.Objects.Menus.Menu_Classes {
             output.Add(new Tuple<string, string, Color>("Constant Fire", time.ToString("#,###,##0.00") + " s", type.Item2));
           }
 
-          nomin = " Kills";
+          unit = " Kills";
         } else if (data is TemplateShipData) {
           PlayerData player = ComponentOwner.Player.Player;
           // Ships are gated by pilot level rather than by an attribute, and return early, so they
@@ -194,7 +194,7 @@ namespace SpaceSalvagerBeta.Objects.Menus.Menu_Classes {
               totalcargo += item.Size;
 
             output.Add(new Tuple<string, string, Color>("Cargo Bay Used", totalcargo.ToString("#,###,##0") + " / " + (data as TemplateShipData).CargoCapacity.ToString("#,###,##0") + " m³", GetColour(totalcargo, 0, (data as TemplateShipData).CargoCapacity)));
-            nomin = " Hours";
+            unit = " Hours";
           } else {
             output.Add(new Tuple<string, string, Color>("Cargo Bay", (data as TemplateShipData).CargoCapacity.ToString("#,###,##0") + " m³", Color.White));
             output.Add(new Tuple<string, string, Color>("Requirements", certified ? "Met" : "Not Met", certified ? Color.Olive : Color.Orange));
@@ -215,35 +215,35 @@ namespace SpaceSalvagerBeta.Objects.Menus.Menu_Classes {
           // entries; the check on level 3 keeps the index in range.
           float required = data.SpecialisationRanks()[data.SpecialisationLevel] - data.SpecialisationRank;
 
-          output.Add(new Tuple<string, string, Color>("For Next", required.ToString("#,###,##0") + nomin, Color.White));
+          output.Add(new Tuple<string, string, Color>("For Next", required.ToString("#,###,##0") + unit, Color.White));
         }
 
-        output.Add(new Tuple<string, string, Color>(type.Item1 + " Certification", data.PointRequirement.ToString("#,###,##0") ?? "", skill ? Color.Olive : Color.Orange));
+        output.Add(new Tuple<string, string, Color>(type.Item1 + " Certification", data.PointRequirement.ToString("#,###,##0"), skill ? Color.Olive : Color.Orange));
         output.Add(new Tuple<string, string, Color>("Cost", data.Cost.ToString("#,###,##0") + " c", Color.CornflowerBlue));
       } else if (obj is Mission) {
         Mission mission = obj as Mission;
 
-        Color outerReg = Color.White;
+        Color destinationColour = Color.White;
         foreach (RegionData region in DataManager.Regions) {
           if (region.Name == mission.Destination.Region) {
-            outerReg = region.Colour;
+            destinationColour = region.Colour;
 
             break;
           }
         }
 
-        Color innerReg = Color.White;
+        Color startColour = Color.White;
         foreach (RegionData region in DataManager.Regions) {
           if (region.Name == mission.Start.Region) {
-            innerReg = region.Colour;
+            startColour = region.Colour;
 
             break;
           }
         }
 
-        output.Add(new Tuple<string, string, Color>("Issued By", mission.Start.Name, innerReg));
-        output.Add(new Tuple<string, string, Color>("Destination", mission.Destination.Name, outerReg));
-        output.Add(new Tuple<string, string, Color>("Region", mission.Destination.Region, outerReg));
+        output.Add(new Tuple<string, string, Color>("Issued By", mission.Start.Name, startColour));
+        output.Add(new Tuple<string, string, Color>("Destination", mission.Destination.Name, destinationColour));
+        output.Add(new Tuple<string, string, Color>("Region", mission.Destination.Region, destinationColour));
 
         foreach (SectorData sector in DataManager.Sectors) {
           if (sector.Name == ComponentOwner.Player.Player.Station) {
@@ -270,8 +270,8 @@ namespace SpaceSalvagerBeta.Objects.Menus.Menu_Classes {
 
           // A count of zero is shown as the full 16 targets, while the colour still uses the raw
           // count.
-          int count = harvest.CurrentCount > 0 ? harvest.CurrentCount : 16;
-          output.Add(new Tuple<string, string, Color>("Targets", count.ToString("#,##0"), GetColour(16 - harvest.CurrentCount, 0, 16)));
+          int count = harvest.CurrentCount > 0 ? harvest.CurrentCount : Harvest_Mission.MaxUnitCount;
+          output.Add(new Tuple<string, string, Color>("Targets", count.ToString("#,##0"), GetColour(Harvest_Mission.MaxUnitCount - harvest.CurrentCount, 0, Harvest_Mission.MaxUnitCount)));
         }
 
         float time = mission.TimeLeft / 60F;

@@ -112,14 +112,11 @@ namespace SpaceSalvagerBeta.Objects.Menus.Menu_Classes
         /// </summary>
         public IEnumerable<ItemData> ForEachItem()
         {
-            ItemData temp;
-
             for ( int i = mItems.GetLowerBound( 0 ); i <= mItems.GetUpperBound( 0 ); i++ )
             {
                 for ( int j = mItems.GetLowerBound( 1 ); j <= mItems.GetUpperBound( 1 ); j++ )
                 {
-                    temp = mItems[i, j];
-                    yield return temp;
+                    yield return mItems[i, j];
                 }
             }
         }

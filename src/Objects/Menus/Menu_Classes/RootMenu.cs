@@ -74,8 +74,6 @@ namespace SpaceSalvagerBeta.Objects.Menus.Menu_Classes
 		/// <param name="gameTime">The game time framing</param>
 		public override void Update(GameTime gameTime)
 		{
-			SalvagerServices.SalvagerAsyncOperation op = null;
-
 			base.Update(gameTime);
 
 			// A new render is queued only after the previous one has signalled. The event starts
@@ -86,7 +84,7 @@ namespace SpaceSalvagerBeta.Objects.Menus.Menu_Classes
 				// The returned wait handle replaces the field. The next queue depends on
 				// QueueUIThread setting that handle once RenderMenu completes.
 				this.mRenderWait = this.Game.SalvagerServices.QueueUIThread(this,
-					op = new SalvagerServices.SalvagerAsyncOperation(() =>
+					new SalvagerServices.SalvagerAsyncOperation(() =>
 					{
 						this.RenderMenu();
 					})

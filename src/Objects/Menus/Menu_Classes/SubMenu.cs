@@ -308,12 +308,12 @@ namespace SpaceSalvagerBeta.Objects.Menus.Menu_Classes
             // Lines stack upward from the bottom right corner, first line lowest, each
             // right-aligned to that corner.
             Vector2 position = new Vector2(Configuration.DefaultViewport.TitleSafeArea.Right, Configuration.DefaultViewport.TitleSafeArea.Bottom);
-            for (int noq = 0; noq < mControls.Length; noq++)
+            for (int line = 0; line < mControls.Length; line++)
             {
                 float height = 0;
 
                 float length = 0;
-                foreach (string text in mControls[noq])
+                foreach (string text in mControls[line])
                 {
                     Vector2 dimensions = font.MeasureString(text);
 
@@ -328,7 +328,7 @@ namespace SpaceSalvagerBeta.Objects.Menus.Menu_Classes
                 // Moves up by this line's tallest phrase before drawing, so lines never overlap
                 // whatever their heights.
                 position.Y -= height;
-                DrawManager.DrawColouredWords(renderer, mControls[noq], mColours[noq], font, position - new Vector2(length, 0));
+                DrawManager.DrawColouredWords(renderer, mControls[line], mColours[line], font, position - new Vector2(length, 0));
             }
         }
 

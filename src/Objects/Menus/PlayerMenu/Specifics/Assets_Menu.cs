@@ -285,7 +285,7 @@ namespace SpaceSalvagerBeta.Objects.Menus.PlayerMenu.Specifics
             float iconSize = (r.Height - thumbs.Length * linespacing * 0.5f) / (thumbs.Length * 0.5f);
 
             SubMenu menu = new SubMenu(r, this.ComponentOwner);
-            menu.AddEvent(new Buttons?(Buttons.B), Keys.Escape, null, () => {
+            menu.AddEvent(Buttons.B, Keys.Escape, null, () => {
                 if (menu.Destroy() && ComponentOwner.Player.IsMasterPlayer())
                 {
                     SoundManager.PlaySoundEffect("beep");

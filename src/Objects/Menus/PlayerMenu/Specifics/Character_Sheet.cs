@@ -54,7 +54,7 @@ namespace SpaceSalvagerBeta.Objects.Menus.PlayerMenu.Specifics
       // mAttributes, so focus rows must line up with that array.
       if ( ComponentOwner.Player.Player.GetAttribute( "Spare" ) > 0 )
       {
-        ComponentOwner.Player.Player.IncreaseAttribute( mAttributes[(int)GetFocus().Y] );
+        ComponentOwner.Player.Player.IncreaseAttribute( mAttributes[GetFocus().Y] );
         // The whole layout is rebuilt, so the new value, bar and "+5% Increase" options reflect
         // the spent point.
         RefreshUI();
@@ -124,10 +124,10 @@ namespace SpaceSalvagerBeta.Objects.Menus.PlayerMenu.Specifics
           // Each attribute point is worth 5%, capped at 5 points, e.g. 3 points reads "+15%
           // Additional HP" with a 0.6 bar.
           string text = '+' + ( ComponentOwner.Player.Player.GetAttribute( mAttributes[i] ) * 5 ).ToString() + "% Additional " + descriptions[i];
-          if ( ComponentOwner.Player.Player.GetAttribute( mAttributes[i] ) >= 5 )
+          if ( ComponentOwner.Player.Player.GetAttribute( mAttributes[i] ) >= PlayerData.MaxAttribute )
             text += " - Maxed";
 
-          textColumn.Add( new Tuple<string, SpriteFont, float, Color, string>( mAttributes[i], FontManager.GetFont( "Arial_Standard" ).Big, ComponentOwner.Player.Player.GetAttribute( mAttributes[i] ) / (float)5, Color.Goldenrod, text ) );
+          textColumn.Add( new Tuple<string, SpriteFont, float, Color, string>( mAttributes[i], FontManager.GetFont( "Arial_Standard" ).Big, ComponentOwner.Player.Player.GetAttribute( mAttributes[i] ) / (float)PlayerData.MaxAttribute, Color.Goldenrod, text ) );
         }
 
         textColumn.Add( new Tuple<string, SpriteFont, float, Color, string>( "Talents", FontManager.GetFont( "Arial_Title" ).Small, -1, Color.White, string.Empty ) );
@@ -233,7 +233,7 @@ namespace SpaceSalvagerBeta.Objects.Menus.PlayerMenu.Specifics
 
           for ( int i = 0; i < mAttributes.Length; i++ )
           {
-            if( ComponentOwner.Player.Player.GetAttribute( mAttributes[i] ) < 5 )
+            if( ComponentOwner.Player.Player.GetAttribute( mAttributes[i] ) < PlayerData.MaxAttribute )
             {
               availableTexts[0, i] = "+5% Increase";
               foreach ( TextObject o in ForEachComponent<TextObject>() )

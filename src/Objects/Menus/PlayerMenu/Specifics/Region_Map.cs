@@ -328,16 +328,16 @@ namespace SpaceSalvagerBeta.Objects.Menus.PlayerMenu.Specifics
 
         private void DrawLines(SpriteBatch renderer)
         {
-            Rectangle ignore = Rectangle.Empty;
-            Texture2D blank = TextureManager.GetSpriteData("Blank", out ignore, out ignore);
+            Rectangle blank_source = Rectangle.Empty;
+            Texture2D blank = TextureManager.GetSpriteData("Blank", out blank_source, out blank_source);
             int thickness = 4;
 
             foreach (Tuple<Vector2, Vector2, Color> line in mConnections)
             {
-                DrawManager.DrawLine(renderer, blank, line.Item3, thickness, line.Item1, line.Item2, ignore);
+                DrawManager.DrawLine(renderer, blank, line.Item3, thickness, line.Item1, line.Item2, blank_source);
             }
 
-            Rectangle rec_ignore = Rectangle.Empty;
+            Rectangle ship_source = Rectangle.Empty;
             Texture2D ship_tex = null;
 
             string sprite_path = string.Empty;
@@ -353,17 +353,17 @@ namespace SpaceSalvagerBeta.Objects.Menus.PlayerMenu.Specifics
                 sprite_path = ComponentOwner.Player.Player.GetShips()[0].SpritePath;
             }
 
-            ship_tex = TextureManager.GetSpriteData(sprite_path, out rec_ignore, out rec_ignore);
+            ship_tex = TextureManager.GetSpriteData(sprite_path, out ship_source, out ship_source);
 
             // Fraction of the current route-animation cycle, 0 to 1; it repeats every
             // RouteAnimationTimer seconds. For example, at 5.0 s of total game time: 5.0 % 2 =
             // 1.0, and 1.0 / 2 = 0.5, which puts each ship halfway along its leg.
             float amount = (float)Managers.Configuration.GameTime.TotalGameTime.TotalSeconds % RouteAnimationTimer / RouteAnimationTimer;
-            Vector2 origin = new Vector2(rec_ignore.Width, rec_ignore.Height) * .5f;
+            Vector2 origin = new Vector2(ship_source.Width, ship_source.Height) * .5f;
 
             // The ship is scaled to about six line thicknesses (24 px) along its larger side. The
             // smaller of the two ratios is used for both axes so the aspect ratio is kept.
-            Vector2 size = new Vector2(thickness * 6) / new Vector2(rec_ignore.Width, rec_ignore.Height);
+            Vector2 size = new Vector2(thickness * 6) / new Vector2(ship_source.Width, ship_source.Height);
             size = new Vector2(size.X < size.Y ? size.X : size.Y);
 
             foreach (Vector2[] route in mRoutes)
@@ -380,7 +380,7 @@ namespace SpaceSalvagerBeta.Objects.Menus.PlayerMenu.Specifics
                     norm = Vector2.Normalize(norm) * Vector2.Distance(route[index], route[index - 1]) * amount;
                     norm += route[index - 1];
 
-                    renderer.Draw(ship_tex, norm, rec_ignore, Color.White, rot, origin, size, SpriteEffects.None, 0.2f);
+                    renderer.Draw(ship_tex, norm, ship_source, Color.White, rot, origin, size, SpriteEffects.None, 0.2f);
                 }
             }
         }

@@ -211,7 +211,7 @@ namespace SpaceSalvagerBeta.Objects.Menus.StationMenu.Specifics
 
                 // With no fitted item under focus, the panel falls back to showing the ship
                 // itself.
-                mDataDisplay.ItemFocus = mCurrentFocus ?? mShip as ActiveShipData as ItemData;
+                mDataDisplay.ItemFocus = mCurrentFocus ?? mShip;
 
                 if (focus != null)
                 {
@@ -486,16 +486,16 @@ namespace SpaceSalvagerBeta.Objects.Menus.StationMenu.Specifics
 
         private void RefreshFitting()
         {
-            var safeArea = Configuration.DefaultViewport.Bounds;
-            safeArea.Width = safeArea.Width > safeArea.Height
-                                 ? safeArea.Height
-                                 : safeArea.Width;
-            safeArea.Width = (int) Math.Round(safeArea.Width*0.1f);
-            safeArea.Height = safeArea.Width;
+            var slotSize = Configuration.DefaultViewport.Bounds;
+            slotSize.Width = slotSize.Width > slotSize.Height
+                                 ? slotSize.Height
+                                 : slotSize.Width;
+            slotSize.Width = (int) Math.Round(slotSize.Width*0.1f);
+            slotSize.Height = slotSize.Width;
 
             // Angular gap between slots: the slot's diagonal taken as an arc length on the ring,
             // in radians, then widened by 25%. The later multiply by TwoPi cancels the divide.
-            float gap = (float) Math.Sqrt(Math.Pow(safeArea.Width, 2) + Math.Pow(safeArea.Height, 2)) /
+            float gap = (float) Math.Sqrt(Math.Pow(slotSize.Width, 2) + Math.Pow(slotSize.Height, 2)) /
                         (MathHelper.TwoPi * mRadius) * MathHelper.TwoPi;
             gap *= 1.25f;
 
@@ -507,7 +507,7 @@ namespace SpaceSalvagerBeta.Objects.Menus.StationMenu.Specifics
 
             for (int index = 0; index < centreEquipment.Length; index++)
             {
-                CreateSlot(safeArea, rotation, mCentre - Position, centreEquipment[index], centreEquipment[index][0],
+                CreateSlot(slotSize, rotation, mCentre - Position, centreEquipment[index], centreEquipment[index][0],
                            DataManager.GetItemColour(GetEquipmentType(centreEquipment[index])));
 
                 rotation += gap;
@@ -519,7 +519,7 @@ namespace SpaceSalvagerBeta.Objects.Menus.StationMenu.Specifics
             for (int index = 0; index < mShip.MaxWeapons; index++)
             {
                 // Weapon slots are labelled with their number, counted from 1.
-                CreateSlot(safeArea, rotation, mCentre - Position, @"Weapon_" + index, (char) ('1' + index),
+                CreateSlot(slotSize, rotation, mCentre - Position, @"Weapon_" + index, (char) ('1' + index),
                            DataManager.GetItemColour(typeof (WeaponData)));
 
                 rotation -= gap;
@@ -717,18 +717,18 @@ namespace SpaceSalvagerBeta.Objects.Menus.StationMenu.Specifics
 
         private static Rectangle CalculateBounds(Vector2 position, Point dimensions)
         {
-            var safeArea = Configuration.DefaultViewport.Bounds;
-            safeArea.Width = safeArea.Width > safeArea.Height
-                                 ? safeArea.Height
-                                 : safeArea.Width;
-            safeArea.Width = (int)Math.Round(safeArea.Width * 0.1f);
-            safeArea.Height = safeArea.Width;
+            var slotSize = Configuration.DefaultViewport.Bounds;
+            slotSize.Width = slotSize.Width > slotSize.Height
+                                 ? slotSize.Height
+                                 : slotSize.Width;
+            slotSize.Width = (int)Math.Round(slotSize.Width * 0.1f);
+            slotSize.Height = slotSize.Width;
 
             var bounds = Rectangle.Empty;
 
             // The margin is 32 pixels plus one and a half slot widths, split evenly between sides,
             // so the ring slots stay inside the given area.
-            var buffer = 32 + (int)Math.Round(safeArea.Width * 1.5f);
+            var buffer = 32 + (int)Math.Round(slotSize.Width * 1.5f);
             bounds.X = (int)Math.Round(position.X + buffer*0.5f);
             bounds.Y = (int)Math.Round(position.Y + buffer*0.5f);
             bounds.Width = dimensions.X - buffer;

@@ -70,7 +70,7 @@ namespace SpaceSalvagerBeta.Objects.Menus.StationMenu.Specifics
                 totalMissionsArea.Width = (int)System.Math.Round(totalMissionsArea.Width / 3.0f * 2.0f);
 
                 Rectangle dataDisplayArea = totalMissionsArea;
-                dataDisplayArea.X += (int)totalMissionsArea.Width;
+                dataDisplayArea.X += totalMissionsArea.Width;
                 dataDisplayArea.Width = Configuration.DefaultViewport.TitleSafeArea.Right - dataDisplayArea.Left;
                 dataDisplayArea.Height = dataDisplayArea.Height - this.GetControlsBounds().Height;
 

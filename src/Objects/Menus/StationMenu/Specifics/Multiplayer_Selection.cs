@@ -72,13 +72,13 @@ namespace SpaceSalvagerBeta.Objects.Menus.StationMenu.Specifics
             AttachComponent(mStatus);
 
             //Set dimensions of display
-            Rectangle prev = Configuration.DefaultViewport.TitleSafeArea;
+            Rectangle bounds = Configuration.DefaultViewport.TitleSafeArea;
             // The detail display takes the part of the title-safe area to the right of the list.
-            prev.Width = prev.Right - Bounds.Right;
-            prev.X = Bounds.Right;
+            bounds.Width = bounds.Right - Bounds.Right;
+            bounds.X = Bounds.Right;
 
             mStatus.Position = new Vector2(mStatus.Position.X + Bounds.Width * 0.5f, mStatus.Position.Y);
-            mDataDisplay = new Data_Display(prev, root);
+            mDataDisplay = new Data_Display(bounds, root);
             AttachComponent(mDataDisplay);
 
             //Set control scheme.
@@ -148,15 +148,15 @@ namespace SpaceSalvagerBeta.Objects.Menus.StationMenu.Specifics
             // The first frame builds the list or its placeholder; after that it is rebuilt only
             // when a server appears that isn't already in mServers. A server that drops out alone
             // does not trigger a rebuild.
-            bool flag = GetDisplay() == null;
+            bool rebuild = GetDisplay() == null;
             foreach (Client.ServerInfo server in info)
                 if (!mServers.Contains(server))
                 {
-                    flag = true;
+                    rebuild = true;
                     break;
                 }
 
-            if (flag)
+            if (rebuild)
             {
                 string[,] display = null;
 

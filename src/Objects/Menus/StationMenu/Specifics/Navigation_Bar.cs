@@ -95,12 +95,10 @@ namespace SpaceSalvagerBeta.Objects.Menus.StationMenu.Specifics
 
             Rectangle subboundary = Configuration.DefaultViewport.TitleSafeArea;
             subboundary.X = (int)Math.Round(pos.X);
-            int temp = (int)Math.Round(pos.Y);
             // One extra Big line spacing is left as a gap between the bar and the sub-menu.
-            subboundary.Y = temp + FontManager.GetFont("Arial_Standard").Big.LineSpacing;
-            temp = Configuration.DefaultViewport.TitleSafeArea.Bottom;
+            subboundary.Y = (int)Math.Round(pos.Y) + FontManager.GetFont("Arial_Standard").Big.LineSpacing;
             // The sub-menu stretches from that gap down to the bottom of the title-safe area.
-            subboundary.Height = temp - subboundary.Top;
+            subboundary.Height = Configuration.DefaultViewport.TitleSafeArea.Bottom - subboundary.Top;
 
             // Dispatch depends on the exact label text set in the constructor. Renaming a label
             // there needs the matching case renamed too.
@@ -190,8 +188,8 @@ namespace SpaceSalvagerBeta.Objects.Menus.StationMenu.Specifics
 
             List<string> items = new List<string>(); items.AddRange(new string[] { "Fix Armour", "Fix Hull", "Launch" });
             List_Display hangar = new List_Display(ComponentOwner, items.ToArray(), bounds, FontManager.GetFont("Arial_Standard").Big);
-            Hangar_Bay temp = new Hangar_Bay(new Vector2(position.X + bounds.Width, position.Y), hangar, new Point(bounds.Height, bounds.Height), ship);
-            hangar.AttachComponent(temp);
+            Hangar_Bay hangar_bay = new Hangar_Bay(new Vector2(position.X + bounds.Width, position.Y), hangar, new Point(bounds.Height, bounds.Height), ship);
+            hangar.AttachComponent(hangar_bay);
             hangar.OnButtonActivated += delegate(ButtonMenu a, DrawableObject b)
             {
                 int amount;
@@ -206,13 +204,13 @@ namespace SpaceSalvagerBeta.Objects.Menus.StationMenu.Specifics
                             {
                                 // Repair cost is 2 credits per missing armour point, rounded; for
                                 // example, a maximum of 100 with 70 remaining costs 60c.
-                                amount = (int)Math.Round(2 * (armour.GetHealth(ComponentOwner.Player.Player) - armour.CurrentHealth));
+                                amount = (int)Math.Round(ArmourCostPerUnit * (armour.GetHealth(ComponentOwner.Player.Player) - armour.CurrentHealth));
                                 // The format string groups thousands and always shows at least one
                                 // digit, so 1500 reads "1,500c ?" and 0 reads "0c ?". Slot 0
                                 // handles the yes answer and slot 1 the no answer.
                                 YesNoMenu ynm = new YesNoMenu(new Rectangle(bounds.X, bounds.Y, Configuration.DefaultViewport.TitleSafeArea.Width, bounds.Height), ComponentOwner, "Fix for " + amount.ToString("###,###,##0") + "c ?", new EventHandler[2]
                                 {
-                                    delegate(object qk, EventArgs ql)
+                                    delegate(object sender, EventArgs args)
                                     {
                                         // The charge is checked again when the answer is given,
                                         // and only a positive amount the player can fully cover is
@@ -229,13 +227,13 @@ namespace SpaceSalvagerBeta.Objects.Menus.StationMenu.Specifics
                                             SoundManager.GetSoundEffect("beep").Play(SoundManager.EffectsVolume, 0f, 0f);
                                         }
                                     },
-                                    delegate(object id, EventArgs on) { if (ComponentOwner.Player.IsMasterPlayer()) { SoundManager.PlaySoundEffect("beep"); } }
+                                    delegate(object sender, EventArgs args) { if (ComponentOwner.Player.IsMasterPlayer()) { SoundManager.PlaySoundEffect("beep"); } }
                                 });
                                 // The hangar list is taken out while the prompt is open so it
                                 // stops reacting to input. Exiting puts it back whichever answer
                                 // is chosen.
                                 ComponentOwner.RemoveGameObject(hangar);
-                                ynm.Exiting += delegate(object qs, EventArgs qt) { ComponentOwner.AddGameObject(hangar); };
+                                ynm.Exiting += delegate(object sender, EventArgs args) { ComponentOwner.AddGameObject(hangar); };
                                 ComponentOwner.AddGameObject(ynm);
                             }
                             else
@@ -250,10 +248,10 @@ namespace SpaceSalvagerBeta.Objects.Menus.StationMenu.Specifics
                             {
                                 // Repair cost is 5 credits per missing hull point, rounded; for
                                 // example, a hull of 200 at 180 costs 100c.
-                                amount = (int)Math.Round(5 * (ship.Hull - ship.CurrentHull));
+                                amount = (int)Math.Round(HullCostPerUnit * (ship.Hull - ship.CurrentHull));
                                 YesNoMenu ynm = new YesNoMenu(new Rectangle(bounds.X, bounds.Y, Configuration.DefaultViewport.TitleSafeArea.Width, bounds.Height), ComponentOwner, "Fix for " + amount.ToString("###,###,##0") + "c ?", new EventHandler[2]
                                 {
-                                    delegate(object qy, EventArgs qz)
+                                    delegate(object sender, EventArgs args)
                                     {
                                         // The charge is checked again when the answer is given,
                                         // and only a positive amount the player can fully cover is
@@ -270,13 +268,13 @@ namespace SpaceSalvagerBeta.Objects.Menus.StationMenu.Specifics
                                             SoundManager.GetSoundEffect("beep").Play(SoundManager.EffectsVolume, 0f, 0f);
                                         }
                                     },
-                                    delegate(object qw, EventArgs qx) { if (ComponentOwner.Player.IsMasterPlayer()) { SoundManager.PlaySoundEffect("beep"); } }
+                                    delegate(object sender, EventArgs args) { if (ComponentOwner.Player.IsMasterPlayer()) { SoundManager.PlaySoundEffect("beep"); } }
                                 });
                                 // The hangar list is taken out while the prompt is open so it
                                 // stops reacting to input. Exiting puts it back whichever answer
                                 // is chosen.
                                 ComponentOwner.RemoveGameObject(hangar);
-                                ynm.Exiting += delegate(object ra, EventArgs rb) { ComponentOwner.AddGameObject(hangar); };
+                                ynm.Exiting += delegate(object sender, EventArgs args) { ComponentOwner.AddGameObject(hangar); };
                                 ComponentOwner.AddGameObject(ynm);
                             }
                             else
@@ -287,7 +285,7 @@ namespace SpaceSalvagerBeta.Objects.Menus.StationMenu.Specifics
                         }
                     case "Launch":
                         {
-                            temp.LaunchSelectedShip();
+                            hangar_bay.LaunchSelectedShip();
                             break;
                         }
                 }
