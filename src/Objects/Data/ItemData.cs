@@ -14,7 +14,7 @@ namespace SpaceSalvagerBeta.Objects.Data
     public abstract class ItemData : StorableData
     {
         public const float AttributePercentage = 0.05f;
-        public const float TalentPercetange = 0.03f;
+        public const float TalentPercentage = 0.03f;
         public const float SpecialisationPercentage = 0.03f;
 
         private string mName;

@@ -62,7 +62,7 @@ namespace SpaceSalvagerBeta.Objects.Missions
                 // Add up or down difficulty
                 mDifficulty += Configuration.Random.Next(-1, 2);
                 // The result is kept between 0 and PresetShips.Length inclusive.
-                mDifficulty = (int)MathHelper.Clamp(mDifficulty, 0, DataManager.PresetShips.Length);
+                mDifficulty = MathHelper.Clamp(mDifficulty, 0, DataManager.PresetShips.Length);
             }
         }
         public float TimeLeft
@@ -91,7 +91,7 @@ namespace SpaceSalvagerBeta.Objects.Missions
         {
             mStart = start;
             // Declare possible missions
-            List<SectorData> d = new List<SectorData>();
+            List<SectorData> destinations = new List<SectorData>();
             foreach (SectorData s in DataManager.Sectors)
             {
                 // The start sector is never picked.
@@ -101,17 +101,17 @@ namespace SpaceSalvagerBeta.Objects.Missions
                 {
                     if (s.Type == t) // can get to since the types given are checked in mission stack
                     {
-                        d.Add(s);
+                        destinations.Add(s);
                         break;
                     }
                 }
             }
             // Sectors already in use are only picked when every sector of these types is in use.
-            List<SectorData> free = d.FindAll(s => !s.InUse);
+            List<SectorData> free = destinations.FindAll(s => !s.InUse);
             if (free.Count > 0)
-                d = free;
+                destinations = free;
             // Randomly pick destination
-            Destination = d[Configuration.Random.Next(d.Count)];
+            Destination = destinations[Configuration.Random.Next(destinations.Count)];
             mMaxTime = Configuration.Random.Next(MinTime, MaxTime + 1);
             mCurrentTime = 0f;
         }
@@ -213,14 +213,14 @@ namespace SpaceSalvagerBeta.Objects.Missions
         {
             Destroy();
             // Apply punishment to player
-            int num = GetReward() / 2;
-            mPlayer.Player.Credits -= num;
+            int penalty = GetReward() / 2;
+            mPlayer.Player.Credits -= penalty;
             HUD hud = mPlayer.GetHUD();
             if (hud != null)
             {
                 hud.AddBigMessage("Mission Failed!", mPlayer.GetPlayerShip(),
                     DrawManager.SpaceSalvagerRed);
-                hud.AddSystemMessage('-' + num.ToString("###,##0") + 'c', 
+                hud.AddSystemMessage('-' + penalty.ToString("###,##0") + 'c', 
                     mPlayer.GetPlayerShip(), true, Color.Gold);
             }
         }

@@ -55,10 +55,9 @@ namespace SpaceSalvagerBeta.Objects.OrbitalObjects
             // Stored squared: 64 is a docking range of 8 units.
             mDockRangeSq = 64.0f;
 
-            Viewport Default = Configuration.DefaultViewport;
             // The radius is half the screen diagonal, so the beam area covers about one default
             // view around the station. An 800 by 600 view gives 500.
-            float fRadius = (float)Math.Sqrt(Math.Pow(Default.Width, 2) + Math.Pow(Configuration.DefaultViewport.Height, 2)) * 0.5f;
+            float fRadius = (float)Math.Sqrt(Math.Pow(Configuration.DefaultViewport.Width, 2) + Math.Pow(Configuration.DefaultViewport.Height, 2)) * 0.5f;
 
             CollisionComponent = new CircularCollision(this, fRadius);
             CollisionComponent.AddTypeToCollideWith(typeof(SpaceShip));

@@ -78,11 +78,11 @@ namespace SpaceSalvagerBeta.Objects.OrbitalObjects
             // 1.
             OnDock += delegate(object sender, EventArgs args)
             {
-                SpaceShip mShip = sender as SpaceShip;
-                if (mShip != null)
+                SpaceShip ship = sender as SpaceShip;
+                if (ship != null)
                 {
                     //Add jump effect.
-                    ShipJumping effect = new ShipJumping(mShip, this, mDestination, "jumping_" + Configuration.Random.Next(2));
+                    ShipJumping effect = new ShipJumping(ship, this, mDestination, "jumping_" + Configuration.Random.Next(2));
                     ComponentOwner.AddGameObject(effect);
 
                     #region Sound
@@ -119,19 +119,19 @@ namespace SpaceSalvagerBeta.Objects.OrbitalObjects
                     int cost = (shortestRoute + 1) * JumpCost;
                     // Assumes the docking ship is player-controlled; an AI controller makes this a
                     // null dereference.
-                    LocalPlayer player = ((mShip.GetController() as PlayerController).Player);
+                    LocalPlayer player = ((ship.GetController() as PlayerController).Player);
                     player.ChangeCredits(-cost);
 
-                    HUD mHud = player.GetHUD();
-                    if(mHud!=null)
+                    HUD hud = player.GetHUD();
+                    if(hud!=null)
                     { 
-                        mHud.AddSystemMessage("-" + cost.ToString() + "c", mShip, true, DrawManager.SpaceSalvagerRed);
+                        hud.AddSystemMessage("-" + cost.ToString() + "c", ship, true, DrawManager.SpaceSalvagerRed);
                     }
 
                     //No tractor beam companies allowed.
                     foreach (Effects.TractorBeam n in ForEachComponent<Effects.TractorBeam>())
                     {
-                        if (n.Target == mShip)
+                        if (n.Target == ship)
                         {
                             DetachComponent(n);
                         }

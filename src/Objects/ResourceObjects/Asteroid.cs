@@ -6,6 +6,7 @@ using SpaceSalvagerBeta.Components;
 using SpaceSalvagerBeta.Components.Space;
 using SpaceSalvagerBeta.Objects.RenderObjects;
 using SpaceSalvagerBeta.Objects.GameObjects;
+using SpaceSalvagerBeta.Objects.Data;
 using SpaceSalvagerBeta.Objects.Ships.Controllers.PlayerControllers;
 using SpaceSalvagerBeta.Objects.RenderObjects.Effects;
 using SpaceSalvagerBeta.Managers;
@@ -123,7 +124,7 @@ namespace SpaceSalvagerBeta.Objects.ResourceObjects
 
             }
             // Each Mining talent point adds 3%. For example, 100 with talent 5 gives 115.
-            amount = (int)Math.Round(amount + (amount * (0.03f * pc.Player.Player.GetTalent(
+            amount = (int)Math.Round(amount + (amount * (ItemData.TalentPercentage * pc.Player.Player.GetTalent(
                 "Mining"))));
             SpawnLoot(type, amount, null, 
                 (float)Configuration.Random.NextDouble() * 2f * (float)Math.PI);

@@ -62,13 +62,13 @@ namespace SpaceSalvagerBeta.Objects.ResourceObjects
                 // because we gain a seriously weird bug when assembling our recipes where the values for the ingredients
                 // are wrong in a very annoying way.
 
-                foreach(ItemData items in DataManager.GetItems(typeof(ItemData)))
-                    if (data.Item.Name == items.Name)
+                foreach(ItemData item in DataManager.GetItems(typeof(ItemData)))
+                    if (data.Item.Name == item.Name)
                     {
                         // The item is cloned from the data manager's entry with the same name
                         // rather than using the passed instance; if no name matches, mResource
                         // stays null.
-                        mResource = new ResourceData(items.Clone());
+                        mResource = new ResourceData(item.Clone());
                         break;
                     }
 

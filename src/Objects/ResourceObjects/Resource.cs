@@ -104,9 +104,8 @@ namespace SpaceSalvagerBeta.Objects.ResourceObjects
             RenderComponent = new SpriteAnimation(1 / 30f, GetTexture(), this, 0.5f, Vector2.One, Color.White, SpriteEffects.None, 0f);
             // NextDouble is in [0, 1), so the spin is in [-pi/240, pi/240). For example, 0.75 -
             // 0.5 = 0.25, and 0.25 * pi/120 ≈ 0.0065.
-            float angVel = (float)(Configuration.Random.NextDouble() - 0.5) *
+            AngularVelocity = (float)(Configuration.Random.NextDouble() - 0.5) *
                 ((float)Math.PI / 120f);
-            AngularVelocity = angVel;
             CollisionComponent = SpawnCollision();
             // The subclass fills the three metal counts. Any totals it derives from them are set
             // here too.
@@ -286,8 +285,7 @@ namespace SpaceSalvagerBeta.Objects.ResourceObjects
             }
             // The loot appears at this resource's position, moving along the given direction in
             // radians.
-            Loot l = new Loot(direction, sprite, color, loot, Position, (Space)ComponentOwner);
-            ComponentOwner.AddGameObject(l);
+            ComponentOwner.AddGameObject(new Loot(direction, sprite, color, loot, Position, (Space)ComponentOwner));
         }
 
         /// <summary>

@@ -89,8 +89,6 @@ namespace SpaceSalvagerBeta.Objects.ResourceObjects
 				foreach (Weapon weap in weapons)
 					loot.Add(weap.TemplateData);
 
-				ItemData[] cargo = mTarget.GetCargo();
-
 				// One item is chosen uniformly from the ship's engine, armour, shield and weapons;
 				// no loot when it has none.
 				if (loot.Count > 0)
@@ -140,7 +138,7 @@ namespace SpaceSalvagerBeta.Objects.ResourceObjects
 			{
 				// Each Salvaging talent point adds 3% to every dropped amount; equipment loot is
 				// not scaled.
-				float scrapModifyer = 1 + (pc.Player.Player.GetTalent("Salvaging") * 0.03f);
+				float scrapModifyer = 1 + (pc.Player.Player.GetTalent("Salvaging") * ItemData.TalentPercentage);
 
 				float angle = (float)(Managers.Configuration.Random.NextDouble() * Math.PI * 2);
 				// Drops fan out a quarter turn apart from a random start angle, so up to four

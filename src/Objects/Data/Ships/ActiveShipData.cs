@@ -103,11 +103,11 @@ public class ActiveShipData : TemplateShipData
             }
             break;
         case "EQUIPPED:":
-            int count2 = int.Parse( line[1] );
-            while ( count2 > 0 )
+            int equippedCount = int.Parse( line[1] );
+            while ( equippedCount > 0 )
             {
                 this.mEquipped.Add( ItemData.GetItemData( reader ) );
-                count2--;
+                equippedCount--;
             }
             break;
         case "LOCATION:":
@@ -142,40 +142,39 @@ public class ActiveShipData : TemplateShipData
         data += CargoCapacity.ToString( "#,##0" ) + "m" + '³' + '\n';
         data += '\n';
         data += "[Equipment]" + '\n';
-        String hasEngine = String.Empty;
-        hasEngine = "No Engine";
+        String itemName = "No Engine";
         // Only the first engine found is named, and the same holds for armour and shield.
         foreach ( ItemData item in ForEachEquipment() )
         {
             if ( item is EngineData )
             {
-                hasEngine = item.Name;
+                itemName = item.Name;
                 break;
             }
         }
-        data += hasEngine + '\n';
+        data += itemName + '\n';
 
-        hasEngine = "No Armour";
+        itemName = "No Armour";
         foreach ( ItemData item in ForEachEquipment() )
         {
             if ( item is ArmourData )
             {
-                hasEngine = item.Name;
+                itemName = item.Name;
                 break;
             }
         }
-        data += hasEngine + '\n';
+        data += itemName + '\n';
 
-        hasEngine = "No Shield";
+        itemName = "No Shield";
         foreach ( ItemData item in ForEachEquipment() )
         {
             if ( item is ShieldData )
             {
-                hasEngine = item.Name;
+                itemName = item.Name;
                 break;
             }
         }
-        data += hasEngine + '\n';
+        data += itemName + '\n';
 
         int count = 0;
         String weapons = String.Empty;

@@ -163,7 +163,7 @@ namespace SpaceSalvagerBeta.Objects.OrbitalObjects.Effects
                     /* Initial Life */       null,
                     /* Ship */               target,
                     /* Position */           Vector2.Zero,
-                    /* Resling Speed */      (float)( 1.0f / ( source.Width ) ) * 4.0f,
+                    /* Resling Speed */      ( 1.0f / ( source.Width ) ) * 4.0f,
                     /* Colour */             Tools.PremultiplyAlpha(Colour, 0.9f),
                     /* Texture */            texture
             );

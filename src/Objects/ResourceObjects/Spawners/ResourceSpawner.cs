@@ -93,11 +93,10 @@ namespace SpaceSalvagerBeta.Objects.ResourceObjects.Spawners
                         lost++;
 
                         //Get resource death effect timer.
-                        float timeLeft = 0;
                         // The fade lasts as long as the resource takes to reach the outer sphere
                         // at its current speed. For example, 100 units from the edge at speed 25
                         // gives 4 seconds. Zero velocity divides by zero.
-                        timeLeft = ComponentOwner.OuterSphere.Radius - Vector2.Distance(r.Position, new Vector2(ComponentOwner.OuterSphere.Center.X, ComponentOwner.OuterSphere.Center.Y));
+                        float timeLeft = ComponentOwner.OuterSphere.Radius - Vector2.Distance(r.Position, new Vector2(ComponentOwner.OuterSphere.Center.X, ComponentOwner.OuterSphere.Center.Y));
                         timeLeft /= r.Velocity.Length();
 
                         //Add death Effect.
@@ -124,9 +123,8 @@ namespace SpaceSalvagerBeta.Objects.ResourceObjects.Spawners
                 Resource r = GetResource();
                 
                 //Spawn effect.
-                float timeSpawn = 0;
                 // Fixed fade-in length in seconds.
-                timeSpawn = 5;
+                float timeSpawn = 5;
                 
                 r.AttachComponent(new LifeFadeEffect(timeSpawn, r));
                 ComponentOwner.AddGameObject(r);

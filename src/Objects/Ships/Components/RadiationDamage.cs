@@ -45,7 +45,7 @@ namespace SpaceSalvagerBeta.Objects.Ships.Components
             // damaged.
             if (this.mOuterSphere.Contains(new Vector3(this.mOwner.Position, 0)) == ContainmentType.Disjoint)
             {
-                float damage = (float)Vector2.Distance(new Vector2(this.mOuterSphere.Center.X, this.mOuterSphere.Center.Y), mOwner.Position);
+                float damage = Vector2.Distance(new Vector2(this.mOuterSphere.Center.X, this.mOuterSphere.Center.Y), mOwner.Position);
                 
                 damage -= this.mOuterSphere.Radius;
                 // Damage per update is the overshoot × 0.05 × delta. For example, 200 units past

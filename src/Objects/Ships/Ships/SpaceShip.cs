@@ -485,15 +485,15 @@ namespace SpaceSalvagerBeta.Objects.Ships.Ships
             if (GetController() != null)
                 xp = GetController().Level * 10;
 
-            float mass = 0;
+            float costXP = 0;
 
             foreach (Equipment equip in ForEachComponent<Equipment>())
             {
                 if (equip.TemplateData != null)
-                    mass += equip.TemplateData.Cost * 0.01f;
+                    costXP += equip.TemplateData.Cost * 0.01f;
             }
 
-            return xp + (int)Math.Round(mass);
+            return xp + (int)Math.Round(costXP);
         }
 
         // Networking
@@ -577,7 +577,7 @@ namespace SpaceSalvagerBeta.Objects.Ships.Ships
 
                     // The salvage is spawned at the ship's position, read after Destroy.
                     Destroy();
-                    ComponentOwner.AddGameObject(new Salvage(Position, this, (Space)ComponentOwner));
+                    ComponentOwner.AddGameObject(new Salvage(Position, this, ComponentOwner));
                 }
             }
         }

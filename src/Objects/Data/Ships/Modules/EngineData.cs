@@ -54,9 +54,8 @@ public class EngineData : ItemData
     /// <param name="reader">File reader object</param>
     protected override void Load( string[] line, StreamReader reader )
     {
-        String lineID = line[0];
         // Keys this class does not know are passed on to ItemData, so the base fields still load.
-        switch ( lineID )
+        switch ( line[0] )
         {
         case "ENGINE_OUTPUT:":
             // float.Parse uses the current culture, the same as the string concatenation that
@@ -114,7 +113,7 @@ public class EngineData : ItemData
             return mEngineOutput;
         // Example: an output of 100, AttributePercentage 0.05, Engines 2 and specialisation level
         // 1 gives 100 + 100 × (0.1 + 0.03) = 113.
-        return this.mEngineOutput + this.mEngineOutput * ( AttributePercentage * player.GetAttribute( "Engines" ) + 0.03f * this.SpecialisationLevel );
+        return this.mEngineOutput + this.mEngineOutput * ( AttributePercentage * player.GetAttribute( "Engines" ) + SpecialisationPercentage * this.SpecialisationLevel );
     }
 }
 }

@@ -89,7 +89,7 @@ namespace SpaceSalvagerBeta.Objects.Ships.Controllers.AIControllers
             if (mTracking == null || !ComponentOwner.ContainsObject(mTracking))
                 return 0;
             float angle = mTracking.Rotation - Utilities.Tools.Vector2ToRadians(mTracking.Position - Target.Position);
-            angle = (float)(angle < 0 ? -angle : angle);
+            angle = angle < 0 ? -angle : angle;
             return (float)(1 - Math.Tan(angle * 0.5f));
         }
 
@@ -101,14 +101,14 @@ namespace SpaceSalvagerBeta.Objects.Ships.Controllers.AIControllers
             float firing_solution = GetFiringSolution();
             float solution = Utilities.Tools.Vector2ToRadians(mTracking.Position - Target.Position);
             solution -= Target.Rotation;
-            solution = (float)(solution < 0 ? -solution : solution);
+            solution = solution < 0 ? -solution : solution;
 
             if (float.IsNaN(firing_solution))
                 firing_solution = float.MaxValue;
             else
             {
                 firing_solution -= Target.Rotation;
-                firing_solution = (float)(firing_solution < 0 ? -firing_solution : firing_solution);
+                firing_solution = firing_solution < 0 ? -firing_solution : firing_solution;
             }
             float success = firing_solution < solution ? firing_solution : solution;
 
@@ -129,7 +129,7 @@ namespace SpaceSalvagerBeta.Objects.Ships.Controllers.AIControllers
 
             float angle = Utilities.Tools.Vector2ToRadians(mTracking.GetFacingDirection()) - 
                 Utilities.Tools.Vector2ToRadians(Target.Position - mTracking.Position);
-            angle = (float)(angle < 0 ? -angle : angle);
+            angle = angle < 0 ? -angle : angle;
 
             float value = (1 - angle / (float)Math.PI);
             float health = Target.GetHealth().LengthSquared();

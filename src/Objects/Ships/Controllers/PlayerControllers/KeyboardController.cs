@@ -109,16 +109,16 @@ namespace SpaceSalvagerBeta.Objects.Ships.Controllers.PlayerControllers
             fire = GamePadManager.IsKeyDown(this.mFireKey);
 
             // Wheel movement since the previous frame, since ScrollWheelValue is a running total.
-            int scrollWheelValue = mouse.ScrollWheelValue - GamePadManager.PrevMouseState.ScrollWheelValue;
+            int scrollWheelChange = mouse.ScrollWheelValue - GamePadManager.PrevMouseState.ScrollWheelValue;
 
             cameraChange = 0;
 
             // The wheel's size is ignored and only its sign counts, so a zoom key and the wheel in
             // the same direction still add just 1. Opposite inputs cancel, keeping cameraChange
             // within -1 to 1.
-            if (GamePadManager.IsKeyDown(this.mCameraZoomInKey) || scrollWheelValue < 0)
+            if (GamePadManager.IsKeyDown(this.mCameraZoomInKey) || scrollWheelChange < 0)
                 cameraChange += 1f;
-            if (GamePadManager.IsKeyDown(this.mCameraZoomOutKey) || scrollWheelValue > 0)
+            if (GamePadManager.IsKeyDown(this.mCameraZoomOutKey) || scrollWheelChange > 0)
                 cameraChange -= 1f;
         }
 

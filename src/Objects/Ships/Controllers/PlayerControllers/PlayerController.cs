@@ -1,5 +1,6 @@
 using System;
 using SpaceSalvagerBeta.Objects.GameObjects;
+using SpaceSalvagerBeta.Objects.Data;
 using SpaceSalvagerBeta.Objects.GameObjects.Controllers;
 using SpaceSalvagerBeta.Objects.Ships.Ships;
 using Microsoft.Xna.Framework;
@@ -172,7 +173,7 @@ namespace SpaceSalvagerBeta.Objects.Ships.Controllers.PlayerControllers
                     // Piloting talent adds extra turn speed on top of the base Pawn turn; at rank
                     // 5 that is 15% of the base rate again.
                     if(piloting > 0)
-                        Target.Rotation = Tools.LerpAngle(Target.Rotation, Target.TargetRotation, (Target.Power / Target.Mass) * delta * (piloting * 0.03f));
+                        Target.Rotation = Tools.LerpAngle(Target.Rotation, Target.TargetRotation, (Target.Power / Target.Mass) * delta * (piloting * ItemData.TalentPercentage));
 
                     // Gains one rank per 360 seconds in space, that is ten per hour.
                     engine.TemplateData.SpecialisationRank += delta / (3600f / 10f);

@@ -30,8 +30,8 @@ namespace SpaceSalvagerBeta.Objects.Ships.Modules.Health
 				// player-controlled ships and null otherwise. Current health is not changed.
 				if (Owner != null)
 				{
-					PlayerController a = Owner.GetController () as PlayerController;
-					MaxHealth = (TemplateData as HealthData).GetHealth(a == null ? null : a.Player.Player);
+					PlayerController controller = Owner.GetController () as PlayerController;
+					MaxHealth = (TemplateData as HealthData).GetHealth(controller == null ? null : controller.Player.Player);
 				}
 			}
 		}
@@ -43,7 +43,7 @@ namespace SpaceSalvagerBeta.Objects.Ships.Modules.Health
 		public float GetHealthPercentage()
 		{
 			// A max health of zero makes this infinite or NaN.
-			return ((float)mCurrentHealth/(float)mMaxHealth);
+			return (mCurrentHealth/mMaxHealth);
 		}
 		public bool IsLowHealth()
 		{

@@ -118,11 +118,10 @@ namespace SpaceSalvagerBeta.Objects.Ships.Modules.Weapons
             }
 
             // The red channel fades out as the heat falls, so a cold laser shows no red.
-            float n = 0;
-            n = mCurrentHeat / MaxHeat;
+            float heatFraction = mCurrentHeat / MaxHeat;
 
             return new Color(
-                colour.ToVector3().X * n,
+                colour.ToVector3().X * heatFraction,
                 colour.ToVector3().Y,
                 colour.ToVector3().Z);
         }

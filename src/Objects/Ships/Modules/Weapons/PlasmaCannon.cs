@@ -73,8 +73,8 @@ namespace SpaceSalvagerBeta.Objects.Ships.Modules.Weapons
 
         protected override GameObject GetShot()
         {
-            SpriteAnimation anim = new SpriteAnimation(0.125f, ((PlasmaCannonData)TemplateData).SpritePath, null, Owner.RenderComponent.Depth, Vector2.One, Color.White, SpriteEffects.None, Owner.RenderComponent.Rotation);
-            Shot shot = new Shot(Speed, (WeaponData)TemplateData, Owner, anim);
+            SpriteAnimation anim = new SpriteAnimation(0.125f, TemplateData.SpritePath, null, Owner.RenderComponent.Depth, Vector2.One, Color.White, SpriteEffects.None, Owner.RenderComponent.Rotation);
+            Shot shot = new Shot(Speed, TemplateData, Owner, anim);
 
             return shot;
         }

@@ -91,7 +91,7 @@ namespace SpaceSalvagerBeta.Objects.Data.Ships.Modules.Health
             {
                 // Each specialisation level adds 3% of base health, rounded, e.g. 200 health at
                 // level 5 gives 230.
-                return Health + (int)Math.Round(Health * 0.03f * SpecialisationLevel);
+                return Health + (int)Math.Round(Health * SpecialisationPercentage * SpecialisationLevel);
             }
         }
         public float GetPolarisation(PlayerData player)

@@ -105,7 +105,7 @@ namespace SpaceSalvagerBeta.Objects.Data.Ships.Modules.Health
 
       // The delay drops 3% per specialisation level and is rounded, e.g. 10 at level 2 gives 9; a
       // null player gets the base delay.
-      return mRechargeDelay - (int)Math.Round( mRechargeDelay * 0.03f * SpecialisationLevel );
+      return mRechargeDelay - (int)Math.Round( mRechargeDelay * SpecialisationPercentage * SpecialisationLevel );
     }
 
     private int mRechargeDelay, mRechargeAmount;

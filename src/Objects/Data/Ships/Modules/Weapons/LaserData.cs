@@ -81,7 +81,7 @@ namespace SpaceSalvagerBeta.Objects.Data.Ships.Modules.Weapons
 
       // Each Lasers talent level cuts heat by 3%, e.g. 10 heat at level 3 gives 9.1; a null player
       // gets base heat.
-      return mHeatPerShot - ( mHeatPerShot * 0.03f * player.GetTalent( "Lasers" ) );
+      return mHeatPerShot - ( mHeatPerShot * TalentPercentage * player.GetTalent( "Lasers" ) );
     }
 
     private float mHeatPerShot;

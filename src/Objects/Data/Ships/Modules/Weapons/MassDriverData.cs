@@ -137,7 +137,7 @@ namespace SpaceSalvagerBeta.Objects.Data.Ships.Modules.Weapons
 
             // Each talent point cuts reload by 3%. For example, 10 points on a reload of 2 seconds
             // gives 1.4 seconds; more than 33 points makes it negative.
-            return mReloadTime - (mReloadTime * 0.03f * player.GetTalent("Mass Drivers"));
+            return mReloadTime - (mReloadTime * TalentPercentage * player.GetTalent("Mass Drivers"));
         }
 
         #endregion

@@ -83,7 +83,7 @@ namespace SpaceSalvagerBeta.Objects.Data.Ships.Modules.Weapons
 			}
 			// Each talent point cuts the fire interval by 3%; a 1.0 interval with 5 points gives
 			// 0.85, and 34 or more points make it negative.
-			return this.RateOfFire - ((this.RateOfFire * 0.03f) * player.GetTalent("Plasma Cannons"));
+			return this.RateOfFire - ((this.RateOfFire * TalentPercentage) * player.GetTalent("Plasma Cannons"));
 		}
 	}
 }

@@ -124,7 +124,7 @@ namespace SpaceSalvagerBeta.Objects.Data.Ships.Modules.Weapons
 
             // For example, damage 10, AttributePercentage 0.02, Weapons 5 and SpecialisationLevel
             // 2 give 10 + 10 * (0.1 + 0.06) = 11.6.
-            return mDamage + (mDamage * ((AttributePercentage * player.GetAttribute("Weapons") + (0.03f * this.SpecialisationLevel))));
+            return mDamage + (mDamage * ((AttributePercentage * player.GetAttribute("Weapons") + (SpecialisationPercentage * this.SpecialisationLevel))));
         }
 
         public abstract float GetROF(PlayerData player);
