@@ -234,8 +234,7 @@ namespace SpaceSalvagerBeta.Objects
 
         public void AddBigMessage(string message, DrawableObject sender, Color colour)
         {
-            string[] str = new string[]{message};
-            AddBigMessage(str, sender, new Color[] { colour });
+            AddBigMessage(new string[] { message }, sender, new Color[] { colour });
         }
 
         public void AddBigMessage(string[] messages, DrawableObject sender, Color[] colours)

@@ -696,7 +696,7 @@ namespace SpaceSalvagerBeta.Objects
                                             // Each slot is tried up to five times. An exception
                                             // retries, and any other outcome, including missing
                                             // files, leaves the loop.
-                                            for (int y = 0; y < 5; y++)//Sometimes streams are hard to open for reading even if they're closed, resulting in an exception being thrown.
+                                            for (int y = 0; y < DataManager.MaxTries; y++)//Sometimes streams are hard to open for reading even if they're closed, resulting in an exception being thrown.
                                             {
                                                 Stream ships = null;
                                                 Stream profile = null;
@@ -810,7 +810,7 @@ namespace SpaceSalvagerBeta.Objects
         /// </summary>
         private Texture2D CreateTexture(string name, string title_a, string title_b, Tuple<string, string, Color>[] data, string sprite_path)
         {
-            SpriteFont consola = FontManager.GetFont("Arial_Title").Small, 
+            SpriteFont arial_title = FontManager.GetFont("Arial_Title").Small, 
                 arial = FontManager.GetFont("Arial_Standard").Big,
                 arial_big = FontManager.GetFont("Arial_Standard").Big,
                 quartz_ms = FontManager.GetFont("QuartzMS").Big;
@@ -848,13 +848,13 @@ namespace SpaceSalvagerBeta.Objects
 
                     Vector2 position = new Vector2(margin);
 
-                    mSpriteBatch.DrawString(consola, name, position, Color.White, 0, Vector2.Zero, 1f, SpriteEffects.None, 1f);
-                    position.Y += consola.MeasureString(name).Y;
+                    mSpriteBatch.DrawString(arial_title, name, position, Color.White, 0, Vector2.Zero, 1f, SpriteEffects.None, 1f);
+                    position.Y += arial_title.MeasureString(name).Y;
 
                     DrawManager.DrawLine(mSpriteBatch, texture, Color.Gray, margin / 4, position, new Vector2(view.Width, position.Y), fake);
 
                     Rectangle src = Rectangle.Empty;
-                    Texture2D viperTex = TextureManager.GetSpriteData(sprite_path, out src, out src);
+                    Texture2D shipTex = TextureManager.GetSpriteData(sprite_path, out src, out src);
                     // The ship sprite is turned 90 degrees, so its height becomes the width on
                     // screen. It is scaled to fill one third of the inner width and placed in the
                     // top-right corner.
@@ -862,7 +862,7 @@ namespace SpaceSalvagerBeta.Objects
                     Vector2 center = new Vector2(view.Width - src.Height * size * 0.5f - margin * 2, src.Height * size * 0.5f + margin * 2);
                     Vector2 offset = new Vector2(src.Width, src.Height) * 0.5f;
 
-                    mSpriteBatch.Draw(viperTex, center, src, Color.White, MathHelper.PiOver2, offset, size, SpriteEffects.None, 0);
+                    mSpriteBatch.Draw(shipTex, center, src, Color.White, MathHelper.PiOver2, offset, size, SpriteEffects.None, 0);
 
                     position = new Vector2(margin, view.Bounds.Height - margin);
 

@@ -211,7 +211,7 @@ namespace SpaceSalvagerBeta.Objects.HUDLibrary
 			// Display the backdrop.
 			Rectangle empty = Rectangle.Empty;
 			Texture2D texture = TextureManager.GetSpriteData("Blank", out empty, out empty);
-			renderer.Draw(texture, rect, new Rectangle?(empty), colour, 0f, Vector2.Zero, SpriteEffects.None, depth);
+			renderer.Draw(texture, rect, empty, colour, 0f, Vector2.Zero, SpriteEffects.None, depth);
 		}
 
 		#endregion

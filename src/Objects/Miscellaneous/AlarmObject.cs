@@ -44,18 +44,18 @@ namespace SpaceSalvagerBeta.Objects.Miscellaneous
 
         public override string ToString()
         {
-            int dig = (int)Math.Round(mMax - mCurrent);
+            int seconds = (int)Math.Round(mMax - mCurrent);
             int min = 0;
 
-            // Example: 125 seconds left gives 2 and 5, shown as "2:5". Past the deadline dig is
+            // Example: 125 seconds left gives 2 and 5, shown as "2:5". Past the deadline the seconds are
             // negative, so this branch is skipped and a value like "0:-3" results.
-            if (dig >= 60)
+            if (seconds >= 60)
             {
-                min = dig / 60;
-                dig = dig % 60;
+                min = seconds / 60;
+                seconds = seconds % 60;
             }
 
-            return min.ToString() + ":" + dig.ToString();
+            return min.ToString() + ":" + seconds.ToString();
         }
 
         public int ToInt()

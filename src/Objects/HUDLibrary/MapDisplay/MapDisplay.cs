@@ -111,8 +111,6 @@ namespace SpaceSalvagerBeta.Objects.HUDLibrary.MapDisplay
                     }
                 };
 
-            float radius = (float)Math.Round(owner.CentreRadius * 2);
-
             this.mRadiationWarning = new MapWarning(owner.Owner.GetPlayerShip(), owner.CentreRadius, "Arrow", this.mRootRenderObject, 0.99996f);
             this.mRootRenderObject.AttachComponent(this.mRadiationWarning);
 
