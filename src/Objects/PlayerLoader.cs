@@ -181,8 +181,8 @@ namespace SpaceSalvagerBeta.Objects
                     GraphicsDevice.Viewport = mLocalPlayer.Viewport;
                     mSpriteBatch.Begin();
 
-                    Rectangle rectFake = Rectangle.Empty;
-                    mSpriteBatch.Draw(TextureManager.GetSpriteData("Blank", out rectFake, out rectFake), new Rectangle(0, 0, GraphicsDevice.Viewport.Width, GraphicsDevice.Viewport.Height), rectFake, Color.Black);
+                    Rectangle blankSource = Rectangle.Empty;
+                    mSpriteBatch.Draw(TextureManager.GetSpriteData("Blank", out blankSource, out blankSource), new Rectangle(0, 0, GraphicsDevice.Viewport.Width, GraphicsDevice.Viewport.Height), blankSource, Color.Black);
 
                     mSpriteBatch.DrawString(mainFont, label + DrawManager.GetLoadingDots(), position, Color.White);
 
@@ -842,16 +842,16 @@ namespace SpaceSalvagerBeta.Objects
                 mSpriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend, SamplerState.PointClamp, null, null);
                 try
                 {
-                    Rectangle fake = Rectangle.Empty;
-                    Texture2D texture = TextureManager.GetSpriteData("Blank", out fake, out fake);
-                    mSpriteBatch.Draw(texture, new Rectangle(0, 0, view.Width, view.Height), fake, DrawManager.SpaceColour);
+                    Rectangle blankSource = Rectangle.Empty;
+                    Texture2D texture = TextureManager.GetSpriteData("Blank", out blankSource, out blankSource);
+                    mSpriteBatch.Draw(texture, new Rectangle(0, 0, view.Width, view.Height), blankSource, DrawManager.SpaceColour);
 
                     Vector2 position = new Vector2(margin);
 
                     mSpriteBatch.DrawString(arial_title, name, position, Color.White, 0, Vector2.Zero, 1f, SpriteEffects.None, 1f);
                     position.Y += arial_title.MeasureString(name).Y;
 
-                    DrawManager.DrawLine(mSpriteBatch, texture, Color.Gray, margin / 4, position, new Vector2(view.Width, position.Y), fake);
+                    DrawManager.DrawLine(mSpriteBatch, texture, Color.Gray, margin / 4, position, new Vector2(view.Width, position.Y), blankSource);
 
                     Rectangle src = Rectangle.Empty;
                     Texture2D shipTex = TextureManager.GetSpriteData(sprite_path, out src, out src);
@@ -877,7 +877,7 @@ namespace SpaceSalvagerBeta.Objects
                         mSpriteBatch.DrawString(quartz_ms, data[i].Item2, position, data[i].Item3);
                         position.Y -= margin;
 
-                        DrawManager.DrawLine(mSpriteBatch, texture, Color.Gray, margin / 4, new Vector2(margin, position.Y + margin * 0.5f), new Vector2(view.Width, position.Y + margin * 0.5f), fake);
+                        DrawManager.DrawLine(mSpriteBatch, texture, Color.Gray, margin / 4, new Vector2(margin, position.Y + margin * 0.5f), new Vector2(view.Width, position.Y + margin * 0.5f), blankSource);
                     }
                     position.X = margin;
                     position.Y -= arial_big.MeasureString(title_b).Y;
@@ -895,7 +895,7 @@ namespace SpaceSalvagerBeta.Objects
                     {
                         // The border joins each corner to the next one. The index wraps modulo 4,
                         // which closes the outline from the last corner back to the first.
-                        DrawManager.DrawLine(mSpriteBatch, texture, DrawManager.SpaceSalvagerRed, margin, corners[i], corners[(i + 1) % corners.Length], fake);
+                        DrawManager.DrawLine(mSpriteBatch, texture, DrawManager.SpaceSalvagerRed, margin, corners[i], corners[(i + 1) % corners.Length], blankSource);
                     }
                 }
                 finally
