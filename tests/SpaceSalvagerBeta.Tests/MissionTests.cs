@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 
 using Microsoft.Xna.Framework;
 using Xunit;
@@ -105,16 +106,24 @@ namespace SpaceSalvagerBeta.Tests
 			using (GameHost host = GameHost.StartInSpace())
 			{
 				Harvest_Mission mission = null;
+				int reached = 0;
 				host.Do(game =>
 				{
 					Take(game, mission = New(game, s => new Harvest_Mission(s, typeof(Beacon))));
 					Assert.Equal(SectorData.SectorType.Barren, mission.Destination.Type);
+					// The beacons lie at random, so the ship may arrive on one or reach two at once:
+					// each beacon that leaves counts once.
+					game.GetSpace(mission.Destination.Name).ObjectRemoved += (sender, args) =>
+					{
+						if (args.Object is Beacon)
+							Interlocked.Increment(ref reached);
+					};
 					FlyTo(game, mission.Destination);
 				});
 				host.WaitFor(game => Targets(game, typeof(Beacon)).Length > 0, what: "the beacons");
-				for (int left = Harvest_Mission.MaxUnitCount; left > 0; left--)
+				while (host.Get(game => Player(game).GetMissions().Length) > 0)
 				{
-					Assert.Equal(left, mission.CurrentCount);
+					host.Do(game => Assert.Equal(Harvest_Mission.MaxUnitCount - reached, mission.CurrentCount));
 					DrawableObject beacon = host.Get(game => Targets(game, typeof(Beacon))[0]);
 					host.Do(game => Player(game).GetPlayerShip().Position = beacon.Position);
 					host.WaitFor(game => !Here(game).ContainsObject(beacon), what: "the beacon to be reached");
